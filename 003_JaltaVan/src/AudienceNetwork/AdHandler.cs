@@ -1,0 +1,31 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using AudienceNetwork;
+
+namespace AudienceNetwork {
+
+    public class AdHandler : MonoBehaviour
+    {
+        static readonly Queue<Action> executeOnMainThreadQueue = new Queue<Action>();
+
+        public void executeOnMainThread(Action action)
+        {
+            executeOnMainThreadQueue.Enqueue(action);
+        }
+
+        void Update()
+        {
+            while (executeOnMainThreadQueue.Count > 0)
+            {
+                executeOnMainThreadQueue.Dequeue()();
+            }
+        }
+
+        public void removeFromParent() {
+            Destroy(this);
+        }
+
+    }
+}

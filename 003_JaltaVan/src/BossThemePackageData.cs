@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class BossThemePackageData
+{
+	public ResourceMan.Context themeContext;
+}

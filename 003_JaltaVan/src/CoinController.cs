@@ -1,0 +1,8 @@
+/*
+ * Holds a singleton component type with no members of its own.
+ */
+using UnityEngine;
+
+public class CoinController : SingletonMonoBehaviour<CoinController>
+{
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class EndParticles : MonoBehaviour
+{
+
+    private ParticleSystem m_ParticleSystem;
+
+    private void Awake()
+    {
+        m_ParticleSystem = GetComponent<ParticleSystem>();
+    }
+
+    private void OnBecameInvisible()
+    {
+        if (m_ParticleSystem != null)
+        {
+            m_ParticleSystem.Stop();
+        }
+    }
+}

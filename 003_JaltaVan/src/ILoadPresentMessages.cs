@@ -1,0 +1,6 @@
+public interface ILoadPresentMessages
+{
+	void OnWillPresentForLoad();
+
+	void OnDidPresentForLoad();
+}

@@ -1,0 +1,4 @@
+public interface IPickupSelectionDelegate
+{
+	bool BlockPickupPlacement(ePickups lPickup);
+}

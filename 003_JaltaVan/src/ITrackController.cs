@@ -1,0 +1,10 @@
+public interface ITrackController
+{
+	TrackNode currentNode { get; }
+
+	TrackBuilder builder { get; }
+
+	void ResetLaneItems();
+
+	TrackNode FindActiveNodeWithTrack(TrackBase pTrackInstance);
+}

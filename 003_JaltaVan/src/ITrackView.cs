@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ITrackView
+{
+	Transform transform { get; }
+
+	GameObject gameObject { get; }
+}

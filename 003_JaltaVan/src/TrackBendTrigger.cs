@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class TrackBendTrigger : TrackTriggerBase
+{
+	public TrackCurveAnimator.BendPlane plane;
+	public float bend;
+
+	public void OnTriggerEnter(Collider other)
+	{
+		SingletonMonoBehaviour<CameraController>.Instance.trackCurveAnimator.EnqueueBend(TrackCurveAnimator.BendPlane.yz, bend);
+	}
+}

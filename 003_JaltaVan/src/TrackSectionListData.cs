@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TrackSectionListData : MonoBehaviour
+{
+    public TrackSectionData[] sections;
+    public int repeatListCount;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class UILocalisationAttribute : PropertyAttribute
+{
+	public string filterStartsWith;
+
+	public UILocalisationAttribute(string pFilterStartsWith = null)
+	{
+		this.filterStartsWith = pFilterStartsWith;
+	}
+}

@@ -1,0 +1,7 @@
+namespace ResourceMan
+{
+	public interface IResManSettings
+	{
+		string GetResourcesRoot();
+	}
+}

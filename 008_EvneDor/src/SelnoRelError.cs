@@ -1,0 +1,29 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+namespace EvneDor 
+{
+	public class SelnoRelError : SelnoRelResponse
+	{
+		public string message;
+		
+		public SelnoRelError() : base()
+		{
+		}
+		
+		protected override void SerialiseMembers(Dictionary<string, object> json)
+		{
+			base.SerialiseMembers(json);
+			json ["$classname"] = "EvneDor.SelnoRelError";
+			json ["message"] = message;
+		}
+
+		public override void Deserialise(Dictionary<string, object> json)
+		{
+			message = SafeDeserialisation.GetValueOrDefault<string>(json, "message");
+			
+			base.Deserialise(json);
+		}
+
+	}
+}

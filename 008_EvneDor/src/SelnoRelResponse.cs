@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace EvneDor 
+{
+	public class SelnoRelResponse : SelnoRelObject {
+		public SelnoRelResponse() : base() {}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace EvneDor 
+{
+	public class SelnorelNetworkAccessError : SelnoRelError
+	{
+		public SelnorelNetworkAccessError() : base()
+		{
+		}
+	}
+}
