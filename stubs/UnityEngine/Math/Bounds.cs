@@ -1,0 +1,67 @@
+// Stand-in for the engine's Bounds: axis-aligned box stored as centre and extents.
+namespace UnityEngine
+{
+    public struct Bounds
+    {
+        private Vector3 m_Center;
+        private Vector3 m_Extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            m_Center = center;
+            m_Extents = size * 0.5f;
+        }
+
+        public Vector3 center
+        {
+            get { return m_Center; }
+            set { m_Center = value; }
+        }
+
+        public Vector3 size
+        {
+            get { return m_Extents * 2f; }
+        }
+
+        public Vector3 extents
+        {
+            get { return m_Extents; }
+        }
+
+        public Vector3 min
+        {
+            get { return m_Center - m_Extents; }
+        }
+
+        public Vector3 max
+        {
+            get { return m_Center + m_Extents; }
+        }
+
+        private void SetMinMax(Vector3 min, Vector3 max)
+        {
+            m_Extents = (max - min) * 0.5f;
+            m_Center = min + m_Extents;
+        }
+
+        public void Encapsulate(Vector3 point)
+        {
+            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+        }
+
+        public void Encapsulate(Bounds bounds)
+        {
+            Encapsulate(bounds.center - bounds.extents);
+            Encapsulate(bounds.center + bounds.extents);
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            Vector3 lo = min;
+            Vector3 hi = max;
+            return point.x >= lo.x && point.x <= hi.x
+                && point.y >= lo.y && point.y <= hi.y
+                && point.z >= lo.z && point.z <= hi.z;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the engine's Plane: normal and distance from the origin.
+namespace UnityEngine
+{
+    public struct Plane
+    {
+        private Vector3 m_Normal;
+        private float m_Distance;
+
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            m_Normal = inNormal.normalized;
+            m_Distance = -Vector3.Dot(m_Normal, inPoint);
+        }
+
+        public bool GetSide(Vector3 point)
+        {
+            return Vector3.Dot(m_Normal, point) + m_Distance > 0f;
+        }
+    }
+}

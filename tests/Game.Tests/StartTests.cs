@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using BrivaRo.LorraNor;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+
+public class StartTests : EngineTest
+{
+    [Fact]
+    public void LandingSceneLoadsTheRaceTrackWhoseBundleManagerGetsItsManifest()
+    {
+        string lProject = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(lProject, "Game.sln")))
+        {
+            lProject = Path.GetDirectoryName(lProject);
+        }
+        Engine.DataPath = lProject;
+        Scenes.Register();
+
+        Engine.LoadScene(0);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LandingSceneController>());
+        Engine.Frames(10);
+
+        Assert.Null(UnityEngine.Object.FindObjectOfType<LandingSceneController>());
+        Assert.NotNull(AssetBundleManager.Instance.AssetBundleManifestObject);
+        Assert.Empty(Errors);
+    }
+}
