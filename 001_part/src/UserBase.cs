@@ -99,9 +99,9 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
         string lPreviousServerType;
         if (GetSetting("User.PreviousServer", out lPreviousServerType) )
         {
-            if (lPreviousServerType != FuzzNetterManager.Instance.ServerType)
+            if (lPreviousServerType != SelnoRelterManager.Instance.ServerType)
             {
-                Debug.Log(string.Format("Detected server change! Deleted local data. Saved Data is from:{0} But client is currently pointing to :{1}", lPreviousServerType, FuzzNetterManager.Instance.ServerType));
+                Debug.Log(string.Format("Detected server change! Deleted local data. Saved Data is from:{0} But client is currently pointing to :{1}", lPreviousServerType, SelnoRelterManager.Instance.ServerType));
                 lPlayerPrefsAdaptor.DeleteAll();
 
                 //If true, it is expected that the cloud should be overwritten by local data.
@@ -111,7 +111,7 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
         InitialiseCloud(CreateCloudDocumentManager());
         CloudSyncForce();
 
-        SetSettingCloud("User.PreviousServer",FuzzNetterManager.Instance.ServerType);
+        SetSettingCloud("User.PreviousServer",SelnoRelterManager.Instance.ServerType);
 
         //Check for first install and if the version has changed
         int lAccountVersion = 0;
@@ -154,7 +154,7 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
     /// <returns></returns>
     public CloudDocumentManager CreateCloudDocumentManager()
     {
-        return new CloudDocumentManager("UserBase", CloudDataStructureVersion, FuzzNetterManager.Instance.GetFuzzNetter(), new CloudStorageAdapter(m_PlayerPrefsAdaptor));
+        return new CloudDocumentManager("UserBase", CloudDataStructureVersion, SelnoRelterManager.Instance.GetSelnoRelter(), new CloudStorageAdapter(m_PlayerPrefsAdaptor));
     }
 
 #region update

@@ -10,7 +10,6 @@
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Stores;
-using MoonBug;
 
 public class BoostStartUIController : SingletonMonoBehaviour<BoostStartUIController>
 {

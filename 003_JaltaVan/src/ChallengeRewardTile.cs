@@ -129,7 +129,7 @@ public class ChallengeRewardTile : MonoBehaviour {
 	public class DataPack {
 		public string m_ChallengeName;
 		public string m_ChallengeSummary;
-		public FuzznetChallengeReward m_Reward;
+		public SelnorelChallengeReward m_Reward;
 		public bool m_WasFriendChallengeReward;
 	}
 }

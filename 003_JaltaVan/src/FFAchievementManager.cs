@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 using System;
 using EvneDor.HugoTrollRace2;
+using LeaderboardOverride = EvneDor.HugoTrollRace2.LeaderboardOverride;
 
 public class FFAchievementManager : SingletonMonoBehaviour<FFAchievementManager>
 {

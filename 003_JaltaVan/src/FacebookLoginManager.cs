@@ -44,7 +44,7 @@ public class FacebookLoginManager : MonoBehaviour
     /// </summary>
     public string facebookAppId = string.Empty;
     
-    private BasicFuzzNetter _fuzznet;
+    private BasicSelnoRelter _fuzznet;
     private UI.WaitBackButtonPressedDelegate cancelButtonCallback;
     
     //==========================
@@ -154,7 +154,7 @@ public class FacebookLoginManager : MonoBehaviour
         return sbPermissions.ToString();
     }
 
-    public void Login(BasicFuzzNetter fuzznet)
+    public void Login(BasicSelnoRelter fuzznet)
     {
         UI.Instance.DisplayWaitPanelWithCancelButton(true);
         if (cancelButtonCallback == null)
@@ -254,7 +254,7 @@ public class FacebookLoginManager : MonoBehaviour
     /// </summary>
     /// <param name="fuzznet">Authenticated instance of FuzzNet to use until the 'account management' task takes over.</param>
     /// <param name="callback">Parameter's on passed to callback are: new EvneDor.Facebook.ConnectFacebook request, or null if restoration failed.</param>
-    public void RestoreFacebookSession(AuthenticatedFuzzNetter fuzznet, Action<ConnectFacebook> callback)
+    public void RestoreFacebookSession(AuthenticatedSelnoRelter fuzznet, Action<ConnectFacebook> callback)
     {
         _fuzznet = fuzznet;
         
@@ -296,7 +296,7 @@ public class FacebookLoginManager : MonoBehaviour
         }
     }
     
-    public void DisconnectFacebook(AuthenticatedFuzzNetter fuzznet, Action<bool> callback)
+    public void DisconnectFacebook(AuthenticatedSelnoRelter fuzznet, Action<bool> callback)
     {
         DisconnectFacebook disconnectFBRequest = new DisconnectFacebook();
         disconnectFBRequest.UserId = facebookConnectedUserId;

@@ -151,7 +151,7 @@ public class FriendsPage : SocialPageBase
                 // Because the send options turn network errors into fuzznet errors, a network
                 // failure arrives here as FuzznetNetworkAccessError and is logged and reported as
                 // PokeFriendFailed.
-                if (lReq.fuzznetResponse == null || lReq.fuzznetError is FuzznetNetworkAccessError)
+                if (lReq.fuzznetResponse == null || lReq.fuzznetError is SelnorelNetworkAccessError)
                 {
                     Debug.LogError("Could not poke friend. " + lReq.fuzznetError.message);
                     MetricsManager.LogEventWithParameters("PokeFriendFailed", new Dictionary<string, string>
@@ -166,7 +166,7 @@ public class FriendsPage : SocialPageBase
             }
         };
 
-        SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(pokeRequest, new BasicFuzzNetter.Options { networkErrorAsFuzzNetError = true });
+        SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(pokeRequest, new BasicSelnoRelter.Options { networkErrorAsSelnoRelError = true });
 
         // The poke time is stored as milliseconds since the Unix epoch, read from
         // FuzzNetTime.UtcNow, under the key LastPoke-<friend id>.
@@ -206,6 +206,6 @@ public class FriendsPage : SocialPageBase
                 lTile.RefreshUI(0);
             }
         };
-        SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(request, new BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true});
+        SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.Send(request, new BasicSelnoRelter.Options() { networkErrorAsSelnoRelError = true});
     }
 }

@@ -76,7 +76,7 @@ public class FuzzNetGlobalConfig<T> : SingletonMonoBehaviour<T> where T : Single
 				var get_response = request.fuzznetResponse as GetGenericConfigurationResponse;
 				
 				// Handle error.
-				if( get_response == null || request.fuzznetError is EvneDor.FuzznetNetworkAccessError )
+				if( get_response == null || request.fuzznetError is EvneDor.SelnorelNetworkAccessError )
 				{
 					Debug.LogWarning( "Could not load server data for global config" );
 					return;
@@ -99,9 +99,9 @@ public class FuzzNetGlobalConfig<T> : SingletonMonoBehaviour<T> where T : Single
 			},
 		};
 
-		((BasicFuzzNetter)GameController.Instance.fuzzNetter).Send( configRequest, new BasicFuzzNetter.Options
+		((BasicSelnoRelter)GameController.Instance.fuzzNetter).Send( configRequest, new BasicSelnoRelter.Options
 		{
-			networkErrorAsFuzzNetError = true
+			networkErrorAsSelnoRelError = true
 		});
 
 	}

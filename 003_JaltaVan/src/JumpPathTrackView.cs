@@ -11,7 +11,7 @@ public class JumpPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackVie
 	public ITrackObjectData iData { get { return data; } }
 	
 	protected ResourceMan.Context themeContext;
-	protected MiderelTrackServiceProvider serviceProvider;
+	protected HugoTrackServiceProvider serviceProvider;
 
 	/// <summary>
 	/// Layer placement values copied in OnAppliedToTrack; every spline distance here is offset plus
@@ -92,7 +92,7 @@ public class JumpPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackVie
 		parentTrack = pTrack;
 		data = (JumpPathData)pData;
 		spline = pTrack.GetCachedSpline(data.splineName);
-		serviceProvider = (MiderelTrackServiceProvider)pServiceProvider;
+		serviceProvider = (HugoTrackServiceProvider)pServiceProvider;
 		themeContext = pThemeContext;
 		sanityProjectedDistance = 0f;
 		sanityChecked = false;
@@ -195,7 +195,7 @@ public class JumpPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackVie
 		if (jumpPathState == JumpPathState.Pending)
 		{
 			// calc the speed
-			MiderelController miderel = StaticTrackServiceProvider.Get().miderelController;
+			HugoController miderel = StaticTrackServiceProvider.Get().hugoController;
 			float speed;
 			// Sky jumps use the rocket boost speed. Other jumps take the track speed at
 			// DistanceUnscaled minus pDistViewToMiderel, after that distance is converted to
@@ -205,7 +205,7 @@ public class JumpPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackVie
 			else
 			{
 				float distTrackSpaceViewToMiderel;
-				bool miderelInDistanceBeforeSlope = serviceProvider.endlessTrackController.ConvertRawDistanceToDifficultyDistance(SingletonMonoBehaviour<MiderelController>.Instance.DistanceUnscaled - pDistViewToMiderel, out distTrackSpaceViewToMiderel);
+				bool miderelInDistanceBeforeSlope = serviceProvider.endlessTrackController.ConvertRawDistanceToDifficultyDistance(SingletonMonoBehaviour<HugoController>.Instance.DistanceUnscaled - pDistViewToMiderel, out distTrackSpaceViewToMiderel);
 				speed = serviceProvider.endlessTrackController.EvaluateSpeedAtDistance(distTrackSpaceViewToMiderel);
 				sanityProjectedDistance = distTrackSpaceViewToMiderel;
 			}
@@ -227,7 +227,7 @@ public class JumpPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackVie
 			if (distViewToMiderel > -SingletonMonoBehaviour<PickupManager>.Instance.PlaceholderPickupSelectionRange && distViewToMiderel < pAssetRangeAhead)
 			{
 				float distTrackSpaceViewToMiderel;
-				bool miderelInDistanceBeforeSlope = serviceProvider.endlessTrackController.ConvertRawDistanceToDifficultyDistance(SingletonMonoBehaviour<MiderelController>.Instance.DistanceUnscaled - distViewToMiderel, out distTrackSpaceViewToMiderel);
+				bool miderelInDistanceBeforeSlope = serviceProvider.endlessTrackController.ConvertRawDistanceToDifficultyDistance(SingletonMonoBehaviour<HugoController>.Instance.DistanceUnscaled - distViewToMiderel, out distTrackSpaceViewToMiderel);
 				int chosenPickup = SingletonMonoBehaviour<PlaceholderPickupMgr>.Instance.SelectAndPlaceInTrack(distTrackSpaceViewToMiderel, data.placeholderPickups, true);
 				// A result of -2 means no pickup. A result of -1 means the fallback, or no pickup
 				// when no fallback is named. A result of 0 or more indexes placeholderPickups.

@@ -124,7 +124,7 @@ public partial class LaneWalkerTrackViewBase : MonoBehaviour, ITrackObjectTrackV
         gameObject.SetActive(data.EvaluateBehaviours(parentTrack) == eTrackObjectBehaviour.Show);
         TakeModels();
         
-        UpdateModelPosition(UpdateType.Collision, data.startDistance, intersectSplineDist, intersectSpline, data.CalculateScaleZRelativeToMiderel());    
+        UpdateModelPosition(UpdateType.Collision, data.startDistance, intersectSplineDist, intersectSpline, data.CalculateScaleZRelativeToHugo());    
         UpdateModelPosition(UpdateType.Model, totalDistance, currentSplineDistance, currentSpline);
     }
 

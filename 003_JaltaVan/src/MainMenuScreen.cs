@@ -7,7 +7,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using EvneDor;
-using Localisation;
 using LoggingSystem;
 
 public class MainMenuScreen : UISingletonScreen<MainMenuScreen>, MessageScreens.IMessageManagerSpace
@@ -273,7 +272,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>, MessageScreens.
                     string.Format("Developer: The save data on this device was cleared as it was created pointing to a different server.\n" +
                                    "You are now using server:{0}\n" +
                                    "(You will never see this if you only use app store builds)",
-                                 FuzzNetterManager.Instance.ServerType));
+                                 SelnoRelterManager.Instance.ServerType));
                 m_NotifiedServerChange = true;
             }
 
@@ -417,7 +416,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>, MessageScreens.
 
 	private static bool MenuAdAvailable()
 	{
-		return SingletonMonoBehaviour<HugoAdverts>.Instance.IsAdSectorAvailable(HugoAdverts.AdSector.MENU_OFFERS);
+		return SingletonMonoBehaviour<MiderelAdverts>.Instance.IsAdSectorAvailable(MiderelAdverts.AdSector.MENU_OFFERS);
 	}
 
 	private void CheckForCharacterGifts()
@@ -523,7 +522,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>, MessageScreens.
     public void ShowVideoAd()
     {
         if (MenuAdAvailable())
-            SingletonMonoBehaviour<HugoAdverts>.Instance.DisplayAdvert(HugoAdverts.AdSector.MENU_OFFERS, AdDisplayCallback);
+            SingletonMonoBehaviour<MiderelAdverts>.Instance.DisplayAdvert(MiderelAdverts.AdSector.MENU_OFFERS, AdDisplayCallback);
     }
 
     private void AdDisplayCallback(AdvertDisplayResult lResult)

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Prime31;
-using MoonBug.Signals;
 using EvneDor;
 using Facebook.Unity;
 using Assets.Code.Libraries.CrashLogging;

@@ -332,8 +332,8 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 	// Callback for the double now button
 	public void DoubleNowPressed()
 	{
-		SingletonMonoBehaviour<HugoAdverts>.Instance.DisplayAdvert(
-			HugoAdverts.AdSector.DOUBLE_MYSTERYBOX_VIDEO,
+		SingletonMonoBehaviour<MiderelAdverts>.Instance.DisplayAdvert(
+			MiderelAdverts.AdSector.DOUBLE_MYSTERYBOX_VIDEO,
 			_DoubleVideoCallback
 			) ;
 	}
@@ -358,7 +358,7 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 
 	private static bool MenuAdAvailable()
 	{
-		return SingletonMonoBehaviour<HugoAdverts>.Instance.IsAdSectorAvailable(HugoAdverts.AdSector.DOUBLE_MYSTERYBOX_VIDEO);
+		return SingletonMonoBehaviour<MiderelAdverts>.Instance.IsAdSectorAvailable(MiderelAdverts.AdSector.DOUBLE_MYSTERYBOX_VIDEO);
 	}
 
 	public EvneDor.Store.Core.StoreItem NextUnlockItem()

@@ -12,6 +12,7 @@ using EvneDor.HugoTrollRace2.GameBulletins;
 using EvneDor.HugoTrollRace2.StoreItems;
 
 using BrivaRo.Store;
+using IAPManager = BrivaRo.Store.IAPManager;
 
 using TKUtils;
 

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using BrivaRo.Adverts;
 using EvneDor;
 using EvneDor.HugoTrollRace2.LeaderboardOverride;
+using LeaderboardOverride = EvneDor.HugoTrollRace2.LeaderboardOverride;
 using EvneDor.HugoTrollRace2.AchievementOverride;
 using EvneDor.HugoTrollRace2;
 using Facebook.Unity;
@@ -146,7 +147,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
         // The double-coins offer only appears when the video ad sector can serve an ad and the run
         // earned at least one coin.
-        m_DoubleButton.SetActive(SingletonMonoBehaviour<HugoAdverts>.Instance.IsAdSectorAvailable(HugoAdverts.AdSector.DOUBLE_VIDEO) && UISingletonScreen<HUDEndlessPage>.Instance.Coins > 0);
+        m_DoubleButton.SetActive(SingletonMonoBehaviour<MiderelAdverts>.Instance.IsAdSectorAvailable(MiderelAdverts.AdSector.DOUBLE_VIDEO) && UISingletonScreen<HUDEndlessPage>.Instance.Coins > 0);
 
         m_ScoreLabel.ShowValue(0);
 
@@ -702,7 +703,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
     public void DoubleNowPressed()
     {
-        SingletonMonoBehaviour<HugoAdverts>.Instance.DisplayAdvert(HugoAdverts.AdSector.DOUBLE_VIDEO, _DoubleVideoCallback);
+        SingletonMonoBehaviour<MiderelAdverts>.Instance.DisplayAdvert(MiderelAdverts.AdSector.DOUBLE_VIDEO, _DoubleVideoCallback);
     }
     private void _DoubleVideoCallback(AdvertDisplayResult lResult)
     {
@@ -745,9 +746,9 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
                 // The helper always adds a request, so this batch is sent whenever the block runs.
                 if (lRequests.Count > 0)
                 {
-                    BasicFuzzNetter fuzzNetter = (BasicFuzzNetter)SingletonMonoBehaviour<GameController>.Instance.fuzzNetter;
-                    var Options = new BasicFuzzNetter.Options();
-                    Options.errorMode = BasicFuzzNetter.ErrorMode.AnyError_;
+                    BasicSelnoRelter fuzzNetter = (BasicSelnoRelter)SingletonMonoBehaviour<GameController>.Instance.fuzzNetter;
+                    var Options = new BasicSelnoRelter.Options();
+                    Options.errorMode = BasicSelnoRelter.ErrorMode.AnyError_;
                     fuzzNetter.Send(lRequests.ToArray(), Options);
                 }
             }

@@ -1,3 +1,4 @@
+global using LayerCategory = TrackLayer.LayerCategory;
 using System;
 
 public partial class TrackLayer

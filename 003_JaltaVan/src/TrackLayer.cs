@@ -9,7 +9,7 @@ using UnityEngine.Serialization;
 using Object = UnityEngine.Object;
 
 [ExecuteInEditMode]
-public class TrackLayer : MonoBehaviour, ValidationUtility.IValidatable
+public partial class TrackLayer : MonoBehaviour, ValidationUtility.IValidatable
 {
   public const float speedRangeSliderMax = 18f;
 

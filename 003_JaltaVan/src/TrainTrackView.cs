@@ -280,7 +280,7 @@ public class TrainTrackView : LaneWalkerTrackViewBase
 
     IEnumerator Smash()
     {
-        MiderelTrackServiceProvider miderelServices = (MiderelTrackServiceProvider)serviceProvider;
+        HugoTrackServiceProvider miderelServices = (HugoTrackServiceProvider)serviceProvider;
 
         // Hide all collision up front
         for (int i = 0; i < carriageCount; ++i)

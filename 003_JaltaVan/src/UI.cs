@@ -257,7 +257,7 @@ public class UI : UIBase<UI>
     public void WatchCallback()
     {
         SingletonMonoBehaviour<MusicBehaviour>.Instance.PauseMusic(true);
-        SingletonMonoBehaviour<HugoAdverts>.Instance.DisplayAdvert(HugoAdverts.AdSector.MENU_OFFERS, new System.Action<BrivaRo.Adverts.AdvertDisplayResult>(this.WatchVideoCallback));
+        SingletonMonoBehaviour<MiderelAdverts>.Instance.DisplayAdvert(MiderelAdverts.AdSector.MENU_OFFERS, new System.Action<BrivaRo.Adverts.AdvertDisplayResult>(this.WatchVideoCallback));
     }
 
     private void WatchVideoCallback(BrivaRo.Adverts.AdvertDisplayResult lResult)

@@ -29,7 +29,7 @@ namespace EvneDor
 		
 		public int PollingIntervalInSeconds;
 		protected SelnoRelterLink _linkedSelnoRelter;
-		List<SelnoRelRequest> m_RequestsToBeSentAfterSessionResolution = null;
+		List<FuzzNetRequest> m_RequestsToBeSentAfterSessionResolution = null;
 
 		//Delegate/handler for session invalid event that is fired when a selnorelter receives session invalid
 		//from the remote server
@@ -57,7 +57,7 @@ namespace EvneDor
 			//only that requests may be submitted which might 'require' sessions from their target
 			//SelnoRelter.
 			if(lSelnoRelter is AuthenticatedSelnoRelter){
-				_linkedSelnoRelter.OnSessionRequiresReauthentication+= (selnoRelter, sessionReauthenticationComplete)=>{RefreshSession(signInRequest=>sessionReauthenticationComplete.Invoke(signInRequest.selnorelError==null));};
+				_linkedSelnoRelter.OnSessionRequiresReauthentication+= (selnoRelter, sessionReauthenticationComplete)=>{RefreshSession(signInRequest=>sessionReauthenticationComplete.Invoke(signInRequest.fuzznetError==null));};
 			}
 			
 			if(m_Primary==null)m_Primary = _linkedSelnoRelter;
@@ -96,14 +96,14 @@ namespace EvneDor
 				GetServerList getServerList = new GetServerList();
 				link.SelnoRelter.Send(getServerList, new BasicSelnoRelter.Options(){networkErrorAsSelnoRelError=true});
 				
-				Action<SelnoRelRequest> responseHandler =
+				Action<FuzzNetRequest> responseHandler =
 					(req)=>{
 						
-						if(req.selnorelError!=null){
+						if(req.fuzznetError!=null){
 							//Request was served, but an error was detected while communicating with the service,
 							//or while the service was processing the request.
 							
-							if(req.selnorelError is SelnorelNetworkAccessError){
+							if(req.fuzznetError is SelnorelNetworkAccessError){
 								//Server list request was unable to reach its endpoint, further requests will use default webservice urls as a fallback
 								link.SelnoRelter.endPointUrls = new List<string>(link.InitialSeeds.ToArray());
 								
@@ -111,10 +111,10 @@ namespace EvneDor
 								link.SetToOfflineMode();
 							}
 							else
-							if(req.selnorelError is SessionAuthenticationError){
+							if(req.fuzznetError is SessionAuthenticationError){
 								//Sessionless auth error!
 								Debug.Log("[Connectivity] Session error during heartbeat - session must have expired, and will now be submitted for refreshing.");
-								ResolveSessionErrors(link, new SelnoRelRequest[]{req});
+								ResolveSessionErrors(link, new FuzzNetRequest[]{req});
 							}
 							else{
 								//Welp, no checks caught our error
@@ -122,7 +122,7 @@ namespace EvneDor
 							}
 						}else{
 							//Request completed successfully
-							GetServerListResponse serviceSuppliedServerList = (GetServerListResponse)req.selnorelResponse;
+							GetServerListResponse serviceSuppliedServerList = (GetServerListResponse)req.fuzznetResponse;
 							
 							//Update SelnoRelter endpoints
 							link.SelnoRelter.endPointUrls = new List<string>(link.InitialSeeds.ToArray());
@@ -132,15 +132,15 @@ namespace EvneDor
 							}
 
 							//Ensure we're using correct server time.
-							SelnoRelTime.SynchroniseWithServerTime(serviceSuppliedServerList.dateTime);
+							FuzzNetTime.SynchroniseWithServerTime(serviceSuppliedServerList.dateTime);
 
 							//Fire connectivity event
 							link.SetToOnlineMode();
 						}
 						if(HasInternetCallback!=null)
-							HasInternetCallback(req.selnorelError==null);
+							HasInternetCallback(req.fuzznetError==null);
 					};
-				getServerList.selnorelRequestCompleteCallback = responseHandler;
+				getServerList.fuzznetRequestCompleteCallback = responseHandler;
 				#endregion
 			}else{
 				//Doesn't support Ribbit load-balancing requests
@@ -148,7 +148,7 @@ namespace EvneDor
 			}
 		}
 		
-		bool ResolveSessionErrors(SelnoRelterLink link, SelnoRelRequest[] requests)
+		bool ResolveSessionErrors(SelnoRelterLink link, FuzzNetRequest[] requests)
 		{
 			AuthenticatedSelnoRelter selnoRelter = link.SelnoRelter as AuthenticatedSelnoRelter;
 			if(selnoRelter==null){
@@ -163,7 +163,7 @@ namespace EvneDor
 				if(m_RequestsToBeSentAfterSessionResolution!=null){
 					m_RequestsToBeSentAfterSessionResolution.AddRange(requests);
 				}else{
-					m_RequestsToBeSentAfterSessionResolution = new List<SelnoRelRequest>();
+					m_RequestsToBeSentAfterSessionResolution = new List<FuzzNetRequest>();
 					m_RequestsToBeSentAfterSessionResolution.AddRange(requests);
 					
 					link.FireOnSessionRequiresReauthentication(selnoRelter, success=>{
@@ -189,7 +189,7 @@ namespace EvneDor
 		/// Signs in again with the anonymous identifier and stores the resulting session on the linked SelnoRelter.
 		/// OnComplete receives the sign in request once it has completed.
 		/// </summary>
-		public void RefreshSession(Action<SelnoRelRequest> OnComplete)
+		public void RefreshSession(Action<FuzzNetRequest> OnComplete)
 		{
 			if(!(_linkedSelnoRelter.SelnoRelter is AuthenticatedSelnoRelter))
 			{
@@ -204,11 +204,11 @@ namespace EvneDor
 
 			//Referesh session
 			lSelnoRelter.Send(signInRequest);
-			signInRequest.selnorelRequestCompleteCallback=(reqB)=>{
-				if(signInRequest.selnorelError==null)
+			signInRequest.fuzznetRequestCompleteCallback=(reqB)=>{
+				if(signInRequest.fuzznetError==null)
 				{
 					//Sign in succeeded
-					SimpleSignInResponse identityResponse = (SimpleSignInResponse)signInRequest.selnorelResponse;
+					SimpleSignInResponse identityResponse = (SimpleSignInResponse)signInRequest.fuzznetResponse;
 					if(identityResponse.NewIdentifier!=null){
 						//Got new identity, store it
 						AnonymousIdentifierManager.OnNewIdentifierProvidedByServer(identityResponse.NewIdentifier);
@@ -399,7 +399,7 @@ namespace EvneDor
 			
 			List<Action> _sessionPendingQueue = null;
 			
-			public void OnRequestPreSendCallback(SelnoRelRequest[] requests, BasicSelnoRelter.HandleCallbacksDelegate continueProcessing)
+			public void OnRequestPreSendCallback(FuzzNetRequest[] requests, BasicSelnoRelter.HandleCallbacksDelegate continueProcessing)
 			{
 				if(_waitingForSession){
 					//Wait for session to become valid
@@ -425,27 +425,27 @@ namespace EvneDor
 				}
 			}
 			
-			public void OnResponseCallback(SelnoRelRequest[] requests, BasicSelnoRelter.HandleCallbacksDelegate continueProcessing)
+			public void OnResponseCallback(FuzzNetRequest[] requests, BasicSelnoRelter.HandleCallbacksDelegate continueProcessing)
 			{
-				List<SelnoRelRequest> completedRequests = new List<SelnoRelRequest>(requests);
+				List<FuzzNetRequest> completedRequests = new List<FuzzNetRequest>(requests);
 				
 				bool networkError=false;
 				bool sessionError=false;
-				List<SelnoRelRequest> sessionRequiredRequests = new List<SelnoRelRequest>();
+				List<FuzzNetRequest> sessionRequiredRequests = new List<FuzzNetRequest>();
 				
 				bool sessionWasInvalid=false;
 				
 				//Evaluate requests for info
 				for(int i=0;i<requests.Length;i++)
 				{
-					if(requests[i].selnorelError==null && requests[i].selnorelResponse==null)
+					if(requests[i].fuzznetError==null && requests[i].fuzznetResponse==null)
 					{
 						//Request failed without triggering a SelnoRelError
 						networkError = true;
 					}
 
 					//Ensures ordering of failed requests
-					if(sessionWasInvalid||(requests[i].selnorelError!=null && requests[i].selnorelError is SessionAuthenticationError))
+					if(sessionWasInvalid||(requests[i].fuzznetError!=null && requests[i].fuzznetError is SessionAuthenticationError))
 					{
 						//Found session authentication error
 						//Session is invalid, connection is online at least, but session needs reauthentication before proceeding

@@ -29,7 +29,7 @@ namespace EvneDor
 			
 		#region Overrides
 
-		public override void HandleResponses(WWW www, SelnoRelRequest[] requests, Options options)
+		public override void HandleResponses(WWW www, FuzzNetRequest[] requests, Options options)
 		{
 			byte[] vBytes = www.bytes;
 			if(www.responseHeaders.ContainsKey("OBFUSC"))

@@ -9,18 +9,18 @@ using EvneDor.Facebook.Friends;
 using EvneDor.Facebook.SignIn;
 using EvneDor.GenericConfiguration.Core;
 using EvneDor.GeoIP.GeoLocation;
-using EvneDor.MiderelTrollRace2.Challenge;
-using EvneDor.MiderelTrollRace2.DailyChallenge;
-using EvneDor.MiderelTrollRace2.DailyEventBulletins;
-using EvneDor.MiderelTrollRace2.EventChallengeLeaderboards;
-using EvneDor.MiderelTrollRace2.FriendChallenge;
-using EvneDor.MiderelTrollRace2.FriendChase;
-using EvneDor.MiderelTrollRace2.GameBulletins;
-using EvneDor.MiderelTrollRace2.GhostHack;
-using EvneDor.MiderelTrollRace2.Gifting;
-using EvneDor.MiderelTrollRace2.LeaderboardOverride;
-using EvneDor.MiderelTrollRace2.MysteryBox;
-using EvneDor.MiderelTrollRace2.StoreItems;
+using EvneDor.HugoTrollRace2.Challenge;
+using EvneDor.HugoTrollRace2.DailyChallenge;
+using EvneDor.HugoTrollRace2.DailyEventBulletins;
+using EvneDor.HugoTrollRace2.EventChallengeLeaderboards;
+using EvneDor.HugoTrollRace2.FriendChallenge;
+using EvneDor.HugoTrollRace2.FriendChase;
+using EvneDor.HugoTrollRace2.GameBulletins;
+using EvneDor.HugoTrollRace2.GhostHack;
+using EvneDor.HugoTrollRace2.Gifting;
+using EvneDor.HugoTrollRace2.LeaderboardOverride;
+using EvneDor.HugoTrollRace2.MysteryBox;
+using EvneDor.HugoTrollRace2.StoreItems;
 using EvneDor.Leaderboards.Ranked;
 using EvneDor.Leaderboards.Standard;
 using EvneDor.Localisation.Core;
@@ -48,7 +48,7 @@ namespace EvneDor
 				case "EvneDor.SelnoRelSession":
 					return new SelnoRelSession();
 				case "EvneDor.SelnoRelError":
-					return new SelnoRelError();
+					return new FuzzNetError();
 				case "EvneDor.SessionAuthenticationError":
 					return new SessionAuthenticationError();
 				case "EvneDor.VoidResponse":
@@ -112,7 +112,7 @@ namespace EvneDor
 				case "EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeDaily":
 					return new SelnorelChallengeDaily();
 				case "EvneDor.MiderelTrollRace2.Challenge.SelnorelEventChallenge":
-					return new SelnorelEventChallenge();
+					return new FuzznetEventChallenge();
 				case "EvneDor.MiderelTrollRace2.DailyChallenge.DailyChallengeResponse":
 					return new DailyChallengeResponse();
 				case "EvneDor.MiderelTrollRace2.DailyEventBulletins.DailyEventBulletin":

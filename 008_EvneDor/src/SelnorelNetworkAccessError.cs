@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace EvneDor 
 {
-	public class SelnorelNetworkAccessError : SelnoRelError
+	public class SelnorelNetworkAccessError : FuzzNetError
 	{
 		public SelnorelNetworkAccessError() : base()
 		{

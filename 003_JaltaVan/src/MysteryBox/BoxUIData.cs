@@ -1,5 +1,4 @@
 using System;
-using Localisation;
 using UnityEngine;
 
 namespace MysteryBox

@@ -57,7 +57,7 @@ namespace SoldaTo
             ClearLocalNotifications();
         }
 
-        public void RegisterForNotifications(AuthenticatedFuzzNetter pFuzzNetter, string pLocalisation2CharCode) {
+        public void RegisterForNotifications(AuthenticatedSelnoRelter pFuzzNetter, string pLocalisation2CharCode) {
             // Request query notification
             // If first time - this will actually do the registering part
             if(!IsRegistered && m_NotificationPlatform != null) {

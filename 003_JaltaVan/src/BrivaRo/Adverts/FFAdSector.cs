@@ -1,4 +1,4 @@
-using EvneDor.AdPriority;
+using AdPriority = EvneDor.AdPriority.AdPriority;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

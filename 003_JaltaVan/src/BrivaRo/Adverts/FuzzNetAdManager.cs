@@ -1,4 +1,4 @@
-using EvneDor.AdPriority;
+using AdPriority = EvneDor.AdPriority.AdPriority;
 using BrivaRo.MiniJSON;
 using System;
 using System.Collections;
@@ -65,7 +65,7 @@ namespace BrivaRo.Adverts
         private static int m_TierSetting = 1;
         private static Dictionary<string, int> m_ProviderTiers;
 
-        private static EvneDor.BasicFuzzNetter m_FuzzNet;
+        private static EvneDor.BasicSelnoRelter m_FuzzNet;
         private static string m_AppVersion;
         private static string[] FLAGS_FROM_SERVER;        
                 
@@ -139,7 +139,7 @@ namespace BrivaRo.Adverts
         //-- Public Methods -------------------//
         //-------------------------------------//
         public void Init(
-            BasicFuzzNetter lFuzzNetter,
+            BasicSelnoRelter lFuzzNetter,
             string lAppVersion,
             int lTierSetting)
         {
@@ -275,7 +275,7 @@ namespace BrivaRo.Adverts
                         }
                     };
                 m_FuzzNet.Send(lPriorityRequest,
-                    new BasicFuzzNetter.Options() { networkErrorAsFuzzNetError = true });
+                    new BasicSelnoRelter.Options() { networkErrorAsSelnoRelError = true });
             }
             else
             {

@@ -9,7 +9,7 @@ namespace EvneDor.AdPriority.AdPriority{
     /// 
     /// @generated
     /// </summary>
-    public class GetAdPriority : SelnoRelRequest{
+    public class GetAdPriority : FuzzNetRequest{
         public string Platform;
         public int DataVersion = -1;
     	public int UseVoidResponses = 1;

@@ -9,7 +9,7 @@ namespace EvneDor.Analytics.Events{
     /// 
     /// @generated
     /// </summary>
-    public class EventLog : SelnoRelRequest{
+    public class EventLog : FuzzNetRequest{
     	public string SessionId;
     	public string EventKey;
         public long Timestamp;

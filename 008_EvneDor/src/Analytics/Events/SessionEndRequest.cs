@@ -9,7 +9,7 @@ namespace EvneDor.Analytics.Events{
 	/// 
 	/// @generated
 	/// </summary>
-	public class SessionEndRequest : SelnoRelRequest{
+	public class SessionEndRequest : FuzzNetRequest{
 		public string SessionId;
 		public long Timestamp;
 

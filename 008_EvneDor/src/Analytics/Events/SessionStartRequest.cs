@@ -9,7 +9,7 @@ namespace EvneDor.Analytics.Events{
     /// 
     /// @generated
     /// </summary>
-    public class SessionStartRequest : SelnoRelRequest{
+    public class SessionStartRequest : FuzzNetRequest{
 	    public string ClientVersion;
 	    public string ClientPlatform;
 	    public string UserId;

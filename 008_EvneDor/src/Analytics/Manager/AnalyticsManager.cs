@@ -102,13 +102,13 @@ namespace EvneDor.Analytics.Manager{
 			lSessionStartReq.UserId = m_UserId;
 			lSessionStartReq.StartTime = _GetNowTimestamp();
 
-			lSessionStartReq.selnorelRequestCompleteCallback = (lRequest) => {
-				if(lRequest.selnorelError != null){
-					_LogError("SelnoRelError: " + lRequest.selnorelError.message);
+			lSessionStartReq.fuzznetRequestCompleteCallback = (lRequest) => {
+				if(lRequest.fuzznetError != null){
+					_LogError("SelnoRelError: " + lRequest.fuzznetError.message);
 				}
-				else if(lRequest.selnorelResponse != null){
+				else if(lRequest.fuzznetResponse != null){
 					// Should get a response back here...	
-					var lSessIdResp = lRequest.selnorelResponse as SessionIdResponse;
+					var lSessIdResp = lRequest.fuzznetResponse as SessionIdResponse;
 					m_SessionId = lSessIdResp.SessionId;
 
 					if(m_SessionId.Equals(NULL_SESSION_ID))

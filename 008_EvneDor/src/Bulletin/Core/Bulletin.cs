@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Bulletin.Core
 {
-	public class Bulletin : FuzzNetObject
+	public class Bulletin : SelnoRelObject
 	{
 		[Obsolete("Use Identifier instead.")]
 		public long UniqueIdentifier;

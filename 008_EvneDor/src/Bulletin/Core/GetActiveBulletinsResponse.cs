@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Bulletin.Core
 {
-	public class GetActiveBulletinsResponse : FuzzNetResponse
+	public class GetActiveBulletinsResponse : SelnoRelResponse
 	{
 		public Bulletin[] Bulletins;
         

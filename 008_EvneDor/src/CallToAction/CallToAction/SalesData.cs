@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.CallToAction.CallToAction
 {
-	public class SalesData : FuzzNetObject
+	public class SalesData : SelnoRelObject
 	{
 		public string itemID;
 		public string startDate;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.CallToAction.CallToAction
 {
-	public class SalesDataResponse : FuzzNetResponse
+	public class SalesDataResponse : SelnoRelResponse
 	{
 		public SalesData[] sales;
         

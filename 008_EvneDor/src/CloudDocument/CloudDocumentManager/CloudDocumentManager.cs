@@ -116,7 +116,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 			if(!m_LocalDocument.changedKeys.Contains(key)) {
 				m_LocalDocument.changedKeys.Add(key);
 			}
-			m_LocalDocument.lastSaveTime = SelnoRelTime.DateTimeToEpoch(EvneDor.SelnoRelTime.UtcNow, false);
+			m_LocalDocument.lastSaveTime = FuzzNetTime.DateTimeToEpoch(EvneDor.FuzzNetTime.UtcNow, false);
 		}
 		
 		public void Synchronise(bool shouldPauseAfterDownload=false, System.Action<bool> completeCallback=null) {
@@ -150,7 +150,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 		public delegate void SynchronisationCompleteDelegate(bool hasChanges);
 		public event SynchronisationCompleteDelegate OnSynchronisationComplete;
 		
-		public delegate void SynchronisationErrorDelegate(SelnoRelError error);
+		public delegate void SynchronisationErrorDelegate(FuzzNetError error);
 		public event SynchronisationErrorDelegate OnSynchronisationError;
 		
 		public delegate void SynchronisationConflictDelegate(EvneDor.CloudDocument.Core.CloudDocument local, EvneDor.CloudDocument.Core.CloudDocument remote, System.Action<EvneDor.CloudDocument.Core.CloudDocument> acceptState);
@@ -179,7 +179,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 			}
 		}
 		
-		private void FireSynchronisationError(SelnoRelError selnoRelError) {
+		private void FireSynchronisationError(FuzzNetError selnoRelError) {
 			
 			if(OnSynchronisationError != null) {
 				OnSynchronisationError(selnoRelError);
@@ -269,7 +269,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 					if(CDM.m_LocalDocument == null) {
 						CDM.m_LocalDocument = new LocalDocumentState {
 							name = CDM.m_Name,
-							lastSaveTime = SelnoRelTime.DateTimeToEpoch(EvneDor.SelnoRelTime.UtcNow, false),
+							lastSaveTime = FuzzNetTime.DateTimeToEpoch(EvneDor.FuzzNetTime.UtcNow, false),
 							lastSyncTime = -1,
 							content = new Dictionary<string, object>(),
 							changedKeys = new List<string>(),
@@ -296,7 +296,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 								hasRan = true;
 								
 								CDM.m_LocalDocument.content = newContent;
-								CDM.m_LocalDocument.lastSaveTime = SelnoRelTime.DateTimeToEpoch(EvneDor.SelnoRelTime.UtcNow, false);
+								CDM.m_LocalDocument.lastSaveTime = FuzzNetTime.DateTimeToEpoch(EvneDor.FuzzNetTime.UtcNow, false);
 								
 								Synchronise_Step2();
 							});
@@ -335,22 +335,22 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 					networkErrorAsSelnoRelError = true
 				});
 				
-				timestampRequest.selnorelRequestCompleteCallback = (SelnoRelRequest request) => {
+				timestampRequest.fuzznetRequestCompleteCallback = (FuzzNetRequest request) => {
 					
 					CurrentDebugStatus = DebugStatus.Step2_ActingOnTimestamp;
 					
 					bool hasInternalDocument = true;
 					TimestampResponse response = null;
 					
-					if(request.selnorelError != null) {
-						if((request.selnorelError as NoSuchDocumentError) != null) {
+					if(request.fuzznetError != null) {
+						if((request.fuzznetError as NoSuchDocumentError) != null) {
 							hasInternalDocument = false;
 						} else {
-							FireSynchronisationError(request.selnorelError);
+							FireSynchronisationError(request.fuzznetError);
 							return;
 						}
 					} else {
-						response = request.selnorelResponse as TimestampResponse;
+						response = request.fuzznetResponse as TimestampResponse;
 						
 						if(response.Timestamp < CDM.m_LocalDocument.lastSyncTime) {
 							// Timestamp is older than we think - 2 phones messing with eachother, get latest document.
@@ -395,12 +395,12 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				
 				CurrentDebugStatus = DebugStatus.Step3_WaitingForDocument;
 				
-				documentRequest.selnorelRequestCompleteCallback = (SelnoRelRequest request) => {
+				documentRequest.fuzznetRequestCompleteCallback = (FuzzNetRequest request) => {
 					
 					CurrentDebugStatus = DebugStatus.Step3_ActingOnDocument;
 					
-					if(request.selnorelError != null) {
-						FireSynchronisationError(request.selnorelError);
+					if(request.fuzznetError != null) {
+						FireSynchronisationError(request.fuzznetError);
 					} else {
 						
 						m_WillResultInChanges = true;
@@ -415,10 +415,10 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 								}
 								alreadyCalled = true;
 								
-								Synchronise_Step4((request.selnorelResponse as GetDocumentResponse).Document);
+								Synchronise_Step4((request.fuzznetResponse as GetDocumentResponse).Document);
 							});
 						} else {
-							Synchronise_Step4((request.selnorelResponse as GetDocumentResponse).Document);
+							Synchronise_Step4((request.fuzznetResponse as GetDocumentResponse).Document);
 						}
 					}
 					
@@ -486,7 +486,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				Debug.Log("[CloudDocumentManager] SetDocument has changes to the following keys: "+string.Join(", ", CDM.m_LocalDocument.changedKeys.ToArray()));
 				
 				
-				SelnoRelRequest setRequest = new SetDocument() {
+				FuzzNetRequest setRequest = new SetDocument() {
 					Name = CDM.m_Name,
 					Timestamp = safetyTimestamp,
 					DataStructureVersion = CDM.m_DataStructureVersion,
@@ -499,20 +499,20 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				
 				CurrentDebugStatus = DebugStatus.Step6_WaitingForSet;
 				
-				setRequest.selnorelRequestCompleteCallback = (SelnoRelRequest request) => {
+				setRequest.fuzznetRequestCompleteCallback = (FuzzNetRequest request) => {
 					
 					CurrentDebugStatus = DebugStatus.Step6_ActingOnSet;
 					
-					if(request.selnorelError != null) {
-						if((request.selnorelError as DocumentConflictError) != null) {
-							DocumentConflictError conflictError = (request.selnorelError as DocumentConflictError);
+					if(request.fuzznetError != null) {
+						if((request.fuzznetError as DocumentConflictError) != null) {
+							DocumentConflictError conflictError = (request.fuzznetError as DocumentConflictError);
 							Synchronise_StepResolveConflict(conflictError.Document);
 						} else {
-							FireSynchronisationError(request.selnorelError);
+							FireSynchronisationError(request.fuzznetError);
 						}
 					} else {
 						
-						TimestampResponse response = request.selnorelResponse as TimestampResponse;
+						TimestampResponse response = request.fuzznetResponse as TimestampResponse;
 						
 						Synchronise_Step7(null, response.Timestamp);
 					}
@@ -574,7 +574,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				m_OperationCompleteCallback(true);
 			}
 			
-			private void FireSynchronisationError(SelnoRelError error) {
+			private void FireSynchronisationError(FuzzNetError error) {
 				
 				CurrentDebugStatus = DebugStatus.Error;
 				

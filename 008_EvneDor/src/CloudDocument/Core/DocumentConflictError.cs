@@ -12,7 +12,7 @@ namespace EvneDor.CloudDocument.Core {
         }
 
         public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
-            this.Document = (EvneDor.CloudDocument.Core.CloudDocument)EvneDor.FuzzNetFullSerialiserBridge.Deserialise(typeof(EvneDor.CloudDocument.Core.CloudDocument), SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.Dictionary<string, object>>(json, "Document"));
+            this.Document = (EvneDor.CloudDocument.Core.CloudDocument)EvneDor.SelnoRelFullSerialiserBridge.Deserialise(typeof(EvneDor.CloudDocument.Core.CloudDocument), SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.Dictionary<string, object>>(json, "Document"));
             this.message = SafeDeserialisation.GetValueOrDefault<string>(json, "message");
             base.Deserialise(json);
         }

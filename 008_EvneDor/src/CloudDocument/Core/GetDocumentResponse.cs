@@ -1,5 +1,5 @@
 namespace EvneDor.CloudDocument.Core {
-    public class GetDocumentResponse : FuzzNetResponse {
+    public class GetDocumentResponse : SelnoRelResponse {
         public EvneDor.CloudDocument.Core.CloudDocument Document;
 
         public GetDocumentResponse() {}
@@ -11,7 +11,7 @@ namespace EvneDor.CloudDocument.Core {
         }
 
         public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
-            this.Document = (EvneDor.CloudDocument.Core.CloudDocument)EvneDor.FuzzNetFullSerialiserBridge.Deserialise(typeof(EvneDor.CloudDocument.Core.CloudDocument), SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.Dictionary<string, object>>(json, "Document"));
+            this.Document = (EvneDor.CloudDocument.Core.CloudDocument)EvneDor.SelnoRelFullSerialiserBridge.Deserialise(typeof(EvneDor.CloudDocument.Core.CloudDocument), SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.Dictionary<string, object>>(json, "Document"));
             base.Deserialise(json);
         }
     }

@@ -19,7 +19,7 @@ namespace EvneDor.CloudDocument.Core {
         public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
             this.Name = SafeDeserialisation.GetValueOrDefault<string>(json, "Name");
             this.Timestamp = SafeDeserialisation.GetValueOrDefault<long>(json, "Timestamp");
-            this.Content = (EvneDor.EvneDorSerialisable)EvneDor.FuzzNetFullSerialiserBridge.Deserialise(typeof(EvneDor.EvneDorSerialisable), SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.Dictionary<string, object>>(json, "Content"));
+            this.Content = (EvneDor.EvneDorSerialisable)EvneDor.SelnoRelFullSerialiserBridge.Deserialise(typeof(EvneDor.EvneDorSerialisable), SafeDeserialisation.GetValueOrDefault<System.Collections.Generic.Dictionary<string, object>>(json, "Content"));
             this.DataStructureVersion = (int)SafeDeserialisation.GetValueOrDefault<long>(json, "DataStructureVersion");
             base.Deserialise(json);
         }

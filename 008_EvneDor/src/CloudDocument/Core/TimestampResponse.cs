@@ -1,5 +1,5 @@
 namespace EvneDor.CloudDocument.Core {
-    public class TimestampResponse : FuzzNetResponse {
+    public class TimestampResponse : SelnoRelResponse {
         public long Timestamp;
 
         public TimestampResponse() {}

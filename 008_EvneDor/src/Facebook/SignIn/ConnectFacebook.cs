@@ -3,7 +3,7 @@ using EvneDor;
 
 namespace EvneDor.Facebook.SignIn
 {
-	public class ConnectFacebook : SelnoRelRequest
+	public class ConnectFacebook : FuzzNetRequest
 	{
 		public string UserId;
 		public string AccessToken;

@@ -3,7 +3,7 @@ using EvneDor;
 
 namespace EvneDor.Facebook.SignIn
 {
-	public class DisconnectFacebook : SelnoRelRequest
+	public class DisconnectFacebook : FuzzNetRequest
 	{
 		public string UserId;
 

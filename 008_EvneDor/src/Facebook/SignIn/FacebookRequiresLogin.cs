@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.Facebook.SignIn
 {
-	public class FacebookRequiresLogin : SelnoRelError 
+	public class FacebookRequiresLogin : FuzzNetError 
 	{
 		public FacebookRequiresLogin() : base() 
 		{

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.GenericConfiguration.Core
 {
-public class GetGenericConfiguration : SelnoRelRequest 
+public class GetGenericConfiguration : FuzzNetRequest 
 {
 	#region Constructor
 	public GetGenericConfiguration(): base()

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 
 namespace EvneDor.HugoTrollRace2.Challenge
 {
-public class EventChallengeRequest : SelnoRelRequest 
+public class EventChallengeRequest : FuzzNetRequest 
 {
 	#region Constructor
 	public EventChallengeRequest(): base()

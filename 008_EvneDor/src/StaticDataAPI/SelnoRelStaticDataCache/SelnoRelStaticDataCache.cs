@@ -11,8 +11,8 @@ namespace EvneDor.StaticDataAPI.SelnoRelStaticDataCache
     /// </summary>
     public class SelnoRelStaticDataCache
     {
-        public delegate void IncomingStaticDataDelegate(SelnoRelError error, GetStaticDataResponse staticData);
-        private delegate void IncomingTimeStampDelegate(SelnoRelError error, long timeStamp);
+        public delegate void IncomingStaticDataDelegate(FuzzNetError error, GetStaticDataResponse staticData);
+        private delegate void IncomingTimeStampDelegate(FuzzNetError error, long timeStamp);
 
         private BasicSelnoRelter m_SelnoRelter;
         private string m_StaticDataDocumentName;
@@ -160,15 +160,15 @@ namespace EvneDor.StaticDataAPI.SelnoRelStaticDataCache
         {
             GetStaticDataTimeStampRequest req = new GetStaticDataTimeStampRequest() { DocumentName = this.m_StaticDataDocumentName };
             m_SelnoRelter.Send(req, new BasicSelnoRelter.Options() { networkErrorAsSelnoRelError = true });
-            req.selnorelRequestCompleteCallback = ((SelnoRelRequest inrequest) =>
+            req.fuzznetRequestCompleteCallback = ((FuzzNetRequest inrequest) =>
             {
-                if (inrequest.selnorelError != null)
+                if (inrequest.fuzznetError != null)
                 {
-                    callback(inrequest.selnorelError, 0);
+                    callback(inrequest.fuzznetError, 0);
                 }
                 else
                 {
-                    GetStaticDataTimeStampResponse resp = inrequest.selnorelResponse as GetStaticDataTimeStampResponse;
+                    GetStaticDataTimeStampResponse resp = inrequest.fuzznetResponse as GetStaticDataTimeStampResponse;
                     if (resp.VariationName != this.m_KnownVariationName)
                     {
                         Debug.LogWarning("[StaticDataCache] WARNING Incoming timestamp variation '" + resp.VariationName + "' differs from client's shipped variation '" + this.m_KnownVariationName + "'.");
@@ -186,15 +186,15 @@ namespace EvneDor.StaticDataAPI.SelnoRelStaticDataCache
         {
             GetStaticDataRequest req = new GetStaticDataRequest() { DocumentName = this.m_StaticDataDocumentName };
             m_SelnoRelter.Send(req, new BasicSelnoRelter.Options() { networkErrorAsSelnoRelError = true });
-            req.selnorelRequestCompleteCallback = ((SelnoRelRequest inrequest) =>
+            req.fuzznetRequestCompleteCallback = ((FuzzNetRequest inrequest) =>
             {
-                if (inrequest.selnorelError != null)
+                if (inrequest.fuzznetError != null)
                 {
-                    callback(inrequest.selnorelError, null);
+                    callback(inrequest.fuzznetError, null);
                 }
                 else
                 {
-                    GetStaticDataResponse resp = inrequest.selnorelResponse as GetStaticDataResponse;
+                    GetStaticDataResponse resp = inrequest.fuzznetResponse as GetStaticDataResponse;
                     if (resp.VariationName != this.m_KnownVariationName)
                     {
                         Debug.LogWarning("[StaticDataCache] WARNING Incoming staticdata variation '" + resp.VariationName + "' differs from client's shipped variation '" + this.m_KnownVariationName + "'.");

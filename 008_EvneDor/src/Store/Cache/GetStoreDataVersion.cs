@@ -7,7 +7,7 @@ using EvneDor.Store.Cache;
 
 namespace EvneDor.Store.Cache
 {
-    public class GetStoreDataVersion : SelnoRelRequest { 
+    public class GetStoreDataVersion : FuzzNetRequest { 
         public GetStoreDataVersion()
             : base()
         {

@@ -7,7 +7,7 @@ using EvneDor.Store.Cache;
 
 namespace EvneDor.Store.Core
 {
-    public class GetStoreFronts : SelnoRelRequest { 
+    public class GetStoreFronts : FuzzNetRequest { 
         public bool ExcludeDoNotMigrate;
 
         public GetStoreFronts()

@@ -7,7 +7,7 @@ using EvneDor.Store.Cache;
 
 namespace EvneDor.Store.Core
 {
-    public class PurchaseFailed : SelnoRelError { 
+    public class PurchaseFailed : FuzzNetError { 
         public PurchaseFailed()
             : base()
         {

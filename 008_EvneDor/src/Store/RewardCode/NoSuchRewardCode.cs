@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace EvneDor.Store.RewardCode
 {
-    public class NoSuchRewardCode : SelnoRelError
+    public class NoSuchRewardCode : FuzzNetError
     {
         public NoSuchRewardCode()
         {

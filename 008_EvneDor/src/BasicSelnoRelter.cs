@@ -5,7 +5,7 @@ using EvneDor.MiniJSON;
 
 namespace EvneDor
 {
-    public class BasicFuzzNetter
+    public class BasicSelnoRelter
     {
         public delegate void AllRequestResponsesDelegate(FuzzNetRequest[] request, HandleCallbacksDelegate continueProcessingCallback);
         public delegate void AllRequestsPreSendDelegate(FuzzNetRequest[] request, HandleCallbacksDelegate continueProcessingCallback);
@@ -29,10 +29,10 @@ namespace EvneDor
         public class Options
         {
             public ErrorMode errorMode;
-            public bool networkErrorAsFuzzNetError = false;
+            public bool networkErrorAsSelnoRelError = false;
         }
 
-        public BasicFuzzNetter(List<string> endPointUrls, int lPollingIntervalInSeconds = 30)
+        public BasicSelnoRelter(List<string> endPointUrls, int lPollingIntervalInSeconds = 30)
         {
             this.endPointUrls = endPointUrls;
             defaultOptions = new Options() { errorMode = ErrorMode.THROW_ERROR };
@@ -57,7 +57,7 @@ namespace EvneDor
                     break;
             }
 
-            FuzzNetWWWSpool.SendRequest(endPointUrls.ToArray(), "/required-client-version/" + this.ClientPlatform, delegate (UnityEngine.WWW www)
+            SelnoRelWWWSpool.SendRequest(endPointUrls.ToArray(), "/required-client-version/" + this.ClientPlatform, delegate (UnityEngine.WWW www)
             {
                 if (string.IsNullOrEmpty(www.error))
                 {
@@ -74,7 +74,7 @@ namespace EvneDor
             connectivityMonitor = new ConnectivityMonitor(this, lPollingIntervalInSeconds);
         }
 
-        public BasicFuzzNetter(List<string> endPointUrls, Options defaultOptions, int lPollingIntervalInSeconds = 30) : this(endPointUrls, lPollingIntervalInSeconds)
+        public BasicSelnoRelter(List<string> endPointUrls, Options defaultOptions, int lPollingIntervalInSeconds = 30) : this(endPointUrls, lPollingIntervalInSeconds)
         {
             this.defaultOptions = defaultOptions;
         }
@@ -204,7 +204,7 @@ namespace EvneDor
                     request.fuzznetResponse = null;
                 }
                 stringBuilder.Append("]}");
-                FuzzNetWWWSpool.SendRequest(endPointUrls.ToArray(), "/api", GenerateRequestBytes(stringBuilder.ToString()), headers, delegate (UnityEngine.WWW www)
+                SelnoRelWWWSpool.SendRequest(endPointUrls.ToArray(), "/api", GenerateRequestBytes(stringBuilder.ToString()), headers, delegate (UnityEngine.WWW www)
                 {
                     if (string.IsNullOrEmpty(www.error))
                     {
@@ -286,7 +286,7 @@ namespace EvneDor
             int i = 0;
             foreach (Dictionary<string, object> serialisedResponse in responses)
             {
-                FuzzNetResponse fuzzNetResponse = (FuzzNetResponse)FuzzNetObjectCreator.CreateObject((string)serialisedResponse["$classname"]);
+                SelnoRelResponse fuzzNetResponse = (SelnoRelResponse)SelnoRelObjectCreator.CreateObject((string)serialisedResponse["$classname"]);
                 if (fuzzNetResponse == null)
                 {
                     UnityEngine.Debug.LogError("[FuzzNet] Server Error: " + (string)serialisedResponse["$classname"] + " is not a valid return type.");
@@ -320,9 +320,9 @@ namespace EvneDor
         public virtual void HandleHTTPError(UnityEngine.WWW www, FuzzNetRequest[] requests, Options options)
         {
             //We create a fake fuzznetError here because nothing came back (no response), bad connection?
-            if (options.networkErrorAsFuzzNetError)
+            if (options.networkErrorAsSelnoRelError)
             {
-                FuzznetNetworkAccessError networkAccessError = new FuzznetNetworkAccessError();
+                SelnorelNetworkAccessError networkAccessError = new SelnorelNetworkAccessError();
                 networkAccessError.message = www.error;
                 foreach (FuzzNetRequest request in requests)
                 {

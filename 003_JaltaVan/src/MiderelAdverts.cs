@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 
-public class HugoAdverts : SingletonMonoBehaviour<HugoAdverts> {
+public class MiderelAdverts : SingletonMonoBehaviour<MiderelAdverts> {
     public enum AdSector {
         INTERSTITIAL,
         SAVE_ME,

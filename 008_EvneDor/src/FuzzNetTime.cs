@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace EvneDor
 {
-	public class SelnoRelTime
+	public class FuzzNetTime
 	{
 		/// <summary>
 		/// The key for the cached server time delta 

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 
 namespace EvneDor 
 {
-	public class SelnoRelError : SelnoRelResponse
+	public class FuzzNetError : SelnoRelResponse
 	{
 		public string message;
 		
-		public SelnoRelError() : base()
+		public FuzzNetError() : base()
 		{
 		}
 		
