@@ -1,5 +1,6 @@
-// The start: loads scene 0, runs the given number of frames (default 300) and reports what the
-// game does; it ends by itself.
+// The start: loads scene 0, runs the given number of frames (default 300) at the pace of the
+// frame clock, so that answers from the network come in as they would, and reports what the game
+// does; it ends by itself.
 using System;
 using UnityEngine;
 using UnityEngine.Host;
@@ -12,9 +13,15 @@ public static class Program
         Scenes.Register();
         Engine.SceneLoaded += lIndex => Console.WriteLine("[Start] Frame " + Time.frameCount + ": scene " + lIndex + " loaded");
         Engine.LoadScene(0);
+        System.Diagnostics.Stopwatch lClock = System.Diagnostics.Stopwatch.StartNew();
         for (int i = 0; i < lFrames; i++)
         {
             Engine.Frame();
+            int lAhead = (int)(Time.realtimeSinceStartup * 1000 - lClock.ElapsedMilliseconds);
+            if (lAhead > 0)
+            {
+                System.Threading.Thread.Sleep(lAhead);
+            }
         }
         Console.WriteLine("[Start] Ran " + lFrames + " frames; " + Time.time.ToString("f1") + "s of game time; scene objects: "
             + string.Join(", ", Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<MonoBehaviour>(), b => b.GetType().Name)));

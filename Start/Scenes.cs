@@ -1,6 +1,7 @@
 // What the game's two scenes hold, as the engine would load them: scene 0 the landing scene,
 // scene 1 the race track with the root objects the game's code expects.
 using BrivaRo.LorraNor;
+using EvneDor;
 using UnityEngine;
 using UnityEngine.Host;
 
@@ -19,6 +20,7 @@ public static class Scenes
 
     static void BuildRaceTrack()
     {
+        new GameObject("SelnoRel").AddComponent<SelnoRelterManager>();
         new GameObject("AspectControl").AddComponent<AspectControl>();
         new GameObject("SwipeInterpreter").AddComponent<SwipeInterpreter>();
 

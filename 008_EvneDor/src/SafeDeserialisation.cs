@@ -61,4 +61,12 @@ public static class SafeDeserialisation
         // A missing key gives null for strings and zero for numbers.
         return default(T);
     }
+
+    /// <summary>
+    /// Gets the value, or the given default when the key is absent.
+    /// </summary>
+    public static T GetValueOrDefault<T>(this Dictionary<string, object> self, string key, T defaultValue)
+    {
+        return self.ContainsKey(key) ? GetValueOrDefault<T>(self, key) : defaultValue;
+    }
 }

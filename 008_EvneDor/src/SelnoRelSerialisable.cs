@@ -45,10 +45,10 @@ namespace EvneDor
 			{
 				output.Append((double)(float)value);
 			}
-			else if (value.GetType().IsArray)
+			else if (value is System.Collections.IList)
 			{
 				output.Append("[");
-				var array = ((Array)value).Cast<System.Object>().ToArray();
+				var array = ((System.Collections.IList)value).Cast<System.Object>().ToArray();
 				for (int i = 0; i < array.Length; i++)
 				{
 					if (i > 0)

@@ -10,12 +10,7 @@ public class StartTests : EngineTest
     [Fact]
     public void LandingSceneLoadsTheRaceTrackWhoseBundleManagerGetsItsManifest()
     {
-        string lProject = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(lProject, "Game.sln")))
-        {
-            lProject = Path.GetDirectoryName(lProject);
-        }
-        Engine.DataPath = lProject;
+        Engine.DataPath = ProjectFolder;
         Scenes.Register();
 
         Engine.LoadScene(0);

@@ -77,3 +77,13 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    public class UnityException : System.Exception
+    {
+        public UnityException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace EvneDor.HugoTrollRace2.DailyChallenge {
+    public class DailyChallengeResponse : SelnoRelResponse {
+        public DailyChallengeResponse() {}
+
+        protected override void SerialiseMembers(System.Collections.Generic.Dictionary<string, object> json) {
+            base.SerialiseMembers(json);
+            json["$classname"] = @"EvneDor.HugoTrollRace2.DailyChallenge.DailyChallengeResponse";
+        }
+
+        public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
+            base.Deserialise(json);
+        }
+    }
+}

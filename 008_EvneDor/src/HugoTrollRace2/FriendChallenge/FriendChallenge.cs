@@ -1,0 +1,14 @@
+namespace EvneDor.HugoTrollRace2.FriendChallenge {
+    public class FriendChallenge : SelnoRelObject {
+        public FriendChallenge() {}
+
+        protected override void SerialiseMembers(System.Collections.Generic.Dictionary<string, object> json) {
+            base.SerialiseMembers(json);
+            json["$classname"] = @"EvneDor.HugoTrollRace2.FriendChallenge.FriendChallenge";
+        }
+
+        public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
+            base.Deserialise(json);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace EvneDor.HugoTrollRace2.GameBulletins {
+    public class PushSalesBulletin : EvneDor.HugoTrollRace2.GameBulletins.SalesBulletin {
+        public PushSalesBulletin() {}
+
+        protected override void SerialiseMembers(System.Collections.Generic.Dictionary<string, object> json) {
+            base.SerialiseMembers(json);
+            json["$classname"] = @"EvneDor.HugoTrollRace2.GameBulletins.PushSalesBulletin";
+        }
+
+        public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
+            base.Deserialise(json);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace EvneDor.HugoTrollRace2.StoreItems {
+    public class SkateboardUpgrade : EvneDor.HugoTrollRace2.StoreItems.GenericUpgrade {
+        public SkateboardUpgrade() {}
+
+        protected override void SerialiseMembers(System.Collections.Generic.Dictionary<string, object> json) {
+            base.SerialiseMembers(json);
+            json["$classname"] = @"EvneDor.HugoTrollRace2.StoreItems.SkateboardUpgrade";
+        }
+
+        public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
+            base.Deserialise(json);
+        }
+    }
+}
