@@ -820,6 +820,9 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
         ConflictResolution,
 
         NotifyClientUpdateRequired,
+        // The names the game's screens use for the same states.
+        NONE = None, kSettingsDownloaded = ProcessDownloadedDataPending, kSettingsDownloadedRequireNotify = DownloadedDataReady,
+        kSettingsUploadFailedNeedClientUpdate = ConflictResolution, kSettingsRequireClientUpdate = NotifyClientUpdateRequired,
     }
 
     public eCloudActionRequired CloudActionRequired

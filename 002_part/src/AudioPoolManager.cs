@@ -77,7 +77,7 @@ public class AudioPoolManager : SingletonMonoBehaviour<AudioPoolManager>
 		return PlayClip(lPoolClip.m_Clip, lPoolClip.m_Volume, lPoolClip.m_Pitch, lPoolClip.m_Loop, lAudioSource);
 	}
 
-	public AudioSource PlayClip(AudioClip lClip, float lVolume, float lPitch, bool lLoop, AudioSource lAudioSource)
+	public AudioSource PlayClip(AudioClip lClip, float lVolume, float lPitch = 1.0f, bool lLoop = false, AudioSource lAudioSource = null)
 	{
 		// A source passed in by the caller bypasses the search and is restarted with the new clip
 		// even if it is playing.

@@ -88,7 +88,7 @@ public class BadgeComponent : MonoBehaviour
 			{
 				// While the object is in the active hierarchy the tween check is deferred one
 				// frame through InvokeFrameFF; otherwise it runs at once.
-				base.InvokeFrameFF("UpdateTweenState_NextFrame", 1, new object[0]);
+				this.InvokeFrameFF("UpdateTweenState_NextFrame", 1, new object[0]);
 			}
 			else
 			{

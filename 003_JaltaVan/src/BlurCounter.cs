@@ -46,7 +46,7 @@ public class BlurCounter : MonoBehaviour
 		}
 	}
 
-	public void CountUp(int lFromValue, int lToValue, float lOverTime, Action lOnComplete, int lSteps = 50)
+	public void CountUp(int lFromValue, int lToValue, float lOverTime, Action lOnComplete = null, int lSteps = 50)
 	{
 		if (this.m_PrimaryLabel == null)
 		{

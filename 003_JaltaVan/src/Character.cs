@@ -454,6 +454,57 @@ public class Character : UISingletonScreen<Character>
         return lItem;
     }
 
+    /// <summary>
+    /// Fills the wrapped grid with one panel per enabled item of the store front that suits this
+    /// device, named after the item and showing its thumbnail (the owned look and tick for items
+    /// the player has), then centres it on the current item, which it returns (the first item
+    /// when the current one is not in the front).
+    /// </summary>
+    private StoreItem FillGrid(Transform lGrid, StoreFront lFront, string lCatagory, GameObject lItemPanel, string lThumbnailPath, string lCurrentItem)
+    {
+        Generic.DestroyChildren(lGrid);
+        StoreItem lSelected = null;
+        if (lFront != null && lFront.Items != null)
+        {
+            foreach (StoreItem lStoreItem in lFront.Items)
+            {
+                if (!lStoreItem.ItemEnabled || !lStoreItem.CheckPerformance())
+                {
+                    continue;
+                }
+                GameObject lPanel = Instantiate(lItemPanel);
+                lPanel.name = lStoreItem.Name;
+                lPanel.SetActive(true);
+                Generic.ObjectAttach(lPanel.transform, lGrid);
+
+                bool lOwned = CheckOwned(lStoreItem);
+                UITexture lThumbnail = lPanel.GetComponentInChildren<UITexture>(true);
+                if (lThumbnail != null)
+                {
+                    lThumbnail.mainTexture = Resources.Load<Texture>(string.Format(lThumbnailPath, lStoreItem.Name));
+                    lThumbnail.shader = lOwned ? m_ItemOwnedShader : m_ItemUnOwnedShader;
+                }
+                Transform lTick = lPanel.transform.FindChild("Tick");
+                if (lTick != null)
+                {
+                    lTick.gameObject.SetActive(lOwned);
+                }
+                if (lSelected == null || lStoreItem.Name == lCurrentItem)
+                {
+                    lSelected = lStoreItem;
+                }
+            }
+        }
+
+        FFGridWrap lWrap = lGrid.GetComponent<FFGridWrap>();
+        if (lWrap != null && lSelected != null)
+        {
+            lWrap.Init();
+            lWrap.CenterOnChild(lSelected.Name);
+        }
+        return lSelected;
+    }
+
     private int GetUpgrade(StoreItem lItem)
     {
         if (lItem.Rewards == null || lItem.Rewards.Length == 0)

@@ -544,7 +544,7 @@ public class CharacterHandler : MonoBehaviour
     /// Does nothing without a loaded prefab. A previous outfit is released first, and m_AssetBundle
     /// is cleared afterwards, so a repeat call without a new load is a no-op.
     /// </summary>
-    public void CreateCharacter(bool lShow)
+    public void CreateCharacter(bool lShow = true)
     {
         if (m_AssetBundle != null)
         {

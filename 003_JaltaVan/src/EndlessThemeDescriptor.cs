@@ -32,7 +32,7 @@ public class EndlessThemeDescriptor
         return ret;
     }
 
-    public static EndlessThemeDescriptor CreateTheme(int pThemeIndex, int pSubThemeIndex, bool pIsAltTheme)
+    public static EndlessThemeDescriptor CreateTheme(int pThemeIndex, int pSubThemeIndex, bool pIsAltTheme = false)
     {
         EndlessThemeDescriptor ret = new EndlessThemeDescriptor();
         ret._isTransition = false;

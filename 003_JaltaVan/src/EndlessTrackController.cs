@@ -117,7 +117,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
         _rand = new System.Random(DateTime.Now.Second);
         stateStack = new EndlessStateStack();
 
-        QueueConstructor.LogReporting logReporting = QueueConstructor.LogReporting.SEVERITY_ALL;
+        QueueConstructor.LogReporting logReporting = QueueConstructor.kLogReporting_All;
         queueConstructor = new QueueConstructor(kMaxScratchSize, logReporting);
 
         InitialiseQueue();

@@ -10,7 +10,7 @@ public static class Generic
     /// Parents the child and zeroes its local position, rotation and scale, so it sits exactly on
     /// the parent.
     /// </summary>
-    public static void ObjectAttach(Transform lChild, Transform lParent)
+    public static void ObjectAttach(this Transform lChild, Transform lParent)
     {
         lChild.parent = lParent;
         ObjectLocalReset(lChild);
@@ -59,7 +59,7 @@ public static class Generic
     /// <summary>
     /// Sets the layer of the object and of everything below it.
     /// </summary>
-    public static void ForceLayer(GameObject lObject, int lLayer)
+    public static void ForceLayer(this GameObject lObject, int lLayer)
     {
         lObject.layer = lLayer;
         Transform lTransform = lObject.transform;

@@ -3350,4 +3350,38 @@ public class HugoController : LanvoRioBase<HugoController>
 		Damaged,
 		Animation
 	}
+
+	/// <summary>
+	/// The control states as numbers: off (0), normal (1) and inverted (2), as the base class
+	/// orders them.
+	/// </summary>
+	public static class ControlStates
+	{
+		public const int Off = (int)eControlState.Off;
+		public const int Normal = (int)eControlState.Normal;
+		public const int Invert = (int)eControlState.Invert;
+		// Controls live again, waiting for the player's swipe.
+		public const int Anticipation = Normal;
+	}
+
+	public new int ControlState
+	{
+		get { return (int)base.ControlState; }
+		set { base.ControlState = (eControlState)value; }
+	}
+
+	/// <summary>
+	/// Sweeps the collision shape (ducking or standing) along this frame's movement and raises
+	/// enter and exit events for what it touched; the walkable track (layer 10) only counts as
+	/// track contact.
+	/// </summary>
+	void UpdateCollisionObsticle()
+	{
+		Transform lShape = GetDuckingState ? m_CC_DuckTransform : m_CC_StandTransform;
+		Vector3 lMovement = m_HugoCollisionTransform.position - m_OldCollisionTransform;
+		Vector3 lDirection = lMovement.sqrMagnitude > 0.0f ? lMovement.normalized : Vector3.forward;
+		Vector3 lOrigin = lShape.position - lMovement;
+		RaycastHit[] lHits = Physics.SphereCastAll(lOrigin, m_CC_Radius, lDirection, lMovement.magnitude + m_CurrentControlSettings.m_CC_Distance, ~(1 << gameObject.layer));
+		CollisionsSystem(lHits, 10);
+	}
 }

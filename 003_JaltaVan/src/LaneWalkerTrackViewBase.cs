@@ -102,7 +102,7 @@ public partial class LaneWalkerTrackViewBase : MonoBehaviour, ITrackObjectTrackV
 
         totalDistance = 0;
 
-        intersectSpline = pTrack.FindSpline(data.splineName);
+        intersectSpline = (TrackRefSpline)pTrack.FindSpline(data.splineName);
         var bakedIntersectSpline = pTrack.GetCachedSpline(data.splineName);
 
         // work out the intersecting spline offset distance

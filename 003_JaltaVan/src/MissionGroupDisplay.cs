@@ -179,7 +179,7 @@ public class MissionGroupDisplay : MonoBehaviour
 			UpdateCardPosition(component, i, lCreation: false);
 			if (i == 0)
 			{
-				component.SetCardOnTop(top: true);
+				component.SetCardOnTop(lOnTop: true);
 			}
 		}
 	}

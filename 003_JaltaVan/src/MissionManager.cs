@@ -183,7 +183,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
 
         if (lGroupIndex == 0)
         {
-            while (poolMission == null && (poolMission.m_MissionType != Mission.EMissionType.Easy && poolMission.m_MissionType != Mission.EMissionType.Medium))
+            while (poolMission == null && (poolMission.m_MissionType != Mission.EMissionType.Short && poolMission.m_MissionType != Mission.EMissionType.Medium))
             {
                 randomIndex = Random.Range(0, m_MissionPool.Count);
                 poolMission = CheckForDuplicate(m_MissionPool[randomIndex]);

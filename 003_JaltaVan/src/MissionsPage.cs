@@ -160,8 +160,8 @@ internal class MissionsPage : MonoBehaviour
 		}
 		this.m_PrevKnownPoints = SingletonMonoBehaviour<MissionManager>.Instance.CurrentScore;
 		this.m_PrevKnownLevel = SingletonMonoBehaviour<MissionManager>.Instance.CurrentLevel;
-		this.m_SegmentProgress.SegmentCount = (float)SingletonMonoBehaviour<MissionManager>.Instance.PointsForCurrentLevel;
-		this.m_SegmentProgress.Value = (float)SingletonMonoBehaviour<MissionManager>.Instance.CurrentScore;
+		this.m_SegmentProgress.SegmentCount = SingletonMonoBehaviour<MissionManager>.Instance.PointsForCurrentLevel;
+		this.m_SegmentProgress.Value = SingletonMonoBehaviour<MissionManager>.Instance.CurrentScore;
 	}
 
 	public void PopMissionFromGroup(Mission lMission)

@@ -115,8 +115,10 @@ public class PooledAssetProvider : MonoBehaviour, IThemedAssetProvider
 		{
 			string lTheme = kvp.Key;
 			TrackAssetPoolGroup lGroup = kvp.Value;
-			foreach (KeyValuePair<string, AssetPool> assetPoolPair in lGroup.GetUniquePoolsEnumerator())
+			Dictionary<string, AssetPool>.Enumerator lPools = lGroup.GetUniquePoolsEnumerator();
+			while (lPools.MoveNext())
 			{
+				KeyValuePair<string, AssetPool> assetPoolPair = lPools.Current;
 				AssetEntry lEntry = new AssetEntry
 				{
 					assetPath = assetPoolPair.Key,

@@ -5,7 +5,7 @@ using Hugo;
 /// <summary>
 /// Combines a currency sprite and a number for proper display
 /// </summary>
-public class PriceRewardLabel : MonoBehaviour
+public partial class PriceRewardLabel : MonoBehaviour
 {
     public enum PriceRewardType
     {

@@ -117,7 +117,7 @@ public class SeasonalPackPromoPopup : PromoPopup, IMessage
 
 	protected override void OnPurchaseComplete(StoreItem item)
 	{
-		UISingletonScreen<MainMenuScreen>.Instance.SetSeasonalPackPromoVisible(show: false);
+		UISingletonScreen<MainMenuScreen>.Instance.SetSeasonalPackPromoVisible(lEnabled: false);
 		base.OnPurchaseComplete(item);
 		MetricsManager.LogEventWithParameters("Purchase", new Dictionary<string, string> { { "Pack", m_PromoItem.Name } }, false);
 	}

@@ -226,8 +226,8 @@ public class SidePopperLayerView: TrackObjectLayerView
                                     Quaternion.identity;
 
             // We use origins instead of raw points in case a side popper has its own offset.
-            Matrix4x4 localStartMat = Matrix4x4.TRS(data.startOffset + data.splineOffsetPos, inRotation * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
-            Matrix4x4 localEndMat = Matrix4x4.TRS(data.endOffset + data.splineOffsetPos, inRotation * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
+            Matrix4x4 localStartMat = Matrix4x4.TRS(data.startOffset + (Vector3)data.splineOffsetPos, inRotation * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
+            Matrix4x4 localEndMat = Matrix4x4.TRS(data.endOffset + (Vector3)data.splineOffsetPos, inRotation * Quaternion.Euler(data.splineOffsetRot), Vector3.one);
 
             // We collect all the points from both sides.
             Bounds localStartBounds = GameObject_Bounds.MeshBounds(filters, localStartMat * (Matrix4x4)model.transform.worldToLocalMatrix);

@@ -28,7 +28,7 @@ public class StarterPackPromoPopup : PromoPopup, IMessage
 	protected override void OnPurchaseComplete(StoreItem item)
 	{
 		base.OnPurchaseComplete(item);
-		UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(show: false);
+		UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(lEnabled: false);
 		MetricsManager.LogEventWithParameters("Purchase", new Dictionary<string, string> { { "Pack", "StarterPack" } }, false);
 	}
 

@@ -36,7 +36,7 @@ public class TrackAssetPoolGroup : MonoBehaviour
 		return assetPool;
 	}
 
-	public AssetPool AddAssetPool(IAssetFactory pAssFactory, string pResManAssetPath, int pTargetInstances)
+	public AssetPool AddAssetPool(IAssetFactory pAssFactory, string pResManAssetPath, int pTargetInstances = 0)
 	{
 		Transform parentTransform = new GameObject(ResourceMan.ResMan.PrettyAssetName(pResManAssetPath)).transform;
 		parentTransform.parent = base.transform;

@@ -7,6 +7,29 @@ using UnityEngine;
 
 public class TrackBuilder : MonoBehaviour {
 
+    /// <summary>
+    /// The first track builder made (the endless track's), where the runner starts each game;
+    /// null once it is destroyed.
+    /// </summary>
+    public static TrackBuilder Instance { get; private set; }
+
+    void Awake()
+    {
+        if (Instance == null)
+        {
+            Instance = this;
+        }
+    }
+
+    void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
+
     public TrackBuilderData data;
 
 	private Dictionary<string, TrackNodePool> trackPoolsDict;

@@ -24,6 +24,7 @@ public class TrackLayerMatrix : MonoBehaviour
 	[Flags]
 	public enum SkippedReason
 	{
+		None = 0,
 		NotEnabledForAnyMatrixTrackSets = 0x2,
 		ValidTracksArentInTrackSet = 0x4,
 		NoCompatibleTracks = 0x8,
@@ -70,7 +71,7 @@ public class TrackLayerMatrix : MonoBehaviour
 				pYieldTimer.ResumedFromYield();
 			}
 			TrackLayerMatrixData.LayerEntry layerEntry = pData.layers[i];
-			if (!ResMan.Instance.TryLoadObjectWithContextAsync(pMatrixThemeContext, layerEntry.trackLayerPath, typeof(TrackLayer), ref request))
+			if (!ResMan.Instance.TryLoadObjectWithContextAsync(pMatrixThemeContext, layerEntry.trackLayerPath, typeof(TrackLayer), out request))
 			{
 				Debug.LogError(string.Concat(new object[] { "ResMan Unable to load TrackLayer: ", layerEntry.trackLayerPath, " from any of these themes: ", pMatrixThemeContext, " in TrackLayerMatrixData:", pData.name }), pData.gameObject);
 			}

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class TrackSplineWalker : MonoBehaviour
+public partial class TrackSplineWalker : MonoBehaviour
 {
 	public float speed;
 

@@ -166,7 +166,7 @@ public class TrolleyBase : MonoBehaviour
 	{
 	}
 	
-	public virtual void ChangeTrolley(string lName, TrolleyCallback lCallback)
+	public virtual void ChangeTrolley(string lName, TrolleyCallback lCallback = null)
 	{
 		if (lCallback != null)
 		{

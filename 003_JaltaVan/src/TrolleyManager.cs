@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
+using BrivaRo.LorraNor;
 
 
 public class TrolleyManager : SingletonMonoBehaviour<TrolleyManager>

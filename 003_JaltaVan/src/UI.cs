@@ -320,7 +320,7 @@ public class UI : UIBase<UI>
         Time.timeScale = 0.0f;
     }
 
-    public void Unpause(bool lShowResume)
+    public void Unpause(bool lShowResume = true)
     {
         SingletonMonoBehaviour<MusicBehaviour>.Instance.OnOff = SingletonMonoBehaviour<AudioController>.Instance.musicEnabled;
         SingletonMonoBehaviour<MusicBehaviour>.Instance.PauseMusic(false);
@@ -472,7 +472,7 @@ public class UI : UIBase<UI>
         {
             do
             {
-                UISingletonScreen<MysteryBoxRewardsPage>.Instance.AddPendingMysteryBoxPrize(SingletonMonoBehaviour<HugoController>.Instance.PopFrontMysteryBoxPrize(), (System.Action)null, false, (System.Action)null);
+                UISingletonScreen<MysteryBoxRewardsPage>.Instance.AddPendingMysteryBoxPrize(SingletonMonoBehaviour<HugoController>.Instance.PopFrontMysteryBoxPrize(), (System.Action)null, false, (AudioPoolClip)null);
             }
             while (SingletonMonoBehaviour<HugoController>.Instance.MysteryBoxesCollectedCount > 0);
             uiScreenList.Add((UIScreen)UISingletonScreen<MysteryBoxRewardsPage>.Instance);

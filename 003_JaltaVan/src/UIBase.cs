@@ -112,7 +112,7 @@ public class UIBase<T> : SingletonMonoBehaviour<T> where T : UIBase<T>
         return null;
     }
     
-    public virtual UIPanel DisplayPanel(string lName, bool lShow)
+    public virtual UIPanel DisplayPanel(string lName, bool lShow = true)
     {
         UIPanel lPanel = GetPanel(lName);
         if(lPanel != null)

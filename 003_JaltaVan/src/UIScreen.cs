@@ -260,4 +260,17 @@ public abstract class UIScreen : MonoBehaviour
 		return UiInstance.GetButton(lName);
 	}
 	#endregion
+
+	/// <summary>
+	/// Shows an in-app purchase's price as the app store gives it for this platform.
+	/// </summary>
+	protected void GetPriceFromStore(EvneDor.Store.Core.StoreItem lItem, UILabel lLabel)
+	{
+		EvneDor.Store.Core.InAppPurchaseCost lCost = lItem != null && lItem.Costs != null && lItem.Costs.Length > 0 ? lItem.Costs[0] as EvneDor.Store.Core.InAppPurchaseCost : null;
+		if (lCost != null && lLabel != null)
+		{
+			string lProduct = Application.platform == RuntimePlatform.IPhonePlayer ? lCost.iOS : lCost.GooglePlay;
+			lLabel.text = BrivaRo.Store.IAPManager.Provider.GetCostOfItem(lProduct);
+		}
+	}
 }

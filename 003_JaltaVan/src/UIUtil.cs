@@ -176,7 +176,7 @@ public static class UIUtil
         SetDepthFromParent( root, root.transform, 0 );
     }
 
-    public static void SetLayerRecursive( GameObject gameObject, int layer )
+    public static void SetLayerRecursive( this GameObject gameObject, int layer )
     {
         gameObject.layer = layer;
         for (int childIndex = 0; childIndex < gameObject.transform.childCount; childIndex++)

@@ -16,7 +16,7 @@ public class ValidationException:Exception
         }
     }
 
-	public ValidationException( string pMessage, UnityEngine.Object pSourceObject, ValidationException pInnerException = null ) : base( pMessage, pInnerException )
+	public ValidationException( string pMessage, UnityEngine.Object pSourceObject = null, ValidationException pInnerException = null ) : base( pMessage, pInnerException )
     {
         sourceObject = pSourceObject;
     }

@@ -200,6 +200,20 @@ namespace BrivaRo.LorraNor
             }
         }
 
+        /// <summary>
+        /// Drops the loads still waiting in the queue; operations waiting on them complete with a
+        /// cancellation error.
+        /// </summary>
+        public void CancelAllInQueue(eAssetBundleType lQueue)
+        {
+            foreach (var lQueued in m_Queued.FindAll(q => q.Key == (int)lQueue))
+            {
+                m_Queued.Remove(lQueued);
+                m_PendingReferences.Remove(lQueued.Value);
+                m_DownloadingErrors[lQueued.Value] = "[AssetBundleManager] Load cancelled: " + lQueued.Value;
+            }
+        }
+
         private void LoadAssetBundleInternal(string lBundleName, int lQueue)
         {
             LoadedAssetBundle lBundle;

@@ -30,6 +30,7 @@ namespace ResourceMan
 
 		public string prefix { get; private set; }
 		public string suffix { get; private set; }
+		public string extension { get { return suffix; } set { suffix = value; } }
 		public string contains { get; private set; }
 		public string[] includeThemes { get; private set; }
 		public string[] excludeThemes { get; private set; }

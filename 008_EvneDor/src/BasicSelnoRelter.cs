@@ -24,7 +24,7 @@ namespace EvneDor
         }
         protected ConnectivityMonitor connectivityMonitor;
 
-        public enum ErrorMode { THROW_ERROR, REPORT_ERROR };
+        public enum ErrorMode { THROW_ERROR, REPORT_ERROR, AnyError_ };
         [Serializable]
         public class Options
         {

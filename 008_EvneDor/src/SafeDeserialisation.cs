@@ -47,6 +47,8 @@ public static class SafeDeserialisation
                 return (T)(object)((double)((long)self[ key ]));
             }
 
+            if (typeof(T) == typeof(float) && (self[key] is double || self[key] is long))
+                return (T)(object)System.Convert.ToSingle(self[key]);
                
             // Any other mismatch between the stored type and T, such as a long read as int, throws
             // InvalidCastException.

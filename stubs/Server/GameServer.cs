@@ -26,6 +26,7 @@ public class GameServer
     delegate JsonObject Handler(JsonObject lRequest, Session lSession);
 
     const string kCloud = "EvneDor.CloudDocument.Core.";
+    const string kLeaderboards = "EvneDor.HugoTrollRace2.LeaderboardOverride.";
 
     readonly object m_Lock = new object();
     readonly int m_Port;
@@ -34,6 +35,8 @@ public class GameServer
     readonly Dictionary<string, Session> m_Sessions = new Dictionary<string, Session>();
     readonly HashSet<string> m_Identities = new HashSet<string>();
     readonly Dictionary<string, Document> m_Documents = new Dictionary<string, Document>();
+    readonly Dictionary<string, long> m_BestScores = new Dictionary<string, long>();
+    readonly Dictionary<string, JsonObject> m_Locales = new Dictionary<string, JsonObject>();
     readonly Dictionary<string, List<JsonObject>> m_AnalyticsSessions = new Dictionary<string, List<JsonObject>>();
     readonly Dictionary<string, Handler> m_OpenHandlers = new Dictionary<string, Handler>();
     readonly Dictionary<string, Handler> m_PlayerHandlers = new Dictionary<string, Handler>();
@@ -71,6 +74,17 @@ public class GameServer
         m_PlayerHandlers["EvneDor.Bulletin.Core.GetDebugBulletins"] = m_PlayerHandlers["EvneDor.Bulletin.Core.GetActiveBulletins"];
         m_PlayerHandlers["EvneDor.Facebook.SignIn.ConnectFacebook"] = (r, s) => Error("EvneDor.Facebook.SignIn.FacebookRequiresLogin", "Not signed in to Facebook");
         m_PlayerHandlers["EvneDor.Facebook.SignIn.DisconnectFacebook"] = m_PlayerHandlers["EvneDor.Facebook.SignIn.ConnectFacebook"];
+        m_PlayerHandlers[kLeaderboards + "SubmitScore"] = SubmitScore;
+        m_PlayerHandlers[kLeaderboards + "GetFriendsLeaderboard"] = FriendsLeaderboard;
+        m_PlayerHandlers[kLeaderboards + "GetFriendRaceCounts"] = (r, s) => Answer(kLeaderboards + "GetFriendRaceCountsResponse", "Counters", new JsonArray());
+        m_PlayerHandlers["EvneDor.HugoTrollRace2.FriendInteraction.PokeFriend"] = (r, s) => WithFriends(new JsonArray((string)r["FriendIdentifier"]));
+        m_PlayerHandlers["EvneDor.HugoTrollRace2.FriendInteraction.CollectFriendRaceCount"] = (r, s) => WithFriends(r["Identifiers"].AsArray());
+        m_PlayerHandlers["EvneDor.HugoTrollRace2.Challenge.EventChallengeRequest"] = (r, s) => Answer("EvneDor.HugoTrollRace2.Challenge.ChallengeResponse", "m_Challenges", new JsonArray());
+        m_PlayerHandlers["EvneDor.Localisation.Core.RegisterUserLocale"] = (r, s) =>
+        {
+            m_Locales[s.Identity] = r;
+            return Answer("EvneDor.VoidResponse");
+        };
     }
 
     string StoreFile
@@ -197,6 +211,42 @@ public class GameServer
         }
         lEvents.Add(lRequest);
         return Answer("EvneDor.VoidResponse");
+    }
+
+    /// <summary>Keeps the player's best score on each leaderboard.</summary>
+    JsonObject SubmitScore(JsonObject lRequest, Session lSession)
+    {
+        string lKey = lSession.Identity + "/" + (string)lRequest["LeaderboardKey"];
+        long lScore = (long?)lRequest["Score"] ?? 0;
+        long lBest;
+        if (!m_BestScores.TryGetValue(lKey, out lBest) || lScore > lBest)
+        {
+            m_BestScores[lKey] = lScore;
+        }
+        return Answer("EvneDor.VoidResponse");
+    }
+
+    /// <summary>
+    /// The friends' board holds the player's friends, whom only a social sign-in would bring, and
+    /// the player's own best score when asked for.
+    /// </summary>
+    JsonObject FriendsLeaderboard(JsonObject lRequest, Session lSession)
+    {
+        JsonArray lEntries = new JsonArray();
+        long lBest;
+        if (((bool?)lRequest["IncludeMe"] ?? false) && m_BestScores.TryGetValue(lSession.Identity + "/" + (string)lRequest["LeaderboardKey"], out lBest))
+        {
+            lEntries.Add(Answer("EvneDor.Leaderboards.Standard.LeaderboardEntry",
+                "User", Answer("EvneDor.UserAccount.Common.BasicSocialUserInformation", "Identifier", lSession.Identity),
+                "Score", lBest, "IsMe", true));
+        }
+        return Answer("EvneDor.Leaderboards.Standard.GetLeaderboardResponse", "Entries", lEntries);
+    }
+
+    /// <summary>Pokes and collections need the other player to be a friend, which no one is without a social sign-in.</summary>
+    static JsonObject WithFriends(JsonArray lIdentifiers)
+    {
+        return lIdentifiers.Count == 0 ? Answer("EvneDor.VoidResponse") : Error("EvneDor.SelnoRelError", "Not a friend: " + (string)lIdentifiers[0]);
     }
 
     static string DocumentKey(JsonObject lRequest, Session lSession)

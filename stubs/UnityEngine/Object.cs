@@ -101,6 +101,12 @@ namespace UnityEngine
             m_Destroyed = true;
         }
 
+        /// <summary>Called on a fresh copy made by Instantiate, once its fields are copied, so that
+        /// it can take its own copies of state it must not share with the original.</summary>
+        internal virtual void AfterClone()
+        {
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject lGameObject = target as GameObject;

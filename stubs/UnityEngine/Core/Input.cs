@@ -1,5 +1,5 @@
 // Stand-in for the engine's Input: the touches, mouse, axes and tilt that the player loop's
-// caller sets (Host.Engine.SetTouch and the like) before running a frame.
+// caller sets (Host.Engine.SetTouch, PressKey and the like) before running a frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,6 +11,12 @@ namespace UnityEngine
         Stationary = 2,
         Ended = 3,
         Canceled = 4,
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27,
     }
 
     public struct Touch
@@ -28,6 +34,16 @@ namespace UnityEngine
         internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         internal static Vector3 s_Acceleration;
         internal static string[] s_JoystickNames = new string[0];
+        internal static readonly HashSet<KeyCode> s_PendingKeys = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
+
+        /// <summary>Keys pressed since the last frame count as pressed down during this one.</summary>
+        internal static void BeginFrame()
+        {
+            s_KeysDown.Clear();
+            s_KeysDown.UnionWith(s_PendingKeys);
+            s_PendingKeys.Clear();
+        }
 
         internal static void Reset()
         {
@@ -36,6 +52,8 @@ namespace UnityEngine
             System.Array.Clear(s_MouseButtons, 0, s_MouseButtons.Length);
             s_Axes.Clear();
             s_Acceleration = Vector3.zero;
+            s_PendingKeys.Clear();
+            s_KeysDown.Clear();
         }
 
         public static Touch[] touches
@@ -51,6 +69,11 @@ namespace UnityEngine
         public static bool GetMouseButton(int button)
         {
             return s_MouseButtons[button];
+        }
+
+        public static bool GetKeyDown(KeyCode key)
+        {
+            return s_KeysDown.Contains(key);
         }
 
         public static float GetAxis(string axisName)

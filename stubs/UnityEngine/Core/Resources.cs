@@ -1,6 +1,7 @@
 // Stand-in for the engine's Resources: loads assets by extension-less path from the Resources/
 // folder under Application.dataPath (and any folder in Engine.ResourceFolders): text files become
-// TextAssets, .asset files (JSON naming their class in "m_Script") become ScriptableObjects.
+// TextAssets, .asset files (JSON naming their class in "m_Script") become ScriptableObjects,
+// images become Texture2Ds of the image's size, and .anim files (JSON) AnimationClips.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
         static readonly string[] kTextExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml", ".yml" };
+        static readonly string[] kImageExtensions = { ".png", ".jpg", ".jpeg", ".tga", ".psd" };
 
         internal static void ClearCache()
         {
@@ -101,6 +103,17 @@ namespace UnityEngine
             else if (lExtension == ".asset")
             {
                 lAsset = LoadScriptableObject(File.ReadAllText(lFile));
+            }
+            else if (Array.IndexOf(kImageExtensions, lExtension) >= 0)
+            {
+                Texture2D lTexture = new Texture2D(2, 2);
+                lTexture.ReadImageSize(File.ReadAllBytes(lFile));
+                lAsset = lTexture;
+            }
+            else if (lExtension == ".anim")
+            {
+                lAsset = new AnimationClip();
+                Serializer.ReadJson(lAsset, File.ReadAllText(lFile));
             }
             if (lAsset != null)
             {

@@ -19,7 +19,8 @@ namespace UnityEngine.Host
             if (lGameObject == null)
             {
                 Object lCopy = (Object)Activator.CreateInstance(lOriginal.GetType(), true);
-                CopyEngineFields(lOriginal, lCopy);
+                CopyEngineFields(lOriginal, lCopy, o => o);
+                lCopy.AfterClone();
                 Serializer.CopyFields(lOriginal, lCopy, o => o);
                 lCopy.name = lOriginal.name + "(Clone)";
                 return lCopy;
@@ -40,7 +41,8 @@ namespace UnityEngine.Host
             {
                 if (lPair.Key is Component && !(lPair.Key is Transform))
                 {
-                    CopyEngineFields(lPair.Key, lPair.Value);
+                    CopyEngineFields(lPair.Key, lPair.Value, lRemap);
+                    lPair.Value.AfterClone();
                     Serializer.CopyFields(lPair.Key, lPair.Value, lRemap);
                 }
             }
@@ -85,8 +87,9 @@ namespace UnityEngine.Host
             return lCopy;
         }
 
-        /// <summary>Engine components keep their state in plain fields: copy them all.</summary>
-        static void CopyEngineFields(Object lSource, Object lTarget)
+        /// <summary>Engine components keep their state in plain fields: copy them all, pointing
+        /// references to objects (and arrays of them, such as bones) at their copies.</summary>
+        static void CopyEngineFields(Object lSource, Object lTarget, Func<Object, Object> lRemap)
         {
             for (Type lType = lSource.GetType(); lType != null && lType != typeof(Component) && lType != typeof(Object); lType = lType.BaseType)
             {
@@ -96,10 +99,25 @@ namespace UnityEngine.Host
                 }
                 foreach (FieldInfo lField in lType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!lField.IsInitOnly)
+                    if (lField.IsInitOnly)
                     {
-                        lField.SetValue(lTarget, lField.GetValue(lSource));
+                        continue;
                     }
+                    object lValue = lField.GetValue(lSource);
+                    if (lValue is Object)
+                    {
+                        lValue = lRemap((Object)lValue);
+                    }
+                    else if (lValue is Object[])
+                    {
+                        Object[] lArray = (Object[])((Object[])lValue).Clone();
+                        for (int i = 0; i < lArray.Length; i++)
+                        {
+                            lArray[i] = (object)lArray[i] == null ? null : lRemap(lArray[i]);
+                        }
+                        lValue = lArray;
+                    }
+                    lField.SetValue(lTarget, lValue);
                 }
             }
         }

@@ -84,6 +84,11 @@ namespace UnityEngine
             return f >= 0f ? 1f : -1f;
         }
 
+        public static float Floor(float f)
+        {
+            return (float)System.Math.Floor(f);
+        }
+
         public static float Round(float f)
         {
             return (float)System.Math.Round(f);

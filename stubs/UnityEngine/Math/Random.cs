@@ -36,6 +36,21 @@ namespace UnityEngine
             return Range(min, max);
         }
 
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                while (true)
+                {
+                    Vector3 v = insideUnitSphere;
+                    if (v.sqrMagnitude > 1e-6f)
+                    {
+                        return v.normalized;
+                    }
+                }
+            }
+        }
+
         public static Vector3 insideUnitSphere
         {
             get

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Vector4: 4D vector (matrix columns), convertible to and from Vector3.
+// Stand-in for the engine's Vector4: 4D vector (matrix columns), convertible to and from Vector3 and Vector2.
 namespace UnityEngine
 {
     public struct Vector4
@@ -24,6 +24,16 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector4 v)
         {
             return new Vector3(v.x, v.y, v.z);
+        }
+
+        public static implicit operator Vector4(Vector2 v)
+        {
+            return new Vector4(v.x, v.y, 0f, 0f);
+        }
+
+        public static implicit operator Vector2(Vector4 v)
+        {
+            return new Vector2(v.x, v.y);
         }
     }
 }

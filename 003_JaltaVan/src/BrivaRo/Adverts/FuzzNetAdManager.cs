@@ -19,7 +19,8 @@ namespace BrivaRo.Adverts
         public enum LoggingMode
         {
             Silent,
-            Verbose
+            Verbose,
+            Off = Silent
         }
 
         public enum VersionComparison

@@ -28,6 +28,7 @@ namespace BrivaRo.LorraNor.Modules.AssetSeparatorModule
 			Unloaded,
 			Loading,
 			Loaded,
+			LoadedAndReady = Loaded,
 			Unloading,
 		}
 

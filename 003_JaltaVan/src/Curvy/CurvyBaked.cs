@@ -1,0 +1,279 @@
+/*
+ * The baked spline made by CurvyBakedFactory: the control points and an approximation table
+ * (positions, tangents, up vectors, running distances) taken at even TF steps, answering queries
+ * the same way as the spline it was taken from. TF spreads evenly over the segments, as on the spline.
+ */
+using UnityEngine;
+
+namespace Curvy
+{
+	public class CurvyBaked : ICurvyBaked
+	{
+		const int kNearestPointIterations = 24;
+		const float kGoldenRatio = 0.618034f;
+		const float kControlPointGizmoSize = 0.25f;
+		const float kVectorGizmoSize = 1f;
+
+		private Vector3[] m_ControlPoints;
+		private bool m_Closed;
+		private int m_SegmentCount;
+
+		private Vector3[] m_Positions;
+		private Vector3[] m_Tangents;
+		private Vector3[] m_Ups;
+		private float[] m_Distances;
+		private float m_Length;
+
+		public bool ShowControlPoints { get; set; }
+		public bool ShowApproximation { get; set; }
+		public bool ShowOrientation { get; set; }
+		public bool ShowTangents { get; set; }
+
+		/// <summary>Takes the table as sampled at TF = i / (samples - 1); running distances are measured here.</summary>
+		public CurvyBaked(Vector3[] pControlPoints, bool pClosed, Vector3[] pPositions, Vector3[] pTangents, Vector3[] pUps)
+		{
+			m_ControlPoints = pControlPoints;
+			m_Closed = pClosed;
+			m_SegmentCount = CurvyUtility.SegmentCount(pControlPoints.Length, pClosed);
+			m_Positions = pPositions;
+			m_Tangents = pTangents;
+			m_Ups = pUps;
+
+			m_Distances = new float[pPositions.Length];
+			for (int i = 1; i < pPositions.Length; i++)
+			{
+				m_Distances[i] = m_Distances[i - 1] + (pPositions[i] - pPositions[i - 1]).magnitude;
+			}
+			m_Length = pPositions.Length > 0 ? m_Distances[pPositions.Length - 1] : 0f;
+
+			ShowControlPoints = ShowApproximation = ShowOrientation = ShowTangents = true;
+		}
+
+		public float Length
+		{
+			get { return m_Length; }
+		}
+
+		#region Interpolation
+		public Vector3 Interpolate(float tf)
+		{
+			if (m_SegmentCount == 0)
+				return m_Positions.Length > 0 ? m_Positions[0] : Vector3.zero;
+			int lSegment;
+			float lLocalF;
+			CurvyUtility.TFToSegment(tf, m_SegmentCount, m_Closed, out lSegment, out lLocalF);
+			return CurvyUtility.CatmulRomSegment(m_ControlPoints, m_Closed, lSegment, lLocalF);
+		}
+
+		public Vector3 InterpolateFast(float tf)
+		{
+			int lIndex;
+			float lFrac;
+			if (!TFToSample(tf, out lIndex, out lFrac))
+				return Vector3.zero;
+			if (lFrac == 0f)
+				return m_Positions[lIndex];
+			return Vector3.Lerp(m_Positions[lIndex], m_Positions[lIndex + 1], lFrac);
+		}
+
+		public Vector3 GetTangentFast(float tf)
+		{
+			int lIndex;
+			float lFrac;
+			if (!TFToSample(tf, out lIndex, out lFrac))
+				return Vector3.forward;
+			if (lFrac == 0f)
+				return m_Tangents[lIndex];
+			return Vector3.Lerp(m_Tangents[lIndex], m_Tangents[lIndex + 1], lFrac).normalized;
+		}
+
+		public Quaternion GetOrientationFast(float tf)
+		{
+			int lIndex;
+			float lFrac;
+			if (!TFToSample(tf, out lIndex, out lFrac))
+				return Quaternion.identity;
+			if (lFrac == 0f)
+				return CurvyUtility.LookRotation(m_Tangents[lIndex], m_Ups[lIndex]);
+			Vector3 lTangent = Vector3.Lerp(m_Tangents[lIndex], m_Tangents[lIndex + 1], lFrac);
+			Vector3 lUp = Vector3.Lerp(m_Ups[lIndex], m_Ups[lIndex + 1], lFrac);
+			return CurvyUtility.LookRotation(lTangent, lUp);
+		}
+
+		// table index and fraction towards the next entry; false if the table is empty
+		bool TFToSample(float tf, out int pIndex, out float pFrac)
+		{
+			int lSamples = m_Positions.Length;
+			pIndex = 0;
+			pFrac = 0f;
+			if (lSamples == 0)
+				return false;
+			if (lSamples == 1)
+				return true;
+			float lScaled = CurvyUtility.ClampTF(tf, m_Closed) * (lSamples - 1);
+			pIndex = Mathf.FloorToInt(lScaled);
+			if (pIndex >= lSamples - 1)
+				pIndex = lSamples - 1;
+			else
+				pFrac = lScaled - pIndex;
+			return true;
+		}
+		#endregion
+
+		#region Conversion
+		public float TFToDistance(float tf)
+		{
+			int lIndex;
+			float lFrac;
+			if (!TFToSample(tf, out lIndex, out lFrac))
+				return 0f;
+			if (lFrac == 0f)
+				return m_Distances[lIndex];
+			return Mathf.Lerp(m_Distances[lIndex], m_Distances[lIndex + 1], lFrac);
+		}
+
+		public float DistanceToTF(float distance)
+		{
+			int lSamples = m_Distances.Length;
+			if (lSamples < 2 || m_Length <= 0f)
+				return 0f;
+			if (distance < 0f || distance > m_Length)
+				distance = m_Closed ? Mathf.Repeat(distance, m_Length) : Mathf.Clamp(distance, 0f, m_Length);
+
+			// last entry not beyond the distance
+			int lLow = 0;
+			int lHigh = lSamples - 1;
+			while (lHigh - lLow > 1)
+			{
+				int lMid = (lLow + lHigh) / 2;
+				if (m_Distances[lMid] <= distance)
+					lLow = lMid;
+				else
+					lHigh = lMid;
+			}
+			float lStep = m_Distances[lHigh] - m_Distances[lLow];
+			float lFrac = lStep > 0f ? (distance - m_Distances[lLow]) / lStep : 0f;
+			return Mathf.Clamp01((lLow + lFrac) / (lSamples - 1));
+		}
+		#endregion
+
+		#region Nearest point
+		/// <summary>The nearest point to p on the polyline through the table, and its TF.</summary>
+		public Vector3 GetNearestPointOnApproximation(Vector3 p, out float tf)
+		{
+			tf = 0f;
+			int lSamples = m_Positions.Length;
+			if (lSamples == 0)
+				return Vector3.zero;
+
+			Vector3 lBest = m_Positions[0];
+			float lBestSq = (p - lBest).sqrMagnitude;
+			for (int i = 0; i < lSamples - 1; i++)
+			{
+				Vector3 a = m_Positions[i];
+				Vector3 ab = m_Positions[i + 1] - a;
+				float lLengthSq = ab.sqrMagnitude;
+				float t = lLengthSq > 0f ? Mathf.Clamp01(Vector3.Dot(p - a, ab) / lLengthSq) : 0f;
+				Vector3 lPoint = a + ab * t;
+				float lDistSq = (p - lPoint).sqrMagnitude;
+				if (lDistSq < lBestSq)
+				{
+					lBestSq = lDistSq;
+					lBest = lPoint;
+					tf = (i + t) / (lSamples - 1);
+				}
+			}
+			return lBest;
+		}
+
+		/// <summary>TF of the nearest point to p on the Catmull-Rom curve itself: found on the table, then narrowed on the curve.</summary>
+		public float GetNearestPointTFCatmulRom(Vector3 p)
+		{
+			float lApproxTF;
+			GetNearestPointOnApproximation(p, out lApproxTF);
+			if (m_SegmentCount == 0)
+				return lApproxTF;
+
+			float lStep = 1f / (m_Positions.Length - 1);
+			float a = lApproxTF - lStep;
+			float b = lApproxTF + lStep;
+			if (!m_Closed)
+			{
+				a = Mathf.Max(0f, a);
+				b = Mathf.Min(1f, b);
+			}
+
+			// golden section search for the smallest distance to p
+			float c = b - kGoldenRatio * (b - a);
+			float d = a + kGoldenRatio * (b - a);
+			float lDistC = (Interpolate(c) - p).sqrMagnitude;
+			float lDistD = (Interpolate(d) - p).sqrMagnitude;
+			for (int i = 0; i < kNearestPointIterations; i++)
+			{
+				if (lDistC < lDistD)
+				{
+					b = d;
+					d = c;
+					lDistD = lDistC;
+					c = b - kGoldenRatio * (b - a);
+					lDistC = (Interpolate(c) - p).sqrMagnitude;
+				}
+				else
+				{
+					a = c;
+					c = d;
+					lDistC = lDistD;
+					d = a + kGoldenRatio * (b - a);
+					lDistD = (Interpolate(d) - p).sqrMagnitude;
+				}
+			}
+
+			float lTF = CurvyUtility.ClampTF((a + b) * 0.5f, m_Closed);
+			if ((Interpolate(lTF) - p).sqrMagnitude > (Interpolate(lApproxTF) - p).sqrMagnitude)
+				return lApproxTF;
+			return lTF;
+		}
+		#endregion
+
+		/// <summary>Bounds of the table's points moved by matrix.</summary>
+		public Bounds GetBounds(Matrix4x4 matrix)
+		{
+			if (m_Positions.Length == 0)
+				return new Bounds();
+			Bounds lBounds = new Bounds(matrix.MultiplyPoint(m_Positions[0]), Vector3.zero);
+			for (int i = 1; i < m_Positions.Length; i++)
+			{
+				lBounds.Encapsulate(matrix.MultiplyPoint(m_Positions[i]));
+			}
+			return lBounds;
+		}
+
+		public void DrawGizmos(bool selected, Color color)
+		{
+			if (!selected)
+				color.a *= 0.5f;
+			Gizmos.color = color;
+
+			if (ShowApproximation)
+			{
+				for (int i = 1; i < m_Positions.Length; i++)
+					Gizmos.DrawLine(m_Positions[i - 1], m_Positions[i]);
+			}
+			if (ShowControlPoints)
+			{
+				for (int i = 0; i < m_ControlPoints.Length; i++)
+					Gizmos.DrawWireSphere(m_ControlPoints[i], kControlPointGizmoSize);
+			}
+			if (ShowTangents)
+			{
+				for (int i = 0; i < m_Positions.Length; i++)
+					Gizmos.DrawLine(m_Positions[i], m_Positions[i] + m_Tangents[i] * kVectorGizmoSize);
+			}
+			if (ShowOrientation)
+			{
+				for (int i = 0; i < m_Positions.Length; i++)
+					Gizmos.DrawLine(m_Positions[i], m_Positions[i] + m_Ups[i] * kVectorGizmoSize);
+			}
+		}
+	}
+}

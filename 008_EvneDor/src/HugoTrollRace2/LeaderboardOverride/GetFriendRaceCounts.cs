@@ -1,0 +1,14 @@
+namespace EvneDor.HugoTrollRace2.LeaderboardOverride {
+    public class GetFriendRaceCounts : FuzzNetRequest {
+        public GetFriendRaceCounts() {}
+
+        protected override void SerialiseMembers(System.Collections.Generic.Dictionary<string, object> json) {
+            base.SerialiseMembers(json);
+            json["$classname"] = @"EvneDor.HugoTrollRace2.LeaderboardOverride.GetFriendRaceCounts";
+        }
+
+        public override void Deserialise(System.Collections.Generic.Dictionary<string, object> json) {
+            base.Deserialise(json);
+        }
+    }
+}

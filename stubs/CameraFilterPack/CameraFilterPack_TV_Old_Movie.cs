@@ -1,0 +1,7 @@
+// Stand-in for the Camera Filter Pack's old movie filter: a component that draws nothing. The game
+// adds it to the camera by type name.
+using UnityEngine;
+
+public class CameraFilterPack_TV_Old_Movie : MonoBehaviour
+{
+}

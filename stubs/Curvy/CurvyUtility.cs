@@ -1,0 +1,130 @@
+// Stand-in for the Curvy splines library's maths helpers: Catmull-Rom position and tangent over control points, TF to segment, and a rotation from forward and up vectors.
+using UnityEngine;
+
+public static class CurvyUtility
+{
+	/// <summary>Uniform Catmull-Rom between P0 and P1, with T0 and T1 the points before and after.</summary>
+	public static Vector3 CatmulRom(Vector3 T0, Vector3 P0, Vector3 P1, Vector3 T1, float f)
+	{
+		float f2 = f * f;
+		float f3 = f2 * f;
+		return 0.5f * ((2f * P0)
+			+ (P1 - T0) * f
+			+ (2f * T0 - 5f * P0 + 4f * P1 - T1) * f2
+			+ (3f * P0 - T0 - 3f * P1 + T1) * f3);
+	}
+
+	/// <summary>Derivative of CatmulRom by f (not normalized).</summary>
+	public static Vector3 CatmulRomTangent(Vector3 T0, Vector3 P0, Vector3 P1, Vector3 T1, float f)
+	{
+		return 0.5f * ((P1 - T0)
+			+ (2f * T0 - 5f * P0 + 4f * P1 - T1) * (2f * f)
+			+ (3f * P0 - T0 - 3f * P1 + T1) * (3f * f * f));
+	}
+
+	/// <summary>Number of segments a spline of that many control points has.</summary>
+	public static int SegmentCount(int pControlPointCount, bool pClosed)
+	{
+		if (pControlPointCount < 2)
+			return 0;
+		return pClosed ? pControlPointCount : pControlPointCount - 1;
+	}
+
+	/// <summary>Position on a segment of a Catmull-Rom spline through the points (open ends are extended straight).</summary>
+	public static Vector3 CatmulRomSegment(Vector3[] pPoints, bool pClosed, int pSegment, float f)
+	{
+		Vector3 lT0, lP0, lP1, lT1;
+		GetSegmentPoints(pPoints, pClosed, pSegment, out lT0, out lP0, out lP1, out lT1);
+		return CatmulRom(lT0, lP0, lP1, lT1, f);
+	}
+
+	/// <summary>Tangent (not normalized) on a segment of a Catmull-Rom spline through the points.</summary>
+	public static Vector3 CatmulRomSegmentTangent(Vector3[] pPoints, bool pClosed, int pSegment, float f)
+	{
+		Vector3 lT0, lP0, lP1, lT1;
+		GetSegmentPoints(pPoints, pClosed, pSegment, out lT0, out lP0, out lP1, out lT1);
+		return CatmulRomTangent(lT0, lP0, lP1, lT1, f);
+	}
+
+	static void GetSegmentPoints(Vector3[] pPoints, bool pClosed, int pSegment, out Vector3 T0, out Vector3 P0, out Vector3 P1, out Vector3 T1)
+	{
+		int lCount = pPoints.Length;
+		P0 = pPoints[pSegment % lCount];
+		P1 = pPoints[(pSegment + 1) % lCount];
+		if (pClosed)
+		{
+			T0 = pPoints[(pSegment - 1 + lCount) % lCount];
+			T1 = pPoints[(pSegment + 2) % lCount];
+		}
+		else
+		{
+			// mirrored end handles keep the curve straight and evenly paced towards the ends
+			T0 = pSegment > 0 ? pPoints[pSegment - 1] : 2f * P0 - P1;
+			T1 = pSegment + 2 < lCount ? pPoints[pSegment + 2] : 2f * P1 - P0;
+		}
+	}
+
+	/// <summary>Splits a TF (0..1 over the whole spline, each segment an equal share) into segment and local F.</summary>
+	public static void TFToSegment(float tf, int pSegmentCount, bool pClosed, out int pSegment, out float pLocalF)
+	{
+		tf = ClampTF(tf, pClosed);
+		float lScaled = tf * pSegmentCount;
+		pSegment = Mathf.FloorToInt(lScaled);
+		if (pSegment >= pSegmentCount)
+		{
+			pSegment = pSegmentCount - 1;
+			pLocalF = 1f;
+		}
+		else
+		{
+			pLocalF = lScaled - pSegment;
+		}
+	}
+
+	/// <summary>Open splines clamp TF to 0..1; closed ones wrap around.</summary>
+	public static float ClampTF(float tf, bool pClosed)
+	{
+		if (tf >= 0f && tf <= 1f)
+			return tf;
+		return pClosed ? Mathf.Repeat(tf, 1f) : Mathf.Clamp01(tf);
+	}
+
+	/// <summary>The rotation looking along forward with its head towards up (up need not be perpendicular).</summary>
+	public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+	{
+		Vector3 f = forward.normalized;
+		if (f.sqrMagnitude == 0f)
+			return Quaternion.identity;
+		Vector3 r = Vector3.Cross(up, f);
+		if (r.sqrMagnitude < 1E-12f)
+			return Quaternion.LookRotation(f);
+		r.Normalize();
+		Vector3 u = Vector3.Cross(f, r);
+
+		// quaternion of the matrix with columns r, u, f
+		float lTrace = r.x + u.y + f.z;
+		Quaternion q;
+		if (lTrace > 0f)
+		{
+			float s = Mathf.Sqrt(lTrace + 1f) * 2f;
+			q = new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, 0.25f * s);
+		}
+		else if (r.x > u.y && r.x > f.z)
+		{
+			float s = Mathf.Sqrt(1f + r.x - u.y - f.z) * 2f;
+			q = new Quaternion(0.25f * s, (u.x + r.y) / s, (f.x + r.z) / s, (u.z - f.y) / s);
+		}
+		else if (u.y > f.z)
+		{
+			float s = Mathf.Sqrt(1f + u.y - r.x - f.z) * 2f;
+			q = new Quaternion((u.x + r.y) / s, 0.25f * s, (f.y + u.z) / s, (f.x - r.z) / s);
+		}
+		else
+		{
+			float s = Mathf.Sqrt(1f + f.z - r.x - u.y) * 2f;
+			q = new Quaternion((f.x + r.z) / s, (f.y + u.z) / s, 0.25f * s, (r.y - u.x) / s);
+		}
+		float lLength = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+		return new Quaternion(q.x / lLength, q.y / lLength, q.z / lLength, q.w / lLength);
+	}
+}

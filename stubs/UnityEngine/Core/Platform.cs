@@ -1,0 +1,87 @@
+// Stand-in for the engine's platform services: analytics and crash reporting send nothing (no
+// service is set up), Java calls reach no Android runtime and return the type's default, and
+// the download cache has nothing in it to clean.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AndroidJavaObject : IDisposable
+    {
+        internal AndroidJavaObject()
+        {
+        }
+
+        public T GetStatic<T>(string fieldName)
+        {
+            return default(T);
+        }
+
+        public T Call<T>(string methodName, params object[] args)
+        {
+            return default(T);
+        }
+
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            return default(T);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className)
+        {
+        }
+    }
+
+    public static class Caching
+    {
+        public static bool CleanCache()
+        {
+            return true;
+        }
+    }
+}
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult
+    {
+        Ok = 0,
+        NotInitialized = 1,
+        AnalyticsDisabled = 2,
+    }
+
+    public static class Analytics
+    {
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            return AnalyticsResult.NotInitialized;
+        }
+
+        public static AnalyticsResult Transaction(string productId, decimal amount, string currency)
+        {
+            return AnalyticsResult.NotInitialized;
+        }
+
+        public static AnalyticsResult Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature)
+        {
+            return AnalyticsResult.NotInitialized;
+        }
+    }
+}
+
+namespace UnityEngine.CrashLog
+{
+    public static class CrashReporting
+    {
+        public static void Init(string cloudProjectId, string appVersion, string userMetadata)
+        {
+        }
+    }
+}
