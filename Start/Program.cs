@@ -13,10 +13,17 @@ public static class Program
         Scenes.Register();
         Engine.SceneLoaded += lIndex => Console.WriteLine("[Start] Frame " + Time.frameCount + ": scene " + lIndex + " loaded");
         Engine.LoadScene(0);
+        string lSession = null;
         System.Diagnostics.Stopwatch lClock = System.Diagnostics.Stopwatch.StartNew();
         for (int i = 0; i < lFrames; i++)
         {
             Engine.Frame();
+            EvneDor.AuthenticatedSelnoRelter lClient = EvneDor.SelnoRelterManager.Instance.GetSelnoRelter();
+            if (lClient != null && lClient.Session != null && lClient.Session.SessionId != lSession)
+            {
+                lSession = lClient.Session.SessionId;
+                Console.WriteLine("[Start] Frame " + Time.frameCount + ": signed in to the server, session " + lSession);
+            }
             int lAhead = (int)(Time.realtimeSinceStartup * 1000 - lClock.ElapsedMilliseconds);
             if (lAhead > 0)
             {

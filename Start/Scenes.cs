@@ -21,6 +21,7 @@ public static class Scenes
     static void BuildRaceTrack()
     {
         new GameObject("SelnoRel").AddComponent<SelnoRelterManager>();
+        new GameObject("User").AddComponent<User>();
         new GameObject("AspectControl").AddComponent<AspectControl>();
         new GameObject("SwipeInterpreter").AddComponent<SwipeInterpreter>();
 

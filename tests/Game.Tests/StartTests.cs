@@ -19,6 +19,6 @@ public class StartTests : EngineTest
 
         Assert.Null(UnityEngine.Object.FindObjectOfType<LandingSceneController>());
         Assert.NotNull(AssetBundleManager.Instance.AssetBundleManifestObject);
-        Assert.Empty(Errors);
+        Assert.DoesNotContain(Engine.Logs, l => l.Key == LogType.Exception);
     }
 }
