@@ -127,4 +127,62 @@ public static class CurvyUtility
 		float lLength = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
 		return new Quaternion(q.x / lLength, q.y / lLength, q.z / lLength, q.w / lLength);
 	}
+
+	/// <summary>
+	/// Table index and fraction towards the next entry for TF, in a sample table of that many
+	/// entries; false if the table is empty.
+	/// </summary>
+	public static bool TFToSample(float tf, int pSamples, bool pClosed, out int pIndex, out float pFrac)
+	{
+		pIndex = 0;
+		pFrac = 0f;
+		if (pSamples == 0)
+			return false;
+		if (pSamples == 1)
+			return true;
+		float lScaled = ClampTF(tf, pClosed) * (pSamples - 1);
+		pIndex = Mathf.FloorToInt(lScaled);
+		if (pIndex >= pSamples - 1)
+			pIndex = pSamples - 1;
+		else
+			pFrac = lScaled - pIndex;
+		return true;
+	}
+
+	/// <summary>Distance from the start at TF, from a table of distances at even TF steps.</summary>
+	public static float TFToDistance(float[] pDistances, int pSamples, float tf, bool pClosed)
+	{
+		int lIndex;
+		float lFrac;
+		if (!TFToSample(tf, pSamples, pClosed, out lIndex, out lFrac))
+			return 0f;
+		if (lFrac == 0f)
+			return pDistances[lIndex];
+		return Mathf.Lerp(pDistances[lIndex], pDistances[lIndex + 1], lFrac);
+	}
+
+	/// <summary>TF at a distance from the start, from a table of distances at even TF steps.</summary>
+	public static float DistanceToTF(float[] pDistances, float pLength, float distance, bool pClosed)
+	{
+		int lSamples = pDistances.Length;
+		if (lSamples < 2 || pLength <= 0f)
+			return 0f;
+		if (distance < 0f || distance > pLength)
+			distance = pClosed ? Mathf.Repeat(distance, pLength) : Mathf.Clamp(distance, 0f, pLength);
+
+		// last entry not beyond the distance
+		int lLow = 0;
+		int lHigh = lSamples - 1;
+		while (lHigh - lLow > 1)
+		{
+			int lMid = (lLow + lHigh) / 2;
+			if (pDistances[lMid] <= distance)
+				lLow = lMid;
+			else
+				lHigh = lMid;
+		}
+		float lStep = pDistances[lHigh] - pDistances[lLow];
+		float lFrac = lStep > 0f ? (distance - pDistances[lLow]) / lStep : 0f;
+		return Mathf.Clamp01((lLow + lFrac) / (lSamples - 1));
+	}
 }

@@ -103,57 +103,19 @@ namespace Curvy
 		// table index and fraction towards the next entry; false if the table is empty
 		bool TFToSample(float tf, out int pIndex, out float pFrac)
 		{
-			int lSamples = m_Positions.Length;
-			pIndex = 0;
-			pFrac = 0f;
-			if (lSamples == 0)
-				return false;
-			if (lSamples == 1)
-				return true;
-			float lScaled = CurvyUtility.ClampTF(tf, m_Closed) * (lSamples - 1);
-			pIndex = Mathf.FloorToInt(lScaled);
-			if (pIndex >= lSamples - 1)
-				pIndex = lSamples - 1;
-			else
-				pFrac = lScaled - pIndex;
-			return true;
+			return CurvyUtility.TFToSample(tf, m_Positions.Length, m_Closed, out pIndex, out pFrac);
 		}
 		#endregion
 
 		#region Conversion
 		public float TFToDistance(float tf)
 		{
-			int lIndex;
-			float lFrac;
-			if (!TFToSample(tf, out lIndex, out lFrac))
-				return 0f;
-			if (lFrac == 0f)
-				return m_Distances[lIndex];
-			return Mathf.Lerp(m_Distances[lIndex], m_Distances[lIndex + 1], lFrac);
+			return CurvyUtility.TFToDistance(m_Distances, m_Positions.Length, tf, m_Closed);
 		}
 
 		public float DistanceToTF(float distance)
 		{
-			int lSamples = m_Distances.Length;
-			if (lSamples < 2 || m_Length <= 0f)
-				return 0f;
-			if (distance < 0f || distance > m_Length)
-				distance = m_Closed ? Mathf.Repeat(distance, m_Length) : Mathf.Clamp(distance, 0f, m_Length);
-
-			// last entry not beyond the distance
-			int lLow = 0;
-			int lHigh = lSamples - 1;
-			while (lHigh - lLow > 1)
-			{
-				int lMid = (lLow + lHigh) / 2;
-				if (m_Distances[lMid] <= distance)
-					lLow = lMid;
-				else
-					lHigh = lMid;
-			}
-			float lStep = m_Distances[lHigh] - m_Distances[lLow];
-			float lFrac = lStep > 0f ? (distance - m_Distances[lLow]) / lStep : 0f;
-			return Mathf.Clamp01((lLow + lFrac) / (lSamples - 1));
+			return CurvyUtility.DistanceToTF(m_Distances, m_Length, distance, m_Closed);
 		}
 		#endregion
 
