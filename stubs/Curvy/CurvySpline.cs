@@ -314,24 +314,13 @@ public class CurvySpline : MonoBehaviour
 	/// <summary>Exact position on the curve at TF (world space)</summary>
 	public Vector3 Interpolate(float tf)
 	{
-		if (m_SegmentCount == 0)
-			return m_Positions.Length > 0 ? m_Positions[0] : Vector3.zero;
-		int lSegment;
-		float lLocalF;
-		CurvyUtility.TFToSegment(tf, m_SegmentCount, m_Closed, out lSegment, out lLocalF);
-		return CurvyUtility.CatmulRomSegment(m_CPPositions, m_Closed, lSegment, lLocalF);
+		return CurvyUtility.Interpolate(m_CPPositions, m_SegmentCount, m_Closed, tf, m_Positions.Length > 0 ? m_Positions[0] : Vector3.zero);
 	}
 
 	/// <summary>Position at TF read from the approximation table (world space)</summary>
 	public Vector3 InterpolateFast(float tf)
 	{
-		int lIndex;
-		float lFrac;
-		if (!TFToSample(tf, out lIndex, out lFrac))
-			return Vector3.zero;
-		if (lFrac == 0f)
-			return m_Positions[lIndex];
-		return Vector3.Lerp(m_Positions[lIndex], m_Positions[lIndex + 1], lFrac);
+		return CurvyUtility.SampleTable(m_Positions, tf, m_Closed, Vector3.zero, false);
 	}
 
 	/// <summary>Exact normalized tangent at TF</summary>
@@ -349,38 +338,21 @@ public class CurvySpline : MonoBehaviour
 	/// <summary>Normalized tangent at TF read from the approximation table</summary>
 	public Vector3 GetTangentFast(float tf)
 	{
-		int lIndex;
-		float lFrac;
-		if (!TFToSample(tf, out lIndex, out lFrac))
-			return Vector3.forward;
-		if (lFrac == 0f)
-			return m_Tangents[lIndex];
-		return Vector3.Lerp(m_Tangents[lIndex], m_Tangents[lIndex + 1], lFrac).normalized;
+		return CurvyUtility.SampleTable(m_Tangents, tf, m_Closed, Vector3.forward, true);
 	}
 
 	/// <summary>Up vector at TF by the spline's orientation mode, read from the approximation table</summary>
 	public Vector3 GetOrientationUpFast(float tf)
 	{
-		int lIndex;
-		float lFrac;
-		if (!TFToSample(tf, out lIndex, out lFrac))
-			return Vector3.up;
-		if (lFrac == 0f)
-			return m_Ups[lIndex];
-		return Vector3.Lerp(m_Ups[lIndex], m_Ups[lIndex + 1], lFrac).normalized;
+		return CurvyUtility.SampleTable(m_Ups, tf, m_Closed, Vector3.up, true);
 	}
 
 	/// <summary>Rotation looking along the tangent with its head along the up vector at TF</summary>
 	public Quaternion GetOrientationFast(float tf)
 	{
-		return CurvyUtility.LookRotation(GetTangentFast(tf), GetOrientationUpFast(tf));
+		return Quaternion.LookRotation(GetTangentFast(tf), GetOrientationUpFast(tf));
 	}
 
-	// table index and fraction towards the next entry; false if the table is empty
-	bool TFToSample(float tf, out int pIndex, out float pFrac)
-	{
-		return CurvyUtility.TFToSample(tf, m_Positions.Length, m_Closed, out pIndex, out pFrac);
-	}
 	#endregion
 
 	#region Conversion

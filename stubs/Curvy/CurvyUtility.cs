@@ -89,44 +89,6 @@ public static class CurvyUtility
 		return pClosed ? Mathf.Repeat(tf, 1f) : Mathf.Clamp01(tf);
 	}
 
-	/// <summary>The rotation looking along forward with its head towards up (up need not be perpendicular).</summary>
-	public static Quaternion LookRotation(Vector3 forward, Vector3 up)
-	{
-		Vector3 f = forward.normalized;
-		if (f.sqrMagnitude == 0f)
-			return Quaternion.identity;
-		Vector3 r = Vector3.Cross(up, f);
-		if (r.sqrMagnitude < 1E-12f)
-			return Quaternion.LookRotation(f);
-		r.Normalize();
-		Vector3 u = Vector3.Cross(f, r);
-
-		// quaternion of the matrix with columns r, u, f
-		float lTrace = r.x + u.y + f.z;
-		Quaternion q;
-		if (lTrace > 0f)
-		{
-			float s = Mathf.Sqrt(lTrace + 1f) * 2f;
-			q = new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, 0.25f * s);
-		}
-		else if (r.x > u.y && r.x > f.z)
-		{
-			float s = Mathf.Sqrt(1f + r.x - u.y - f.z) * 2f;
-			q = new Quaternion(0.25f * s, (u.x + r.y) / s, (f.x + r.z) / s, (u.z - f.y) / s);
-		}
-		else if (u.y > f.z)
-		{
-			float s = Mathf.Sqrt(1f + u.y - r.x - f.z) * 2f;
-			q = new Quaternion((u.x + r.y) / s, 0.25f * s, (f.y + u.z) / s, (f.x - r.z) / s);
-		}
-		else
-		{
-			float s = Mathf.Sqrt(1f + f.z - r.x - u.y) * 2f;
-			q = new Quaternion((f.x + r.z) / s, (f.y + u.z) / s, 0.25f * s, (r.y - u.x) / s);
-		}
-		float lLength = Mathf.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-		return new Quaternion(q.x / lLength, q.y / lLength, q.z / lLength, q.w / lLength);
-	}
 
 	/// <summary>
 	/// Table index and fraction towards the next entry for TF, in a sample table of that many
@@ -184,5 +146,32 @@ public static class CurvyUtility
 		float lStep = pDistances[lHigh] - pDistances[lLow];
 		float lFrac = lStep > 0f ? (distance - pDistances[lLow]) / lStep : 0f;
 		return Mathf.Clamp01((lLow + lFrac) / (lSamples - 1));
+	}
+
+	/// <summary>
+	/// A sample table's value at TF, lerped between the two nearest samples and, for directions,
+	/// normalised when between them; the fallback for an empty table.
+	/// </summary>
+	public static Vector3 SampleTable(Vector3[] pTable, float tf, bool pClosed, Vector3 pEmpty, bool pDirection)
+	{
+		int lIndex;
+		float lFrac;
+		if (!TFToSample(tf, pTable.Length, pClosed, out lIndex, out lFrac))
+			return pEmpty;
+		if (lFrac == 0f)
+			return pTable[lIndex];
+		Vector3 lValue = Vector3.Lerp(pTable[lIndex], pTable[lIndex + 1], lFrac);
+		return pDirection ? lValue.normalized : lValue;
+	}
+
+	/// <summary>Exact position on the Catmull-Rom curve through the points at TF; the fallback when it has no segment.</summary>
+	public static Vector3 Interpolate(Vector3[] pControlPoints, int pSegmentCount, bool pClosed, float tf, Vector3 pNoSegment)
+	{
+		if (pSegmentCount == 0)
+			return pNoSegment;
+		int lSegment;
+		float lLocalF;
+		TFToSegment(tf, pSegmentCount, pClosed, out lSegment, out lLocalF);
+		return CatmulRomSegment(pControlPoints, pClosed, lSegment, lLocalF);
 	}
 }

@@ -57,54 +57,26 @@ namespace Curvy
 		#region Interpolation
 		public Vector3 Interpolate(float tf)
 		{
-			if (m_SegmentCount == 0)
-				return m_Positions.Length > 0 ? m_Positions[0] : Vector3.zero;
-			int lSegment;
-			float lLocalF;
-			CurvyUtility.TFToSegment(tf, m_SegmentCount, m_Closed, out lSegment, out lLocalF);
-			return CurvyUtility.CatmulRomSegment(m_ControlPoints, m_Closed, lSegment, lLocalF);
+			return CurvyUtility.Interpolate(m_ControlPoints, m_SegmentCount, m_Closed, tf, m_Positions.Length > 0 ? m_Positions[0] : Vector3.zero);
 		}
 
 		public Vector3 InterpolateFast(float tf)
 		{
-			int lIndex;
-			float lFrac;
-			if (!TFToSample(tf, out lIndex, out lFrac))
-				return Vector3.zero;
-			if (lFrac == 0f)
-				return m_Positions[lIndex];
-			return Vector3.Lerp(m_Positions[lIndex], m_Positions[lIndex + 1], lFrac);
+			return CurvyUtility.SampleTable(m_Positions, tf, m_Closed, Vector3.zero, false);
 		}
 
 		public Vector3 GetTangentFast(float tf)
 		{
-			int lIndex;
-			float lFrac;
-			if (!TFToSample(tf, out lIndex, out lFrac))
-				return Vector3.forward;
-			if (lFrac == 0f)
-				return m_Tangents[lIndex];
-			return Vector3.Lerp(m_Tangents[lIndex], m_Tangents[lIndex + 1], lFrac).normalized;
+			return CurvyUtility.SampleTable(m_Tangents, tf, m_Closed, Vector3.forward, true);
 		}
 
 		public Quaternion GetOrientationFast(float tf)
 		{
-			int lIndex;
-			float lFrac;
-			if (!TFToSample(tf, out lIndex, out lFrac))
+			if (m_Positions.Length == 0)
 				return Quaternion.identity;
-			if (lFrac == 0f)
-				return CurvyUtility.LookRotation(m_Tangents[lIndex], m_Ups[lIndex]);
-			Vector3 lTangent = Vector3.Lerp(m_Tangents[lIndex], m_Tangents[lIndex + 1], lFrac);
-			Vector3 lUp = Vector3.Lerp(m_Ups[lIndex], m_Ups[lIndex + 1], lFrac);
-			return CurvyUtility.LookRotation(lTangent, lUp);
+			return Quaternion.LookRotation(CurvyUtility.SampleTable(m_Tangents, tf, m_Closed, Vector3.forward, false), CurvyUtility.SampleTable(m_Ups, tf, m_Closed, Vector3.up, false));
 		}
 
-		// table index and fraction towards the next entry; false if the table is empty
-		bool TFToSample(float tf, out int pIndex, out float pFrac)
-		{
-			return CurvyUtility.TFToSample(tf, m_Positions.Length, m_Closed, out pIndex, out pFrac);
-		}
 		#endregion
 
 		#region Conversion

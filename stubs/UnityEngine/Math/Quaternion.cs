@@ -116,6 +116,23 @@ namespace UnityEngine
             return FromBasis(r, u, f);
         }
 
+        /// <summary>Looking along forward with its head towards upwards (upwards need not be perpendicular).</summary>
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
+            Vector3 f = forward.normalized;
+            if (f.sqrMagnitude == 0f)
+            {
+                return identity;
+            }
+            Vector3 r = Vector3.Cross(upwards, f);
+            if (r.sqrMagnitude < 1E-12f)
+            {
+                return LookRotation(f);
+            }
+            r.Normalize();
+            return FromBasis(r, Vector3.Cross(f, r), f);
+        }
+
         // Quaternion of the rotation matrix whose columns are the given axes.
         private static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2)
         {
