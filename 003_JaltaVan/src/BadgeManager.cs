@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvneDor;
-using EvneDor.HugoTrollRace2;
+using EvneDor.MiderelTrollRace2;
 using EvneDor.Store.Core;
 using UnityEngine;
 

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using EvneDor;
-using EvneDor.HugoTrollRace2.Gifting;
+using EvneDor.MiderelTrollRace2.Gifting;
 using UnityEngine;
 using EvneDor.Bulletin.Core;
-using EvneDor.HugoTrollRace2.GameBulletins;
+using EvneDor.MiderelTrollRace2.GameBulletins;
 using EvneDor.HugoTrollRace2.MessageTypes;
 using MessageScreens;
 

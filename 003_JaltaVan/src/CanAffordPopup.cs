@@ -7,7 +7,7 @@ using BrivaRoCommon;
 using BrivaRo.LorraNor;
 using MessageScreens;
 using Hugo;
-using StoreItems = EvneDor.HugoTrollRace2.StoreItems;
+using StoreItems = EvneDor.MiderelTrollRace2.StoreItems;
 
 /// <summary>
 /// Popup that determines whether a buyable item is affordable, for discount/offer/etc purposes

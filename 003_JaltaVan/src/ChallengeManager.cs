@@ -10,7 +10,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using EvneDor.HugoTrollRace2.Challenge;
+using EvneDor.MiderelTrollRace2.Challenge;
 using EvneDor.UserAccount.Common;
 using UnityEngine;
 

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using EvneDor;
-using EvneDor.HugoTrollRace2.Challenge;
+using EvneDor.MiderelTrollRace2.Challenge;
 using Facebook.Unity;
 
 public class ChallengeRewardTile : MonoBehaviour {

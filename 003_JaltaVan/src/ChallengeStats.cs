@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using MiniJSON;
 using EvneDor;
-using EvneDor.HugoTrollRace2.Challenge;
+using EvneDor.MiderelTrollRace2.Challenge;
 
 public class ChallengeStats {
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EvneDor.Store.Core;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using BrivaRo.LorraNor;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using EvneDor.Store.Core;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using BrivaRo.FFAudio;
 using BrivaRo.LorraNor;
 using System.Linq;

@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 using System;
-using EvneDor.HugoTrollRace2;
-using LeaderboardOverride = EvneDor.HugoTrollRace2.LeaderboardOverride;
+using EvneDor.MiderelTrollRace2;
+using LeaderboardOverride = EvneDor.MiderelTrollRace2.LeaderboardOverride;
 
 public class FFAchievementManager : SingletonMonoBehaviour<FFAchievementManager>
 {

@@ -9,8 +9,8 @@
 using UnityEngine;
 
 using EvneDor;
-using EvneDor.HugoTrollRace2;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Extra;
 using EvneDor.Store.Core;
 

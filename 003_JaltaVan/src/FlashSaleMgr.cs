@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using EvneDor;
 using EvneDor.Bulletin.Core;
-using EvneDor.HugoTrollRace2.GameBulletins;
+using EvneDor.MiderelTrollRace2.GameBulletins;
 using EvneDor.HugoTrollRace2.MessageTypes;
 using UnityEngine;
 using MiniJSON;

@@ -1,5 +1,5 @@
 using EvneDor;
-using EvneDor.HugoTrollRace2.GameBulletins;
+using EvneDor.MiderelTrollRace2.GameBulletins;
 using UnityEngine;
 
 public class FlashSalePopup : SalePopupBase<FlashSalePopup>

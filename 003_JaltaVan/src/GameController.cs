@@ -482,7 +482,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
     /// </summary>
     public void CheckCollectLeaderboard()
     {
-        LeaderboardHelper.GetFriendsRunCounts(delegate(EvneDor.HugoTrollRace2.LeaderboardOverride.FriendRunCounter[] lCounters)
+        LeaderboardHelper.GetFriendsRunCounts(delegate(EvneDor.MiderelTrollRace2.LeaderboardOverride.FriendRunCounter[] lCounters)
         {
             if (lCounters != null)
             {

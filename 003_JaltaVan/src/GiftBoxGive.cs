@@ -1,7 +1,7 @@
 /*
  * Declares an empty gift-giving screen whose behaviour all comes from UISingletonScreen.
  */
-using EvneDor.HugoTrollRace2.Gifting;
+using EvneDor.MiderelTrollRace2.Gifting;
 
 public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 {

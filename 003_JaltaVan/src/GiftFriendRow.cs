@@ -7,7 +7,7 @@
  */
 using UnityEngine;
 using Telririo.Games.HugoTrollRace;
-using EvneDor.HugoTrollRace2.LeaderboardOverride;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using EvneDor.Leaderboards.Standard;
 using SSTools;
 

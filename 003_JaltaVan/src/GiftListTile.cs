@@ -4,7 +4,7 @@
  * the picture and stops the load.
  */
 using System;
-using EvneDor.HugoTrollRace2.Gifting;
+using EvneDor.MiderelTrollRace2.Gifting;
 using UnityEngine;
 
 public class GiftListTile : MonoBehaviour

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using EvneDor;
 using EvneDor.Facebook.SignIn;
-using EvneDor.HugoTrollRace2.LeaderboardOverride;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using UnityEngine;
-using SubmitScore = EvneDor.HugoTrollRace2.LeaderboardOverride.SubmitScore;
+using SubmitScore = EvneDor.MiderelTrollRace2.LeaderboardOverride.SubmitScore;
 
 [RequireComponent(typeof(FacebookLoginManager))]
 public class HugoFacebookMgr : SingletonMonoBehaviour<HugoFacebookMgr>, IGameFacebookManager

@@ -5,7 +5,7 @@
  */
 using System;
 using EvneDor;
-using EvneDor.HugoTrollRace2.LeaderboardOverride;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using EvneDor.Leaderboards.Standard;
 
 public static class LeaderboardHelper

@@ -5,7 +5,7 @@
  * Destroying the tile frees the picture.
  */
 using EvneDor.Leaderboards.Standard;
-using EvneDor.HugoTrollRace2.LeaderboardOverride;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using UnityEngine;
 
 public class LeaderboardTile : MonoBehaviour

@@ -1,6 +1,6 @@
 using System.Collections;
 using EvneDor.Bulletin.Core;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using BrivaRo.Adverts;
 using UnityEngine;

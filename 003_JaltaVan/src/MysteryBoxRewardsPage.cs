@@ -363,7 +363,7 @@ public class MysteryBoxRewardsPage : UISingletonScreen<MysteryBoxRewardsPage>
 
 	public EvneDor.Store.Core.StoreItem NextUnlockItem()
 	{
-		var items = StoreManager.Instance.StoreFrontList.SelectMany(lStoreFront => lStoreFront.Items.Where(lItem => lItem.ItemEnabled && lItem.Costs.Length > 0 && lItem.Costs[0] is EvneDor.HugoTrollRace2.StoreItems.TokenPackage && lItem.CheckCharacter(CharacterManager.Instance.CharacterName) && !User.Instance.CheckPurchase(((EvneDor.Store.Core.ClientStoreItem)lItem).ItemId))).OrderBy(lItem => ((EvneDor.HugoTrollRace2.StoreItems.TokenPackage)lItem.Costs[0]).Tokens).ToArray();
+		var items = StoreManager.Instance.StoreFrontList.SelectMany(lStoreFront => lStoreFront.Items.Where(lItem => lItem.ItemEnabled && lItem.Costs.Length > 0 && lItem.Costs[0] is EvneDor.MiderelTrollRace2.StoreItems.TokenPackage && lItem.CheckCharacter(CharacterManager.Instance.CharacterName) && !User.Instance.CheckPurchase(((EvneDor.Store.Core.ClientStoreItem)lItem).ItemId))).OrderBy(lItem => ((EvneDor.MiderelTrollRace2.StoreItems.TokenPackage)lItem.Costs[0]).Tokens).ToArray();
 
 		var nextItem = items.FirstOrDefault();
 		return nextItem;

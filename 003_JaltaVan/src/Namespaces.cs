@@ -6,10 +6,6 @@ namespace Hugo
 {
 }
 
-namespace HugoTrollRace2
-{
-}
-
 namespace LORVIVIO.MiniJSON
 {
 }

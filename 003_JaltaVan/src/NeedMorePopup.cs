@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using UnityEngine;
 

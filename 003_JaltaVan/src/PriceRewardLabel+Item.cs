@@ -2,7 +2,7 @@
  * Shows a store item's first cost: coins, gems, tokens (the dice), or the app store's localised
  * price of an in-app purchase.
  */
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using EvneDor;
 using EvneDor.Bulletin.Core;
-using EvneDor.HugoTrollRace2.GameBulletins;
+using EvneDor.MiderelTrollRace2.GameBulletins;
 using UnityEngine;
 using MiniJSON;
 using EvneDor.HugoTrollRace2.MessageTypes;

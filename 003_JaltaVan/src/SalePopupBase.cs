@@ -7,9 +7,9 @@ using HugoTrollRace2;
 
 using EvneDor;
 using EvneDor.Store.Core;
-using EvneDor.HugoTrollRace2;
-using EvneDor.HugoTrollRace2.GameBulletins;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2;
+using EvneDor.MiderelTrollRace2.GameBulletins;
+using EvneDor.MiderelTrollRace2.StoreItems;
 
 using BrivaRo.Store;
 using IAPManager = BrivaRo.Store.IAPManager;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Object = UnityEngine.Object;
 using EvneDor.Store.Core;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.HugoTrollRace2.Invitation.Rewards;
 
 public abstract partial class ShopBase : UIScreen

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using EvneDor.Store.Core;
-using EvneDor.HugoTrollRace2;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2;
+using EvneDor.MiderelTrollRace2.StoreItems;
 
 public static class StoreItemExtensions
 {

@@ -5,7 +5,7 @@
  * reports a successful purchase to the callback given to Init.
  */
 using System.Collections.Generic;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using UnityEngine;
 

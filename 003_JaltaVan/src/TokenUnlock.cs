@@ -4,7 +4,7 @@
  * and each HideMenu shows the next one. After the last, the first caller's callback runs once;
  * callbacks given with queued items are not kept.
  */
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.Store.Core;
 using System;
 using System.Collections.Generic;

@@ -63,3 +63,27 @@ namespace Telririo.Games.HugoTrollRace
 namespace TKUtils
 {
 }
+
+namespace HugoTrollRace2
+{
+}
+
+namespace EvneDor.HugoTrollRace2.AchievementOverride
+{
+}
+
+namespace EvneDor.HugoTrollRace2.OldCharacterIds
+{
+}
+
+namespace EvneDor.HugoTrollRace2.MessageTypes
+{
+}
+
+namespace EvneDor.HugoTrollRace2.TrollGrandPrix.Races
+{
+}
+
+namespace EvneDor.HugoTrollRace2.Invitation.Rewards
+{
+}

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 public class GameServer
 {
@@ -26,7 +27,7 @@ public class GameServer
     delegate JsonObject Handler(JsonObject lRequest, Session lSession);
 
     const string kCloud = "EvneDor.CloudDocument.Core.";
-    const string kLeaderboards = "EvneDor.HugoTrollRace2.LeaderboardOverride.";
+    const string kLeaderboards = "EvneDor.MiderelTrollRace2.LeaderboardOverride.";
 
     readonly object m_Lock = new object();
     readonly int m_Port;
@@ -77,9 +78,9 @@ public class GameServer
         m_PlayerHandlers[kLeaderboards + "SubmitScore"] = SubmitScore;
         m_PlayerHandlers[kLeaderboards + "GetFriendsLeaderboard"] = FriendsLeaderboard;
         m_PlayerHandlers[kLeaderboards + "GetFriendRaceCounts"] = (r, s) => Answer(kLeaderboards + "GetFriendRaceCountsResponse", "Counters", new JsonArray());
-        m_PlayerHandlers["EvneDor.HugoTrollRace2.FriendInteraction.PokeFriend"] = (r, s) => WithFriends(new JsonArray((string)r["FriendIdentifier"]));
-        m_PlayerHandlers["EvneDor.HugoTrollRace2.FriendInteraction.CollectFriendRaceCount"] = (r, s) => WithFriends(r["Identifiers"].AsArray());
-        m_PlayerHandlers["EvneDor.HugoTrollRace2.Challenge.EventChallengeRequest"] = (r, s) => Answer("EvneDor.HugoTrollRace2.Challenge.ChallengeResponse", "m_Challenges", new JsonArray());
+        m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.PokeFriend"] = (r, s) => WithFriends(new JsonArray((string)r["FriendIdentifier"]));
+        m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.CollectFriendRaceCount"] = (r, s) => WithFriends(r["Identifiers"].AsArray());
+        m_PlayerHandlers["EvneDor.MiderelTrollRace2.Challenge.EventChallengeRequest"] = (r, s) => Answer("EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse", "m_Challenges", new JsonArray());
         m_PlayerHandlers["EvneDor.Localisation.Core.RegisterUserLocale"] = (r, s) =>
         {
             m_Locales[s.Identity] = r;
@@ -123,7 +124,8 @@ public class GameServer
             foreach (JsonNode lNode in JsonNode.Parse(lBody)["r"].AsArray())
             {
                 JsonObject lRequest = lNode.AsObject();
-                string lClassname = (string)lRequest["$classname"];
+                // Some of the client's message classes name their namespace under another spelling.
+                string lClassname = Regex.Replace((string)lRequest["$classname"], @"^EvneDor\.\w+TrollRace2\.", "EvneDor.MiderelTrollRace2.");
                 Handler lHandler;
                 bool lOwnSession = lClassname == "EvneDor.Session.Simple.SimpleSignIn" || lClassname.StartsWith("EvneDor.Analytics.");
                 if (m_OpenHandlers.TryGetValue(lClassname, out lHandler))

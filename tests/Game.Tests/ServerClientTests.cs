@@ -66,7 +66,7 @@ public class ServerClientTests : EngineTest, IClassFixture<ServerProcess>
     public void MessagesRoundTripThroughTheObjectCreator()
     {
         var lDocument = new CloudDocument() { Name = "Save", Timestamp = 42, Content = new Dictionary<string, object> { { "Coins", 7L } } };
-        var lChallenge = new EvneDor.HugoTrollRace2.Challenge.SelnorelChallengeBasic() { m_ChallengeID = 3, m_GoalType = "Coins" };
+        var lChallenge = new EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeBasic() { m_ChallengeID = 3, m_GoalType = "Coins" };
 
         foreach (SelnoRelObject lObject in new SelnoRelObject[] { lDocument, lChallenge })
         {

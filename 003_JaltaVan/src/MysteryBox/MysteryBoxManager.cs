@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using System.Collections.Generic;
 using EvneDor.HugoTrollRace2.TrollGrandPrix.Races;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using EvneDor.HugoTrollRace2.TrollGrandPrix;
 
 namespace MysteryBox

@@ -11,7 +11,7 @@ using UnityEngine;
 using EvneDor;
 using EvneDor.Store.Cache;
 using EvneDor.Store.Core;
-using EvneDor.HugoTrollRace2.StoreItems;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using BrivaRo.Store.IAPManager;
 
 namespace BrivaRo.Store
