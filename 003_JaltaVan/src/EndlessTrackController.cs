@@ -822,7 +822,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
         return length;
     }
 
-    public float EnqueueTrack(ref int pTracksAdded, EndlessTrackNodeData pTrackNodeUserData, EndlessTrackCriteriaData pCriteriaData, float pQueueTargetLength = -1f, int pQueueTargetCount = -1)
+    public float EnqueueTrack(ref int pTracksAdded, EndlessTrackNodeData pTrackNodeUserData, EndlessTrackCriteriaData pCriteriaData, float pQueueTargetLength = -1f, int pQueueTargetCount = 1)
     {
         return queueConstructor.EnqueueTracks(ref trackQueue, ref pTracksAdded, rand,
             builder, pTrackNodeUserData.themeDescriptor.GetThemeContext(themePackage), pCriteriaData, pQueueTargetLength, pQueueTargetCount, pTrackNodeUserData);

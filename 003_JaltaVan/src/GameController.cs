@@ -139,6 +139,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
         set
         {
             User.Instance.SetSettingCloud("TutorialComplete", value);
+            MessageScreens.MessageManager.Instance.SetTutorialComplete(value);
         }
     }
 
@@ -190,6 +191,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
     public void Start()
     {
         m_Hugo = SingletonMonoBehaviour<HugoController>.Instance;
+        MessageScreens.MessageManager.Instance.SetTutorialComplete(tutorialComplete);
         StartCoroutine(Boot());
     }
 
@@ -261,6 +263,8 @@ public class GameController : SingletonMonoBehaviour<GameController>
         endlessTrackController = EndlessTrackController.Create(m_EndlessTrackControllerData);
         yield return StartCoroutine(endlessTrackController.Build(lPackage.endlessThemePackage, lTheme, lDecoration,
             new YieldTimer(kTrackBuildYieldTime), p => lLoading.SetLoadingProgress(0.3f + p * 0.5f)));
+        // The saved theme's pools are left for the first run's start to finish.
+        m_TrackJob = endlessTrackController.UpdatePoolsForTheme(lTheme, false, new YieldTimer(kTrackBuildYieldTime));
         if (m_BossTrackController != null)
         {
             yield return StartCoroutine(m_BossTrackController.Build(lPackage.bossThemePackage.themeContext, endlessTrackController.serviceProvider.coinStreamController,
@@ -316,6 +320,8 @@ public class GameController : SingletonMonoBehaviour<GameController>
     {
         BossPlayCounterThisRun = 0;
         stats = new RunStats();
+        endlessTrackController.endlessState.PushState(SavedTheme());
+        endlessTrackController.endlessState.AddStartingTracks(tutorialComplete ? EndlessState.StartMode.NewGame : EndlessState.StartMode.Tutorial, 0f);
         SetState(State.Intro);
     }
 

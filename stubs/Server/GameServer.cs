@@ -53,8 +53,7 @@ public class GameServer
         m_OpenHandlers["EvneDor.Session.Simple.SimpleSignIn"] = SignIn;
         m_OpenHandlers["EvneDor.Ribbit.LoadBalancing.GetServerList"] = (r, s) => Answer("EvneDor.Ribbit.LoadBalancing.GetServerListResponse",
             "serverList", new JsonArray("127.0.0.1:" + m_Port), "dateTime", Now());
-        m_OpenHandlers["EvneDor.GenericConfiguration.Core.GetGenericConfiguration"] = (r, s) => Answer("EvneDor.GenericConfiguration.Core.GetGenericConfigurationResponse",
-            "Elements", new JsonObject { ["$timestamp"] = m_StartTime });
+        m_OpenHandlers["EvneDor.GenericConfiguration.Core.GetGenericConfiguration"] = (r, s) => GenericConfiguration();
         m_OpenHandlers["EvneDor.StaticDataAPI.Core.GetStaticDataTimeStampRequest"] = (r, s) => StaticData(r, false);
         m_OpenHandlers["EvneDor.StaticDataAPI.Core.GetStaticDataRequest"] = (r, s) => StaticData(r, true);
         m_OpenHandlers["EvneDor.Store.Cache.GetStoreDataVersion"] = (r, s) => Answer("EvneDor.Store.Cache.GetStoreDataVersionResponse",
@@ -195,6 +194,19 @@ public class GameServer
         }
         return Answer("EvneDor.StaticDataAPI.Core.GetStaticDataResponse", "TimeStamp", lTimestamp, "VariationName", "Default",
             "Data", JsonNode.Parse(File.ReadAllText(lFile)));
+    }
+
+    /// <summary>The operator's configuration (FOLDER/GenericConfiguration.json), stamped with when it last changed.</summary>
+    JsonObject GenericConfiguration()
+    {
+        string lFile = Path.Combine(DataFolder ?? "", "GenericConfiguration.json");
+        JsonObject lElements = new JsonObject { ["$timestamp"] = m_StartTime };
+        if (File.Exists(lFile))
+        {
+            lElements = JsonNode.Parse(File.ReadAllText(lFile)).AsObject();
+            lElements["$timestamp"] = new DateTimeOffset(File.GetLastWriteTimeUtc(lFile)).ToUnixTimeMilliseconds();
+        }
+        return Answer("EvneDor.GenericConfiguration.Core.GetGenericConfigurationResponse", "Elements", lElements);
     }
 
     JsonObject AnalyticsStart(JsonObject lRequest, Session lSession)

@@ -1,7 +1,8 @@
 // Stand-in for the game's server: listens on 127.0.0.1 on the port given first on the command line
 // and answers the client library until stopped. Options: --session-seconds N (how long a signed-in
 // session lasts, 3600 by default) and --data FOLDER (static data documents in FOLDER/StaticData,
-// the store catalogue in FOLDER/StoreFronts.json).
+// the store catalogue in FOLDER/StoreFronts.json, the generic configuration in
+// FOLDER/GenericConfiguration.json; by default the Data folder shipped with the server).
 using System;
 using System.IO;
 using System.Net;
@@ -19,6 +20,7 @@ public static class Program
         }
         int lPort = int.Parse(args[0]);
         GameServer lServer = new GameServer(lPort);
+        lServer.DataFolder = Path.Combine(AppContext.BaseDirectory, "Data");
         for (int i = 1; i + 1 < args.Length; i += 2)
         {
             if (args[i] == "--session-seconds")

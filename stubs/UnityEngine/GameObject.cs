@@ -11,6 +11,8 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        /// <summary>A prefab: kept outside the scene, never woken; its copies are scene objects.</summary>
+        internal bool m_IsAsset;
         readonly Transform m_Transform;
 
         public GameObject() : this("New Game Object")
@@ -64,7 +66,7 @@ namespace UnityEngine
             {
                 for (Transform lTransform = m_Transform; lTransform != null; lTransform = lTransform.m_Parent)
                 {
-                    if (!lTransform.m_GameObject.m_ActiveSelf)
+                    if (!lTransform.m_GameObject.m_ActiveSelf || lTransform.m_GameObject.m_IsAsset)
                     {
                         return false;
                     }
@@ -163,7 +165,12 @@ namespace UnityEngine
             }
             Component lComponent = (Component)Activator.CreateInstance(componentType, true);
             lComponent.m_GameObject = this;
-            Serializer.FillDefaults(lComponent);
+            if (Engine.IsBuilding)
+            {
+                // Saved data (a scene, a prefab) gives saved fields the serializer's defaults; a
+                // component the game adds at run time keeps what its constructor set.
+                Serializer.FillDefaults(lComponent);
+            }
             m_Components.Add(lComponent);
             Engine.Register(lComponent);
             return lComponent;

@@ -1,8 +1,10 @@
 // Base of the tests: a fresh player for each test, reading the test data under Data/ as the
 // project's folder, with saved data in a folder of its own.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -29,10 +31,43 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         Engine.Reset();
+        ForgetStatics();
         Engine.ResourceFolders.Clear();
         Engine.LogToConsole = false;
         Engine.DataPath = DataFolder;
         Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
+    }
+
+    /// <summary>Makes the game's classes forget the objects of the scenes before, as a new start of
+    /// the player would: static references to objects and listeners dropped, static lists and
+    /// maps of objects emptied.</summary>
+    static void ForgetStatics()
+    {
+        List<Type> lTypes = new List<Type>();
+        foreach (Type lType in typeof(GameController).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+        {
+            for (Type lClass = lType; lClass != null && lClass.Assembly == lType.Assembly; lClass = lClass.BaseType)
+            {
+                if (!lTypes.Contains(lClass))
+                {
+                    lTypes.Add(lClass);
+                }
+            }
+        }
+        foreach (FieldInfo lField in lTypes.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+        {
+            object lValue = lField.IsLiteral ? null : lField.GetValue(null);
+            Type[] lArguments = lValue == null ? new Type[0] : lValue.GetType().GetGenericArguments();
+            if ((lValue is UnityEngine.Object || lValue is Delegate) && !lField.IsInitOnly)
+            {
+                lField.SetValue(null, null);
+            }
+            else if ((lValue is System.Collections.IList && !(lValue is Array) || lValue is System.Collections.IDictionary)
+                && lArguments.Any(a => typeof(UnityEngine.Object).IsAssignableFrom(a)))
+            {
+                lValue.GetType().GetMethod("Clear").Invoke(lValue, null);
+            }
+        }
     }
 
     public void Dispose()

@@ -1,7 +1,9 @@
 // Stand-in for the engine's Resources: loads assets by extension-less path from the Resources/
-// folder under Application.dataPath (and any folder in Engine.ResourceFolders): text files become
+// folder under Application.dataPath (after any folder in Engine.ResourceFolders): text files become
 // TextAssets, .asset files (JSON naming their class in "m_Script") become ScriptableObjects,
-// images become Texture2Ds of the image's size, and .anim files (JSON) AnimationClips.
+// .prefab files (JSON, see Host/Prefabs) GameObjects outside the scene (or, loaded as a component
+// type, that component of the prefab's root), images become Texture2Ds
+// of the image's size, and .anim files (JSON) AnimationClips.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,6 +42,15 @@ namespace UnityEngine
                 {
                     return lAsset;
                 }
+                // A prefab loaded as a component type gives that component of its root.
+                if (lAsset is GameObject && typeof(Component).IsAssignableFrom(systemTypeInstance))
+                {
+                    Object lComponent = ((GameObject)lAsset).GetComponent(systemTypeInstance);
+                    if (lComponent != null)
+                    {
+                        return lComponent;
+                    }
+                }
             }
             return null;
         }
@@ -67,8 +78,7 @@ namespace UnityEngine
 
         static IEnumerable<string> Candidates(string lPath)
         {
-            List<string> lFolders = new List<string> { Path.Combine(Engine.DataPath, "Resources") };
-            lFolders.AddRange(Engine.ResourceFolders);
+            List<string> lFolders = new List<string>(Engine.ResourceFolders) { Path.Combine(Engine.DataPath, "Resources") };
             foreach (string lRoot in lFolders)
             {
                 string lDirectory = Path.Combine(lRoot, Path.GetDirectoryName(lPath) ?? "");
@@ -104,6 +114,10 @@ namespace UnityEngine
             {
                 lAsset = LoadScriptableObject(File.ReadAllText(lFile));
             }
+            else if (lExtension == ".prefab")
+            {
+                lAsset = Prefabs.Read(File.ReadAllText(lFile), Path.GetFileNameWithoutExtension(lFile));
+            }
             else if (Array.IndexOf(kImageExtensions, lExtension) >= 0)
             {
                 Texture2D lTexture = new Texture2D(2, 2);
@@ -125,21 +139,30 @@ namespace UnityEngine
 
         static Object LoadScriptableObject(string lJson)
         {
-            string lScript;
             using (JsonDocument lDocument = JsonDocument.Parse(lJson))
             {
-                lScript = lDocument.RootElement.GetProperty("m_Script").GetString();
+                Type lType = FindType(lDocument.RootElement.GetProperty("m_Script").GetString());
+                if (lType == null || !typeof(Object).IsAssignableFrom(lType))
+                {
+                    return null;
+                }
+                Object lObject = typeof(ScriptableObject).IsAssignableFrom(lType)
+                    ? ScriptableObject.CreateInstance(lType)
+                    : (Object)Activator.CreateInstance(lType, true);
+                Serializer.ReadObject(lObject, lDocument.RootElement, null);
+                return lObject;
             }
+        }
+
+        /// <summary>The class a saved file names by its full name, in any loaded assembly.</summary>
+        internal static Type FindType(string lScript)
+        {
             foreach (System.Reflection.Assembly lAssembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type lType = lAssembly.GetType(lScript);
-                if (lType != null && typeof(Object).IsAssignableFrom(lType))
+                if (lType != null)
                 {
-                    Object lObject = typeof(ScriptableObject).IsAssignableFrom(lType)
-                        ? ScriptableObject.CreateInstance(lType)
-                        : (Object)Activator.CreateInstance(lType, true);
-                    Serializer.ReadJson(lObject, lJson);
-                    return lObject;
+                    return lType;
                 }
             }
             Debug.LogError("The class " + lScript + " named by an asset was not found");

@@ -27,30 +27,37 @@ namespace UnityEngine.Host
             }
 
             Dictionary<Object, Object> lMap = new Dictionary<Object, Object>();
+            GameObject lClone = null;
             Engine.BeginBuild();
-            GameObject lClone = CreateHierarchy(lGameObject, null, lMap);
-            lClone.name = lGameObject.name + "(Clone)";
-            lClone.transform.position = lGameObject.transform.position;
-            lClone.transform.rotation = lGameObject.transform.rotation;
-            Func<Object, Object> lRemap = o =>
+            try
             {
-                Object lMapped;
-                return lMap.TryGetValue(o, out lMapped) ? lMapped : o;
-            };
-            foreach (KeyValuePair<Object, Object> lPair in lMap)
-            {
-                if (lPair.Key is Component && !(lPair.Key is Transform))
+                lClone = CreateHierarchy(lGameObject, null, lMap);
+                lClone.name = lGameObject.name + "(Clone)";
+                lClone.transform.position = lGameObject.transform.position;
+                lClone.transform.rotation = lGameObject.transform.rotation;
+                Func<Object, Object> lRemap = o =>
                 {
-                    CopyEngineFields(lPair.Key, lPair.Value, lRemap);
-                    lPair.Value.AfterClone();
-                    Serializer.CopyFields(lPair.Key, lPair.Value, lRemap);
+                    Object lMapped;
+                    return lMap.TryGetValue(o, out lMapped) ? lMapped : o;
+                };
+                foreach (KeyValuePair<Object, Object> lPair in lMap)
+                {
+                    if (lPair.Key is Component && !(lPair.Key is Transform))
+                    {
+                        CopyEngineFields(lPair.Key, lPair.Value, lRemap);
+                        lPair.Value.AfterClone();
+                        Serializer.CopyFields(lPair.Key, lPair.Value, lRemap);
+                    }
+                }
+                if (lPlace != null)
+                {
+                    lPlace(lClone.transform);
                 }
             }
-            if (lPlace != null)
+            finally
             {
-                lPlace(lClone.transform);
+                Engine.EndBuild(lClone);
             }
-            Engine.EndBuild(lClone);
             return lComponent != null ? lMap[lComponent] : lClone;
         }
 

@@ -109,6 +109,10 @@ namespace UnityEngine.Host
                 {
                     lField.SetValue(lTarget, Array.CreateInstance(lType.GetElementType(), 0));
                 }
+                else if (IsList(lType))
+                {
+                    lField.SetValue(lTarget, Activator.CreateInstance(lType));
+                }
                 else if (IsPlainClass(lType))
                 {
                     object lValue = Activator.CreateInstance(lType, true);
@@ -178,7 +182,7 @@ namespace UnityEngine.Host
             {
                 return lType.IsValueType ? lValue : CopyAll(lValue);
             }
-            object lTarget = lType.IsValueType ? Activator.CreateInstance(lType) : Activator.CreateInstance(lType, true);
+            object lTarget = New(lType);
             foreach (FieldInfo lField in Fields(lType))
             {
                 object lFieldValue = Copy(lField.GetValue(lValue), lRemap, lDepth + 1);
@@ -209,18 +213,21 @@ namespace UnityEngine.Host
         {
             using (JsonDocument lDocument = JsonDocument.Parse(lJson))
             {
-                ReadObject(lTarget, lDocument.RootElement);
+                ReadObject(lTarget, lDocument.RootElement, null);
             }
         }
 
-        static object ReadObject(object lTarget, JsonElement lElement)
+        /// <summary>Reads saved fields; a reference to an object is {"$asset": "path"} (loaded
+        /// from Resources), {"$ref": "child/path"}, which the resolver finds, or {"$scene":
+        /// "root/child/path"}, an object of the scene (see SceneReferences.Link).</summary>
+        public static object ReadObject(object lTarget, JsonElement lElement, Func<string, Type, Object> lResolve)
         {
             foreach (FieldInfo lField in Fields(lTarget.GetType()))
             {
                 JsonElement lValue;
                 if (lElement.TryGetProperty(lField.Name, out lValue))
                 {
-                    lField.SetValue(lTarget, ReadValue(lField.FieldType, lValue, lField.GetValue(lTarget)));
+                    lField.SetValue(lTarget, ReadValue(lField.FieldType, lValue, lField.GetValue(lTarget), lResolve));
                 }
             }
             ISerializationCallbackReceiver lReceiver = lTarget as ISerializationCallbackReceiver;
@@ -231,7 +238,7 @@ namespace UnityEngine.Host
             return lTarget;
         }
 
-        static object ReadValue(Type lType, JsonElement lElement, object lExisting)
+        static object ReadValue(Type lType, JsonElement lElement, object lExisting, Func<string, Type, Object> lResolve)
         {
             if (lElement.ValueKind == JsonValueKind.Null)
             {
@@ -255,6 +262,19 @@ namespace UnityEngine.Host
             }
             if (typeof(Object).IsAssignableFrom(lType))
             {
+                JsonElement lPath;
+                if (lElement.ValueKind == JsonValueKind.Object && lElement.TryGetProperty("$asset", out lPath))
+                {
+                    return Prefabs.AsType(Resources.Load(lPath.GetString()), lType);
+                }
+                if (lElement.ValueKind == JsonValueKind.Object && lElement.TryGetProperty("$ref", out lPath) && lResolve != null)
+                {
+                    return lResolve(lPath.GetString(), lType);
+                }
+                if (lElement.ValueKind == JsonValueKind.Object && lElement.TryGetProperty("$scene", out lPath))
+                {
+                    return SceneReferences.Link(lPath.GetString(), lType);
+                }
                 return lExisting;
             }
             if (lType.IsArray || IsList(lType))
@@ -263,7 +283,7 @@ namespace UnityEngine.Host
                 IList lItems = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(lElementType));
                 foreach (JsonElement lItem in lElement.EnumerateArray())
                 {
-                    lItems.Add(ReadValue(lElementType, lItem, null));
+                    lItems.Add(ReadValue(lElementType, lItem, null, lResolve));
                 }
                 if (!lType.IsArray)
                 {
@@ -273,8 +293,24 @@ namespace UnityEngine.Host
                 lItems.CopyTo(lArray, 0);
                 return lArray;
             }
-            object lTarget = lExisting ?? Activator.CreateInstance(lType, true);
-            return ReadObject(lTarget, lElement);
+            object lTarget = lExisting;
+            if (lTarget == null)
+            {
+                lTarget = New(lType);
+                FillDefaults(lTarget);
+            }
+            return ReadObject(lTarget, lElement, lResolve);
+        }
+
+        /// <summary>A new saved object: by its parameterless constructor, or without any
+        /// constructor when it has none, as the engine's serializer makes it.</summary>
+        static object New(Type lType)
+        {
+            if (lType.IsValueType || lType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            {
+                return Activator.CreateInstance(lType, true);
+            }
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(lType);
         }
     }
 }

@@ -1,10 +1,12 @@
-// Stand-in for the engine's AnimationCurve: keys joined by cubic Hermite segments.
+// Stand-in for the engine's AnimationCurve: keys joined by cubic Hermite segments, saved as
+// {"m_Keys": [{"m_Time", "m_Value", "m_InTangent", "m_OutTangent"}...]}.
 using System.Linq;
 
 namespace UnityEngine
 {
     public class AnimationCurve
     {
+        [SerializeField]
         private Keyframe[] m_Keys;
 
         public AnimationCurve()

@@ -1,11 +1,13 @@
-// Stand-in for the engine's renderers: they hold materials (reading `material` makes this
-// renderer its own copy, as the engine does), report world bounds from their mesh, and draw nothing.
+// Stand-in for the engine's renderers: they hold materials (saved as m_Materials; reading
+// `material` makes this renderer its own copy, as the engine does), report world bounds from
+// their mesh, and draw nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Renderer : Component
     {
+        [SerializeField]
         Material[] m_Materials = new Material[0];
         List<Material> m_Instances = new List<Material>();
 

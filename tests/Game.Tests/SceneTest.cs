@@ -1,0 +1,53 @@
+// Base of the tests that run the game as the start does: scene 0, then scene 1 as Start/Scenes
+// builds it from the project's data; offline, unless a test points the client at a stand-in server.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+
+public abstract class SceneTest : EngineTest
+{
+    protected SceneTest()
+    {
+        Engine.DataPath = ProjectFolder;
+        Scenes.Register();
+        string lFolder = Path.Combine(Path.GetTempPath(), "GameTests", "offline", "Resources");
+        Directory.CreateDirectory(lFolder);
+        // No server listens on port 1: the client goes offline.
+        File.WriteAllText(Path.Combine(lFolder, "SelnoRelterDefinitions.asset"),
+            "{\"m_Script\":\"EvneDor.SelnoRelterDefinitions\",\"SelnoRelters\":[{\"Name\":\"Default\",\"DevSeedAddresses\":[\"127.0.0.1:1\"],\"LiveSeedAddresses\":[]}]}");
+        Engine.ResourceFolders.Add(lFolder);
+    }
+
+    protected static GameController Game
+    {
+        get { return GameController.Instance; }
+    }
+
+    /// <summary>Loads scene 0 and runs until scene 1 is up.</summary>
+    protected static void LoadScene()
+    {
+        Engine.LoadScene(0);
+        Assert.True(Engine.RunUntil(() => Game != null, 10));
+    }
+
+    /// <summary>Loads the game and runs it, at the clock's pace, to the main menu.</summary>
+    protected static void Boot()
+    {
+        LoadScene();
+        Assert.True(Wait(() => Game.state == GameController.State.MainMenu));
+    }
+
+    protected static void NoException()
+    {
+        Assert.DoesNotContain(Engine.Logs, l => l.Key == LogType.Exception);
+    }
+
+    /// <summary>The texts a screen shows: its active labels and text meshes.</summary>
+    protected static string[] Texts(UIScreen lScreen)
+    {
+        return lScreen.GetComponentsInChildren<UILabel>().Select(l => l.text).Concat(lScreen.GetComponentsInChildren<TextMesh>().Select(m => m.text)).ToArray();
+    }
+}
