@@ -456,9 +456,10 @@ public class Character : UISingletonScreen<Character>
 
     /// <summary>
     /// Fills the wrapped grid with one panel per enabled item of the store front that suits this
-    /// device, named after the item and showing its thumbnail (the owned look and tick for items
-    /// the player has), then centres it on the current item, which it returns (the first item
-    /// when the current one is not in the front).
+    /// device, named "Gear_<item id>" (the name the centre callback and the badges read) and
+    /// showing its thumbnail (the owned look and tick for items the player has), then centres it
+    /// on the current item, which it returns (the first item when the current one is not in the
+    /// front).
     /// </summary>
     private StoreItem FillGrid(Transform lGrid, StoreFront lFront, string lCatagory, GameObject lItemPanel, string lThumbnailPath, string lCurrentItem)
     {
@@ -473,7 +474,7 @@ public class Character : UISingletonScreen<Character>
                     continue;
                 }
                 GameObject lPanel = Instantiate(lItemPanel);
-                lPanel.name = lStoreItem.Name;
+                lPanel.name = "Gear_" + lStoreItem.ItemId;
                 lPanel.SetActive(true);
                 Generic.ObjectAttach(lPanel.transform, lGrid);
 
@@ -500,7 +501,7 @@ public class Character : UISingletonScreen<Character>
         if (lWrap != null && lSelected != null)
         {
             lWrap.Init();
-            lWrap.CenterOnChild(lSelected.Name);
+            lWrap.CenterOnChild("Gear_" + lSelected.ItemId);
         }
         return lSelected;
     }
