@@ -7,6 +7,7 @@
 // start makes). An empty field of a ScriptableObject
 // type gets Resources/Scene/<class>.asset, else a blank one; other engine assets a blank one.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -15,6 +16,7 @@ namespace UnityEngine.Host
     public static class SceneReferences
     {
         const int kMaxDepth = 3;
+        const int kMaxNesting = 7;
         const string kFolder = "Scene/";
 
         /// <summary>The scene's own objects that references of their type point at.</summary>
@@ -83,22 +85,61 @@ namespace UnityEngine.Host
             return null;
         }
 
-        /// <summary>Points the saved references to the scene under the object at what they name.</summary>
+        /// <summary>Points the saved references to the scene under the object at what they name,
+        /// those inside saved classes, arrays and lists too.</summary>
         static void ResolveLinks(GameObject lRoot)
         {
             foreach (Component lComponent in lRoot.GetComponentsInChildren<Component>(true))
             {
-                foreach (FieldInfo lField in Serializer.Fields(lComponent.GetType()))
+                ResolveLinks(lComponent, 0);
+            }
+        }
+
+        static void ResolveLinks(object lOwner, int lDepth)
+        {
+            foreach (FieldInfo lField in Serializer.Fields(lOwner.GetType()))
+            {
+                object lValue = lField.GetValue(lOwner);
+                Type lType = lField.FieldType;
+                if (lValue is IList && (lType.IsArray || lType.IsGenericType))
                 {
-                    string lPath;
-                    Object lValue = lField.FieldType.IsSubclassOf(typeof(Object)) ? (Object)lField.GetValue(lComponent) : null;
-                    GameObject lObject = (lValue as GameObject) ?? (lValue is Component ? ((Component)lValue).gameObject : null);
-                    if (lObject != null && s_Links.TryGetValue(lObject, out lPath))
+                    IList lList = (IList)lValue;
+                    Type lElement = lType.IsArray ? lType.GetElementType() : lType.GetGenericArguments()[0];
+                    for (int i = 0; !lElement.IsValueType && i < lList.Count; i++)
                     {
-                        lField.SetValue(lComponent, FindInScene(lPath, lField.FieldType));
+                        object lLinked = Linked(lList[i], lElement, lDepth);
+                        if (lLinked != lList[i])
+                        {
+                            lList[i] = lLinked;
+                        }
+                    }
+                }
+                else
+                {
+                    object lLinked = Linked(lValue, lType, lDepth);
+                    if (lLinked != lValue)
+                    {
+                        lField.SetValue(lOwner, lLinked);
                     }
                 }
             }
+        }
+
+        /// <summary>The scene's object where the value is a stand-in for one, else the value with
+        /// the references inside it resolved.</summary>
+        static object Linked(object lValue, Type lType, int lDepth)
+        {
+            string lPath;
+            GameObject lObject = (lValue as GameObject) ?? (lValue is Component ? ((Component)lValue).gameObject : null);
+            if (lObject != null && s_Links.TryGetValue(lObject, out lPath))
+            {
+                return FindInScene(lPath, lType);
+            }
+            if (lValue != null && !(lValue is Object) && !(lValue is string) && lValue.GetType().IsClass && lDepth < kMaxNesting)
+            {
+                ResolveLinks(lValue, lDepth + 1);
+            }
+            return lValue;
         }
 
         /// <summary>Fills every component under the given objects.</summary>
