@@ -45,6 +45,19 @@ namespace UnityEngine.Host
             }
             GameObject lCopy = (GameObject)Cloner.Clone(lData, null);
             lCopy.name = lData.name;
+            // The copy's references that the data saves as null stay empty too.
+            Component[] lFrom = lData.GetComponentsInChildren<Component>(true);
+            Component[] lTo = lCopy.GetComponentsInChildren<Component>(true);
+            for (int i = 0; i < lFrom.Length && i < lTo.Length; i++)
+            {
+                foreach (FieldInfo lField in Serializer.Fields(lFrom[i].GetType()))
+                {
+                    if (s_SavedEmpty.Contains(new KeyValuePair<Component, string>(lFrom[i], lField.Name)))
+                    {
+                        s_SavedEmpty.Add(new KeyValuePair<Component, string>(lTo[i], lField.Name));
+                    }
+                }
+            }
             return lCopy;
         }
 
