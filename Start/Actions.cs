@@ -6,6 +6,8 @@
 //   swipe left|right|up|down, tap, doubletap   touches on the screen, over the next frames
 //   back                          the device's back key
 //   pause, resume                 the app losing and regaining focus
+//   hit <tag>                     an obstacle of that tag meets the runner: the engine reports
+//                                 the trigger to the runner's collision object, and the obstacle goes
 //   screens                       prints each visible screen with the texts of its labels
 using System;
 using System.Collections.Generic;
@@ -97,6 +99,13 @@ public class Actions
                 break;
             case "screens":
                 Report.PrintScreens();
+                break;
+            case "hit":
+                GameObject lObstacle = new GameObject(lWords[1]);
+                lObstacle.tag = lWords[1];
+                lObstacle.layer = 8;
+                Find("HugoController/Collision").SendMessage("OnTriggerEnter", lObstacle.AddComponent<BoxCollider>());
+                UnityEngine.Object.Destroy(lObstacle);
                 break;
             default:
                 Debug.LogError("Unknown action: " + lAction);

@@ -324,6 +324,7 @@ public class UI : UIBase<UI>
     {
         SingletonMonoBehaviour<MusicBehaviour>.Instance.OnOff = SingletonMonoBehaviour<AudioController>.Instance.musicEnabled;
         SingletonMonoBehaviour<MusicBehaviour>.Instance.PauseMusic(false);
+        Time.timeScale = 1.0f;
         SingletonMonoBehaviour<SwipeInterpreter>.Instance.Reset();
         this.DisplayPanel("Resume", true);
     }

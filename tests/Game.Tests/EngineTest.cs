@@ -31,11 +31,12 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         Engine.Reset();
+        // Before the game's classes are touched, whose first use may read the saved data.
+        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
         ForgetStatics();
         Engine.ResourceFolders.Clear();
         Engine.LogToConsole = false;
         Engine.DataPath = DataFolder;
-        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
     }
 
     /// <summary>Makes the game's classes forget the objects of the scenes before, as a new start of
