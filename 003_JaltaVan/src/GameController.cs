@@ -114,19 +114,11 @@ public class GameController : SingletonMonoBehaviour<GameController>
 
     public int BossPlayCounterThisRun { get; private set; }
 
-    public int RunCount
-    {
-        get
-        {
-            int lRuns;
-            User.Instance.GetSetting("NumberOfRuns", out lRuns);
-            return lRuns;
-        }
-        set
-        {
-            User.Instance.SetSettingCloud("NumberOfRuns", value);
-        }
-    }
+    /// <summary>
+    /// Runs finished this session; the saved "NumberOfRuns" is counted by the message manager as
+    /// each run starts.
+    /// </summary>
+    public int RunCount { get; set; }
 
     public bool tutorialComplete
     {

@@ -788,15 +788,14 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
     bool CheckBestsAndSubmitToServer(LeaderboardOverride.LeaderboardType lLeaderboardType, int lScore, List<FuzzNetRequest> lLeaderboardRequests)
     {
-        // The enum name is the key for the server submission, the achievement leaderboard and the
-        // local best setting.
+        // The enum name is the key for the server submission and the achievement leaderboard.
         string lLeaderboardKey = lLeaderboardType.ToString();
                 
         // The request is only queued here; the caller sends the batch.
         lLeaderboardRequests.Add(new SubmitScore{LeaderboardKey = lLeaderboardKey, Score = lScore});
         SingletonMonoBehaviour<FFAchievementManager>.Instance.UpdateLeaderboard(lLeaderboardType.ToString(), lScore);
         // Returns true only when the score beat the stored best.
-        return CheckBests(lLeaderboardType.ToString(), lScore);
+        return CheckBests("BestScore", lScore);
     }    
 
     bool CheckBests(string lName, int lNewScore)

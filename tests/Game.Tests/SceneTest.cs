@@ -45,6 +45,32 @@ public abstract class SceneTest : EngineTest
         Assert.DoesNotContain(Engine.Logs, l => l.Key == LogType.Exception);
     }
 
+    /// <summary>From the main menu, a returning player's run until its HUD shows; what was logged
+    /// before is the run's start's business, not the test's.</summary>
+    protected static void StartRun()
+    {
+        Game.tutorialComplete = true;
+        MainMenuScreen.Instance.Callback_StartGame();
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Endless && HUDEndlessPage.Instance.IsScreenActive, 300));
+        Engine.Logs.Clear();
+    }
+
+    /// <summary>The runner meets an obstacle of the tag, as the start's "hit" action does.</summary>
+    protected static void Crash(string lTag = "ObstacleBreakable")
+    {
+        GameObject lObstacle = new GameObject(lTag);
+        lObstacle.tag = lTag;
+        lObstacle.layer = 8;
+        HugoController.Instance.transform.Find("Collision").SendMessage("OnTriggerEnter", lObstacle.AddComponent<BoxCollider>());
+        UnityEngine.Object.Destroy(lObstacle);
+    }
+
+    /// <summary>Presses the button at the path below "UI Root".</summary>
+    protected static void Click(string lPath)
+    {
+        UICamera.Click(GameObject.Find("UI Root").transform.Find(lPath).gameObject);
+    }
+
     /// <summary>The texts a screen shows: its active labels and text meshes.</summary>
     protected static string[] Texts(UIScreen lScreen)
     {
