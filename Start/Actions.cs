@@ -1,6 +1,7 @@
 // The player's hand: an actions file holds one action a line, "<frame> <action>", done before
 // that frame runs ('#' starts a comment):
-//   click <object name or path>   presses a button as a touch would
+//   click <object name or path>   presses a button as a touch would ("[N]" after it: the N-th
+//                                 of several of that name)
 //   call <Class>.<Method> [arg]   what a button's onClick set in the scene does: that method of
 //                                 the scene's instance of the class, with UIButton.current set
 //   swipe left|right|up|down, tap, doubletap   touches on the screen, over the next frames
@@ -113,9 +114,13 @@ public class Actions
         m_Touches[lFrame].Add(new Touch() { phase = lPhase, position = lPosition });
     }
 
-    /// <summary>The active object of the scene with that name, or at that path below a root.</summary>
+    /// <summary>The active object of the scene with that name, or at that path below a root; "[N]"
+    /// after it picks the N-th of several (rows made from one prefab), in the order they were made.</summary>
     static GameObject Find(string lName)
     {
+        int lIndex = lName.EndsWith("]") ? lName.LastIndexOf('[') : -1;
+        int lSkip = lIndex > 0 ? int.Parse(lName.Substring(lIndex + 1, lName.Length - lIndex - 2)) - 1 : 0;
+        lName = lIndex > 0 ? lName.Substring(0, lIndex) : lName;
         foreach (Transform lTransform in UnityEngine.Object.FindObjectsOfType<Transform>())
         {
             string lPath = lTransform.name;
@@ -123,7 +128,7 @@ public class Actions
             {
                 lPath = lParent.name + "/" + lPath;
             }
-            if (lTransform.name == lName || lPath == lName || lPath.EndsWith("/" + lName))
+            if ((lTransform.name == lName || lPath == lName || lPath.EndsWith("/" + lName)) && lSkip-- == 0)
             {
                 return lTransform.gameObject;
             }

@@ -1,6 +1,7 @@
 // The start: loads scene 0, runs the given number of frames (default 300) at the pace of the
 // frame clock, so that answers from the network come in as they would, plays the actions file
-// (see Actions) as the player's hand, and reports what the game does; it ends by itself.
+// (see Actions) as the player's hand, and reports what the game does; it ends by itself, quitting
+// the game as the player closing it does.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -28,6 +29,7 @@ public static class Program
                 System.Threading.Thread.Sleep(lAhead);
             }
         }
+        Engine.Quit();
         Console.WriteLine("[Start] Ran " + lFrames + " frames; " + Time.time.ToString("f1") + "s of game time");
         return 0;
     }

@@ -687,7 +687,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
         {
             if( m_MissionGroups[i].GetMission( lMission.m_Name ) != null )
             {
-                int remainingGems = SingletonMonoBehaviour<User>.Instance.IncrementSettingCloud( "Currency_Gems", lMission.GetSkipCost );
+                int remainingGems = SingletonMonoBehaviour<User>.Instance.DecrementSettingCloud( "Currency_Gems", lMission.GetSkipCost );
 
                 if( remainingGems >= 0 )
                 {

@@ -2,7 +2,8 @@
  * The in-game debug console. Log messages go to the engine's log, and those meant for the console
  * are also kept in its history; the console holds the debug functions and toggles that scripts
  * add (an id of -1 adds a new entry, any other id replaces that entry) and the application data
- * lines it shows at the top. Show opens it.
+ * lines it shows at the top. Show opens it as an object whose children, one per entry, run the
+ * entry when pressed.
  */
 using System;
 using System.Collections.Generic;
@@ -46,6 +47,11 @@ public static class MoonBug
     private static readonly List<ToggleEntry> s_Toggles = new List<ToggleEntry>();
     private static readonly Dictionary<int, string> s_ApplicationData = new Dictionary<int, string>();
     private static int s_NextId = 0;
+
+    private const string kConsoleName = "MoonBug";
+    private const string kCloseLabel = "Close";
+
+    private static GameObject s_Console;
 
     private static bool s_Showing { get; set; }
 
@@ -115,9 +121,83 @@ public static class MoonBug
         s_ApplicationData[lIndex] = lText;
     }
 
+    /// <summary>
+    /// Opens the console: an object named MoonBug with one child for each function and toggle,
+    /// named by its label, that runs it when pressed, and a Close child; the lines it shows are
+    /// logged.
+    /// </summary>
     public static void Show()
     {
         s_Showing = true;
+        if (s_Console == null)
+        {
+            s_Console = new GameObject(kConsoleName);
+            UnityEngine.Object.DontDestroyOnLoad(s_Console);
+        }
+        for (int i = s_Console.transform.childCount - 1; i >= 0; i--)
+        {
+            UnityEngine.Object.DestroyImmediate(s_Console.transform.GetChild(i).gameObject);
+        }
+        foreach (string lText in s_ApplicationData.Values)
+        {
+            Debug.Log("[MoonBug] " + lText);
+        }
+        foreach (FunctionEntry lEntry in s_Functions)
+        {
+            AddEntry(lEntry.label, lEntry.id, false);
+            Debug.Log("[MoonBug] Function: " + lEntry.label);
+        }
+        foreach (ToggleEntry lEntry in s_Toggles)
+        {
+            AddEntry(lEntry.label, lEntry.id, true);
+            Debug.Log("[MoonBug] Toggle: " + lEntry.label + (lEntry.state ? " (on)" : " (off)"));
+        }
+        AddEntry(kCloseLabel, -1, false);
+    }
+
+    public static void Hide()
+    {
+        s_Showing = false;
+        if (s_Console != null)
+        {
+            UnityEngine.Object.Destroy(s_Console);
+        }
+    }
+
+    /// <summary>
+    /// What pressing an entry of the console does: runs the function, or flips the toggle and
+    /// tells its owner the new state.
+    /// </summary>
+    public static void Choose(int lId, bool lToggle)
+    {
+        if (!lToggle)
+        {
+            FunctionEntry lFunction = s_Functions.Find(e => e.id == lId);
+            if (lFunction == null)
+            {
+                Hide();
+                return;
+            }
+            Debug.Log("[MoonBug] Run: " + lFunction.label);
+            lFunction.callback();
+            return;
+        }
+        ToggleEntry lEntry = s_Toggles.Find(e => e.id == lId);
+        if (lEntry != null)
+        {
+            lEntry.state = !lEntry.state;
+            Debug.Log("[MoonBug] Toggle: " + lEntry.label + (lEntry.state ? " (on)" : " (off)"));
+            lEntry.callback(lEntry.state);
+        }
+    }
+
+    private static void AddEntry(string lLabel, int lId, bool lToggle)
+    {
+        GameObject lObject = new GameObject(lLabel);
+        lObject.transform.parent = s_Console.transform;
+        MoonBugEntry lEntry = lObject.AddComponent<MoonBugEntry>();
+        lEntry.m_Id = lId;
+        lEntry.m_Toggle = lToggle;
     }
 
     private static void AddLog(LogType lType, string lMessage, bool lToConsole)

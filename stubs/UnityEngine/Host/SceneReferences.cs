@@ -7,6 +7,7 @@
 // start makes). An empty field of a ScriptableObject
 // type gets Resources/Scene/<class>.asset, else a blank one; other engine assets a blank one.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -83,22 +84,52 @@ namespace UnityEngine.Host
             return null;
         }
 
-        /// <summary>Points the saved references to the scene under the object at what they name.</summary>
+        /// <summary>Points the saved references to the scene under the object at what they name,
+        /// those in saved classes and lists of its components too.</summary>
         static void ResolveLinks(GameObject lRoot)
         {
             foreach (Component lComponent in lRoot.GetComponentsInChildren<Component>(true))
             {
                 foreach (FieldInfo lField in Serializer.Fields(lComponent.GetType()))
                 {
-                    string lPath;
-                    Object lValue = lField.FieldType.IsSubclassOf(typeof(Object)) ? (Object)lField.GetValue(lComponent) : null;
-                    GameObject lObject = (lValue as GameObject) ?? (lValue is Component ? ((Component)lValue).gameObject : null);
-                    if (lObject != null && s_Links.TryGetValue(lObject, out lPath))
+                    object lValue = lField.GetValue(lComponent);
+                    object lLinked = Relink(lValue, lField.FieldType, 0);
+                    if (!ReferenceEquals(lLinked, lValue))
                     {
-                        lField.SetValue(lComponent, FindInScene(lPath, lField.FieldType));
+                        lField.SetValue(lComponent, lLinked);
                     }
                 }
             }
+        }
+
+        static object Relink(object lValue, Type lType, int lDepth)
+        {
+            Object lObject = lValue as Object;
+            if (!ReferenceEquals(lObject, null))
+            {
+                string lPath;
+                GameObject lLink = (lObject as GameObject) ?? (lObject is Component ? ((Component)lObject).gameObject : null);
+                return lLink != null && s_Links.TryGetValue(lLink, out lPath) ? FindInScene(lPath, lObject is Component ? lObject.GetType() : lType) : lValue;
+            }
+            Type lElement = lValue == null ? null : lValue.GetType().IsArray ? lValue.GetType().GetElementType() : lValue is IList ? lValue.GetType().GetGenericArguments()[0] : lValue.GetType();
+            if (lElement == null || lDepth > kMaxDepth || lElement.IsValueType || lElement == typeof(string) || lElement.Assembly == typeof(Object).Assembly && !typeof(Object).IsAssignableFrom(lElement))
+            {
+                return lValue;
+            }
+            IList lList = lValue as IList;
+            if (lList != null)
+            {
+                for (int i = 0; i < lList.Count; i++)
+                {
+                    lList[i] = Relink(lList[i], lElement, lDepth + 1);
+                }
+                return lValue;
+            }
+            foreach (FieldInfo lField in Serializer.Fields(lElement))
+            {
+                lField.SetValue(lValue, Relink(lField.GetValue(lValue), lField.FieldType, lDepth + 1));
+            }
+            return lValue;
         }
 
         /// <summary>Fills every component under the given objects.</summary>

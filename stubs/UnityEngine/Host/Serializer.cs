@@ -219,7 +219,9 @@ namespace UnityEngine.Host
 
         /// <summary>Reads saved fields; a reference to an object is {"$asset": "path"} (loaded
         /// from Resources), {"$ref": "child/path"}, which the resolver finds, or {"$scene":
-        /// "root/child/path"}, an object of the scene (see SceneReferences.Link).</summary>
+        /// "root/child/path"}, an object of the scene (see SceneReferences.Link); "$component":
+        /// "Class" beside the path names the component of that object a field of a base type
+        /// (Component, MonoBehaviour) holds.</summary>
         public static object ReadObject(object lTarget, JsonElement lElement, Func<string, Type, Object> lResolve)
         {
             foreach (FieldInfo lField in Fields(lTarget.GetType()))
@@ -263,6 +265,10 @@ namespace UnityEngine.Host
             if (typeof(Object).IsAssignableFrom(lType))
             {
                 JsonElement lPath;
+                if (lElement.ValueKind == JsonValueKind.Object && lElement.TryGetProperty("$component", out lPath))
+                {
+                    lType = Resources.FindType(lPath.GetString());
+                }
                 if (lElement.ValueKind == JsonValueKind.Object && lElement.TryGetProperty("$asset", out lPath))
                 {
                     return Prefabs.AsType(Resources.Load(lPath.GetString()), lType);
