@@ -47,6 +47,7 @@ namespace UnityEngine.Host
                         CopyEngineFields(lPair.Key, lPair.Value, lRemap);
                         lPair.Value.AfterClone();
                         Serializer.CopyFields(lPair.Key, lPair.Value, lRemap);
+                        SceneReferences.CopySavedEmpty((Component)lPair.Key, (Component)lPair.Value);
                     }
                 }
                 if (lPlace != null)

@@ -149,6 +149,18 @@ namespace UnityEngine.Host
             s_SavedEmpty.Add(new KeyValuePair<Component, string>(lComponent, lField));
         }
 
+        /// <summary>A copy of a component keeps the fields its original saves as null empty too.</summary>
+        internal static void CopySavedEmpty(Component lOriginal, Component lCopy)
+        {
+            foreach (KeyValuePair<Component, string> lMark in new List<KeyValuePair<Component, string>>(s_SavedEmpty))
+            {
+                if (ReferenceEquals(lMark.Key, lOriginal))
+                {
+                    s_SavedEmpty.Add(new KeyValuePair<Component, string>(lCopy, lMark.Value));
+                }
+            }
+        }
+
         internal static void FillAsset(GameObject lAsset)
         {
             if (FillAssets)
