@@ -30,11 +30,17 @@ public static class Generic
         lTransform.localScale = Vector3.one;
     }
 
+    /// <summary>
+    /// Takes the children off the parent at once and destroys them, so a list rebuilt in the same
+    /// frame finds only its new children.
+    /// </summary>
     public static void DestroyChildren(Transform lParent)
     {
         for (int i = lParent.childCount - 1; i >= 0; i--)
         {
-            Object.Destroy(lParent.GetChild(i).gameObject);
+            Transform lChild = lParent.GetChild(i);
+            lChild.parent = null;
+            Object.Destroy(lChild.gameObject);
         }
     }
 
