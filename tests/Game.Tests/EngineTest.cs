@@ -30,6 +30,8 @@ public abstract class EngineTest : IDisposable
 
     protected EngineTest()
     {
+        // The saved data's folder first: forgetting the statics can already read the player prefs.
+        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
         Engine.Reset();
         // Before the game's classes are touched, whose first use may read the saved data.
         Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));

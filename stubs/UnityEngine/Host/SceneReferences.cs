@@ -16,7 +16,6 @@ namespace UnityEngine.Host
     public static class SceneReferences
     {
         const int kMaxDepth = 3;
-        const int kMaxNesting = 7;
         const string kFolder = "Scene/";
 
         /// <summary>The scene's own objects that references of their type point at.</summary>
@@ -45,19 +44,6 @@ namespace UnityEngine.Host
             }
             GameObject lCopy = (GameObject)Cloner.Clone(lData, null);
             lCopy.name = lData.name;
-            // The copy's references that the data saves as null stay empty too.
-            Component[] lFrom = lData.GetComponentsInChildren<Component>(true);
-            Component[] lTo = lCopy.GetComponentsInChildren<Component>(true);
-            for (int i = 0; i < lFrom.Length && i < lTo.Length; i++)
-            {
-                foreach (FieldInfo lField in Serializer.Fields(lFrom[i].GetType()))
-                {
-                    if (s_SavedEmpty.Contains(new KeyValuePair<Component, string>(lFrom[i], lField.Name)))
-                    {
-                        s_SavedEmpty.Add(new KeyValuePair<Component, string>(lTo[i], lField.Name));
-                    }
-                }
-            }
             return lCopy;
         }
 
@@ -99,58 +85,49 @@ namespace UnityEngine.Host
         }
 
         /// <summary>Points the saved references to the scene under the object at what they name,
-        /// those inside saved classes, arrays and lists too.</summary>
+        /// those in saved classes and lists of its components too.</summary>
         static void ResolveLinks(GameObject lRoot)
         {
             foreach (Component lComponent in lRoot.GetComponentsInChildren<Component>(true))
             {
-                ResolveLinks(lComponent, 0);
-            }
-        }
-
-        static void ResolveLinks(object lOwner, int lDepth)
-        {
-            foreach (FieldInfo lField in Serializer.Fields(lOwner.GetType()))
-            {
-                object lValue = lField.GetValue(lOwner);
-                Type lType = lField.FieldType;
-                if (lValue is IList && (lType.IsArray || lType.IsGenericType))
+                foreach (FieldInfo lField in Serializer.Fields(lComponent.GetType()))
                 {
-                    IList lList = (IList)lValue;
-                    Type lElement = lType.IsArray ? lType.GetElementType() : lType.GetGenericArguments()[0];
-                    for (int i = 0; !lElement.IsValueType && i < lList.Count; i++)
+                    object lValue = lField.GetValue(lComponent);
+                    object lLinked = Relink(lValue, lField.FieldType, 0);
+                    if (!ReferenceEquals(lLinked, lValue))
                     {
-                        object lLinked = Linked(lList[i], lElement, lDepth);
-                        if (lLinked != lList[i])
-                        {
-                            lList[i] = lLinked;
-                        }
-                    }
-                }
-                else
-                {
-                    object lLinked = Linked(lValue, lType, lDepth);
-                    if (lLinked != lValue)
-                    {
-                        lField.SetValue(lOwner, lLinked);
+                        lField.SetValue(lComponent, lLinked);
                     }
                 }
             }
         }
 
-        /// <summary>The scene's object where the value is a stand-in for one, else the value with
-        /// the references inside it resolved.</summary>
-        static object Linked(object lValue, Type lType, int lDepth)
+        static object Relink(object lValue, Type lType, int lDepth)
         {
-            string lPath;
-            GameObject lObject = (lValue as GameObject) ?? (lValue is Component ? ((Component)lValue).gameObject : null);
-            if (lObject != null && s_Links.TryGetValue(lObject, out lPath))
+            Object lObject = lValue as Object;
+            if (!ReferenceEquals(lObject, null))
             {
-                return FindInScene(lPath, lType);
+                string lPath;
+                GameObject lLink = (lObject as GameObject) ?? (lObject is Component ? ((Component)lObject).gameObject : null);
+                return lLink != null && s_Links.TryGetValue(lLink, out lPath) ? FindInScene(lPath, lObject is Component ? lObject.GetType() : lType) : lValue;
             }
-            if (lValue != null && !(lValue is Object) && !(lValue is string) && lValue.GetType().IsClass && lDepth < kMaxNesting)
+            Type lElement = lValue == null ? null : lValue.GetType().IsArray ? lValue.GetType().GetElementType() : lValue is IList ? lValue.GetType().GetGenericArguments()[0] : lValue.GetType();
+            if (lElement == null || lDepth > kMaxDepth || lElement.IsValueType || lElement == typeof(string) || lElement.Assembly == typeof(Object).Assembly && !typeof(Object).IsAssignableFrom(lElement))
             {
-                ResolveLinks(lValue, lDepth + 1);
+                return lValue;
+            }
+            IList lList = lValue as IList;
+            if (lList != null)
+            {
+                for (int i = 0; i < lList.Count; i++)
+                {
+                    lList[i] = Relink(lList[i], lElement, lDepth + 1);
+                }
+                return lValue;
+            }
+            foreach (FieldInfo lField in Serializer.Fields(lElement))
+            {
+                lField.SetValue(lValue, Relink(lField.GetValue(lValue), lField.FieldType, lDepth + 1));
             }
             return lValue;
         }
@@ -170,6 +147,18 @@ namespace UnityEngine.Host
         internal static void SavedEmpty(Component lComponent, string lField)
         {
             s_SavedEmpty.Add(new KeyValuePair<Component, string>(lComponent, lField));
+        }
+
+        /// <summary>A copy of a component keeps the fields its original saves as null empty too.</summary>
+        internal static void CopySavedEmpty(Component lOriginal, Component lCopy)
+        {
+            foreach (KeyValuePair<Component, string> lMark in new List<KeyValuePair<Component, string>>(s_SavedEmpty))
+            {
+                if (ReferenceEquals(lMark.Key, lOriginal))
+                {
+                    s_SavedEmpty.Add(new KeyValuePair<Component, string>(lCopy, lMark.Value));
+                }
+            }
         }
 
         internal static void FillAsset(GameObject lAsset)
