@@ -518,6 +518,11 @@ public class GameController : SingletonMonoBehaviour<GameController>
         {
             SetState(m_Hugo.HugoState == HugoController.eState.Boss ? State.Boss : State.Endless);
         }
+        // The runner's speed follows the track's speed curve over the distance run.
+        if (m_State == State.Endless)
+        {
+            m_Hugo.TargetVelocity = endlessTrackController.GetHugoTargetVelocity();
+        }
     }
 
     private void FixedUpdate()
