@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static class GameObject_GetInterfacesInChildren
 {
-    public static T[] GetInterfacesInChildren<T>(this GameObject lGameObject, bool lIncludeInactive = false)
+    public static T[] GetInterfacesInChildren<T>(this GameObject lGameObject, bool lIncludeInactive = true)
     {
         List<T> lResults = new List<T>();
         foreach (Component lComponent in lGameObject.GetComponentsInChildren<Component>(lIncludeInactive))

@@ -1,11 +1,11 @@
 /*
- * Where a track object sits relative to the sky coins of a boost start: on the floor only, as a
- * sky pickup, partly in the sky, or not affected at all.
+ * Where a track object sits relative to the sky coins of a boost start: not affected at all (on
+ * the floor, the plain track object's mode, is the same), as a sky pickup, or partly in the sky.
  */
 public enum eTrackObjectSkyMode
 {
     None,
-    Floor,
+    Floor = None,
     SkyPickup,
     SkyPartial,
 }
