@@ -279,6 +279,11 @@ public class GameController : SingletonMonoBehaviour<GameController>
         lUI.CheckVersion();
         isLoading = false;
         lLoading.HideMenu();
+        // Ready for the first run as ExitGame leaves it ready for the next.
+        if (OnRunWillReset != null)
+        {
+            OnRunWillReset();
+        }
         SetState(State.MainMenu);
         lUI.LoadingEndCallback();
     }

@@ -30,12 +30,13 @@ public abstract class EngineTest : IDisposable
 
     protected EngineTest()
     {
+        // The saved data's folder first: the statics forgotten below may read saved data.
+        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
         Engine.Reset();
         ForgetStatics();
         Engine.ResourceFolders.Clear();
         Engine.LogToConsole = false;
         Engine.DataPath = DataFolder;
-        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
     }
 
     /// <summary>Makes the game's classes forget the objects of the scenes before, as a new start of
