@@ -567,6 +567,10 @@ public class HugoController : LanvoRioBase<HugoController>
 
 	public void NewGame()
 	{
+		if (TrackBuilder.Instance != null)
+		{
+			SetPositionAndOrientation(TrackBuilder.Instance.transform.position);
+		}
 		m_scoreMultiplierPickupActive = false;
 		m_NearMisses = 0;
 		m_AirTime = 0;
@@ -578,10 +582,6 @@ public class HugoController : LanvoRioBase<HugoController>
 		StartMetrics();
 
 		ControlState = 1;
-		if (TrackBuilder.Instance != null)
-		{
-			SetInitialPositionAndRotation(TrackBuilder.Instance.transform.position, TrackBuilder.Instance.transform.rotation);
-		}
 	}
 
 	public void SetPositionAndOrientation(Vector3 lPosition)
