@@ -1,0 +1,196 @@
+// A run through scene 1 as the start builds it: Play from the main menu, the endless track of
+// the project's data (coins and a placed pickup in the middle lane, an obstacle in the right lane,
+// a mystery box in the left one), the player's touches, the crash.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Host;
+using Xunit;
+
+public class RunTests : SceneTest
+{
+    static HugoController Runner
+    {
+        get { return HugoController.Instance; }
+    }
+
+    /// <summary>Boots as a player past the tutorial, presses Play and runs until the run is on;
+    /// gives the states the game went through.</summary>
+    static List<GameController.State> Play()
+    {
+        Boot();
+        Game.tutorialComplete = true;
+        List<GameController.State> lStates = new List<GameController.State>();
+        Game.OnDidBeginState += (pOld, pNew) => lStates.Add(pNew);
+        Actions.Call("MainMenuScreen.Callback_StartGame", null);
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Endless, 600));
+        return lStates;
+    }
+
+    static void Swipe(float x, float y)
+    {
+        Vector2 lCentre = new Vector2(Screen.width / 2, Screen.height / 2);
+        Engine.SetTouches(new Touch() { phase = TouchPhase.Began, position = lCentre });
+        Engine.Frame();
+        Engine.SetTouches(new Touch() { phase = TouchPhase.Moved, position = lCentre + new Vector2(x, y) });
+        Engine.Frame();
+        Engine.SetTouches(new Touch() { phase = TouchPhase.Ended, position = lCentre + new Vector2(x, y) });
+        Engine.Frame();
+        Engine.SetTouches();
+    }
+
+    [Fact]
+    public void PlayRunsTheIntroThenTheEndlessRunWithItsHud()
+    {
+        Assert.Equal(new[] { GameController.State.Intro, GameController.State.Endless }, Play());
+
+        Assert.Equal(HugoController.eState.Running, Runner.HugoState);
+        Assert.True(Engine.RunUntil(() => HUDEndlessPage.Instance.IsScreenActive, 90));
+        NoException();
+    }
+
+    [Fact]
+    public void SwipeMovesTheRunnerOneLaneAndTheEdgeLaneHolds()
+    {
+        Play();
+
+        Swipe(-300f, 0f);
+        Assert.True(Engine.RunUntil(() => Runner.CurrentLane == -3f, 30));
+        Swipe(-300f, 0f);
+        Engine.Frames(30);
+
+        Assert.Equal(-3f, Runner.CurrentLane);
+        Assert.Equal(-3f, Runner.InterpolatedLanePosition.x);
+    }
+
+    [Fact]
+    public void JumpLeavesTheGroundAndLands()
+    {
+        Play();
+
+        Swipe(0f, 300f);
+        Assert.False(Runner.OnGround);
+        float lTop = 0f;
+        Assert.True(Engine.RunUntil(() => (lTop = Mathf.Max(lTop, Runner.m_HugoTransform.localPosition.y)) > 0f && Runner.OnGround, 60));
+
+        Assert.True(lTop > 1f);
+        Assert.Equal(0f, Runner.m_HugoTransform.localPosition.y);
+    }
+
+    [Fact]
+    public void DistanceAndSpeedRiseAlongTheSpeedCurve()
+    {
+        Play();
+        Assert.True(Engine.RunUntil(() => Runner.Distance > 50f, 300));
+        float lDistance = Runner.Distance;
+        float lSpeed = Runner.TargetVelocity;
+
+        Engine.Frames(300);
+
+        Assert.True(Runner.Distance > lDistance + 100f);
+        Assert.True(Runner.TargetVelocity > lSpeed);
+        Assert.Equal(Runner.TargetVelocity, Runner.CurrentVelocity, 2);
+    }
+
+    [Fact]
+    public void TrackQueuesPiecesAheadAndRecyclesThoseBehind()
+    {
+        Play();
+        TrackBuilder lBuilder = Game.endlessTrackController.builder;
+        TrackNode lFirst = lBuilder.activeTracks[0];
+        float lAhead = lBuilder.activeTracks.Max(t => t.transform.position.z);
+        Assert.True(Game.endlessTrackController.trackQueueCount > 0);
+
+        // The piece the run began on goes back to its pool once passed and is laid again ahead.
+        Assert.True(Engine.RunUntil(() => lFirst.transform.position.z > lAhead, 600));
+
+        Assert.Contains(lFirst, lBuilder.activeTracks);
+        Assert.True(lBuilder.activeTracks.Min(t => t.transform.position.z) > 0f);
+    }
+
+    [Fact]
+    public void CoinCollectedCountsOnTheHud()
+    {
+        Play();
+
+        Assert.True(Engine.RunUntil(() => HUDEndlessPage.Instance.IsScreenActive && HUDEndlessPage.Instance.Coins >= 3, 300));
+
+        Assert.Contains(HUDEndlessPage.Instance.Coins.ToString(), Texts(HUDEndlessPage.Instance));
+    }
+
+    [Fact]
+    public void PlacedPowerUpRunsForItsTimeWithItsBar()
+    {
+        Play();
+        PickupManager lPickups = PickupManager.Instance;
+        Assert.True(Engine.RunUntil(() => lPickups.IsPickupEnabled(ePickups.Magnet), 900));
+        float lStart = Time.time;
+        Transform lBars = HUDEndlessPage.Instance.transform.Find("HUDEndless/PickupBars");
+        Assert.NotNull(lBars.Find("Magnet"));
+
+        Assert.True(Engine.RunUntil(() => !lPickups.IsPickupEnabled(ePickups.Magnet), 600));
+
+        // Its upgraded duration, then one second of cooling down.
+        Assert.Equal(lPickups.GetUpgradedDuration(ePickups.Magnet) + 1f, Time.time - lStart, 0);
+        Engine.Frame();
+        Assert.Null(lBars.Find("Magnet"));
+    }
+
+    [Fact]
+    public void BoostStartTakesOneFromTheStockAndGivesAHeadStart()
+    {
+        Play();
+        int lStock;
+        User.Instance.GetSetting("Boost_BoostStart", out lStock);
+
+        Actions.Call("BoostStartUIController.TriggerBoostStartCallback", null);
+
+        int lLeft;
+        User.Instance.GetSetting("Boost_BoostStart", out lLeft);
+        Assert.Equal(lStock - 1, lLeft);
+        Assert.Equal(lLeft.ToString(), UI.Instance.GetLabel("ManagedLabel BoostStartCount").text);
+        Assert.True(Engine.RunUntil(() => Runner.CurrentVelocity > Runner.MaxVelocity, 60));
+    }
+
+    [Fact]
+    public void ScoreBoostDoublesTheScoreMultiplierOnTheHud()
+    {
+        Play();
+
+        Actions.Call("BoostStartUIController.TriggerBoostScoreCallback", null);
+        Assert.True(Engine.RunUntil(() => HUDEndlessPage.Instance.IsScreenActive, 90));
+        float lDistance = Runner.Distance;
+        int lScore = HUDEndlessPage.Instance.Score;
+        Engine.Frames(60);
+
+        Assert.Contains("x2", Texts(HUDEndlessPage.Instance));
+        Assert.Equal(2f * (Runner.Distance - lDistance), HUDEndlessPage.Instance.Score - lScore, 2f);
+    }
+
+    [Fact]
+    public void MissionCounterRisesToItsTargetAndTheCompletedMissionIsToasted()
+    {
+        Play();
+        User.Instance.SetSettingCloud("MissionGroup_0",
+            "{\"kVersion\":1,\"m_debugName\":\"\",\"m_missions\":[{\"m_Name\":\"Mission_Jump\",\"m_Counter\":9.0,\"m_Complete\":false,\"m_MissionType\":\"Short\"}]}");
+        MissionManager.Instance.LoadActiveMissionGroups();
+
+        Swipe(0f, 300f);
+
+        UILabel[] lToast = UI.Instance.GetPanel("ToastMessage").GetComponentsInChildren<UILabel>(true);
+        Assert.True(Engine.RunUntil(() => lToast.Any(l => l.text == "10/10") && lToast[0].gameObject.activeInHierarchy, 900));
+    }
+
+    [Fact]
+    public void RunnerStayingInTheObstaclesLaneCrashesIntoTheReviveOffer()
+    {
+        Play();
+
+        Swipe(300f, 0f);
+        Assert.True(Engine.RunUntil(() => UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive, 300));
+
+        Assert.Equal(HugoController.eState.Damaged, Runner.HugoState);
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Death, 5));
+        NoException();
+    }
+}
