@@ -193,4 +193,22 @@ public class RunTests : SceneTest
         Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Death, 5));
         NoException();
     }
+
+    [Fact]
+    public void RunAfterACrashStartsAgainInTheMiddleLaneAtTheTracksStart()
+    {
+        Play();
+        Swipe(300f, 0f);
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Death, 300));
+        Game.BeginExitGame(null);
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.MainMenu, 300));
+
+        Actions.Call("MainMenuScreen.Callback_StartGame", null);
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Endless, 600));
+
+        Assert.Equal(0f, Runner.CurrentLane);
+        Assert.True(Runner.InterpolatedLanePosition.z < 1f);
+        Engine.Frames(60);
+        Assert.Equal(HugoController.eState.Running, Runner.HugoState);
+    }
 }
