@@ -271,6 +271,11 @@ public class GameController : SingletonMonoBehaviour<GameController>
         lUI.CheckVersion();
         isLoading = false;
         lLoading.HideMenu();
+        // Ready for the first run as ExitGame leaves it ready for the next.
+        if (OnRunWillReset != null)
+        {
+            OnRunWillReset();
+        }
         SetState(State.MainMenu);
         lUI.LoadingEndCallback();
     }
@@ -509,6 +514,11 @@ public class GameController : SingletonMonoBehaviour<GameController>
         else if (m_State == State.Death && m_Hugo.HugoState != HugoController.eState.Damaged && m_Hugo.HugoState != HugoController.eState.Stopped)
         {
             SetState(m_Hugo.HugoState == HugoController.eState.Boss ? State.Boss : State.Endless);
+        }
+        // The runner's speed follows the track's speed curve over the distance run.
+        if (m_State == State.Endless)
+        {
+            m_Hugo.TargetVelocity = endlessTrackController.GetHugoTargetVelocity();
         }
     }
 

@@ -156,8 +156,9 @@ public class RunEndTests : SceneTest
         Decline();
 
         Click("ScoreEndFlow/ScoreEndFlowInner/Bottom/Buttons/Restart");
-        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Endless && HUDEndlessPage.Instance.IsScreenActive, 300));
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Intro, 300));
         Assert.Equal(0, HUDEndlessPage.Instance.Coins);
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Endless && HUDEndlessPage.Instance.IsScreenActive, 300));
         // As in StartRun, the run's start is not this test's business.
         Engine.Logs.Clear();
 
