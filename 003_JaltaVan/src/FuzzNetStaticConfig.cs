@@ -1,9 +1,9 @@
 /*
  * Base of a configuration component whose values come from a static data document on the
- * server, named after the derived class. UpdateStaticConfig asks the static data cache for the
- * latest document (the cache keeps the last one for offline use) and copies each of its entries
- * into the public field of the same name. The server's required version is "0" until a document
- * says otherwise.
+ * server, named after the derived class. UpdateStaticConfig (run at Start, as the global
+ * configuration updates itself) asks the static data cache for the latest document (the cache
+ * keeps the last one for offline use) and copies each of its entries into the public field of the
+ * same name. The server's required version is "0" until a document says otherwise.
  */
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,11 @@ using EvneDor.StaticDataAPI.SelnoRelStaticDataCache;
 public class FuzzNetStaticConfig<T> : MonoBehaviour where T : FuzzNetStaticConfig<T>
 {
 	public string requiredServerVersion = "0";
+
+	private void Start()
+	{
+		UpdateStaticConfig();
+	}
 
 	public void UpdateStaticConfig()
 	{

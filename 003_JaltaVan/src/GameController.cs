@@ -3,7 +3,8 @@
  * endless and boss tracks) behind the loading screen, then moves between the main menu, the
  * intro, the endless run, the boss chase, death, the result screens and cloud syncing, telling
  * listeners of every change of state and of each run's start, end and reset. It also owns the
- * hardware back button, application pause, the tutorial flag and push-notification registration.
+ * hardware back button, application pause, the tutorial flag, push-notification registration and
+ * the request for bulletins whenever the server's connection comes up.
  */
 using System;
 using System.Collections;
@@ -192,6 +193,13 @@ public class GameController : SingletonMonoBehaviour<GameController>
     {
         m_Hugo = SingletonMonoBehaviour<HugoController>.Instance;
         MessageScreens.MessageManager.Instance.SetTutorialComplete(tutorialComplete);
+        // The bulletins come with each connection to the server; the push registration follows the
+        // player's choice.
+        if (ConnectivityMonitor.Primary != null)
+        {
+            ConnectivityMonitor.Primary.OnConnectionUp += delegate { SingletonMonoBehaviour<BulletinManager>.Instance.RequestBulletins(); };
+        }
+        StartCoroutine(UpdatePushNotificaitonRegistration());
         StartCoroutine(Boot());
     }
 

@@ -60,8 +60,7 @@ public class GameServer
             "RevisionNumber", File.Exists(StoreFile) ? 1 : 0, "CriticalVersion", 0);
         m_OpenHandlers["EvneDor.Store.Core.GetStoreFronts"] = (r, s) => Answer("EvneDor.Store.Core.GetStoreFrontsResponse",
             "StoreFronts", File.Exists(StoreFile) ? JsonNode.Parse(File.ReadAllText(StoreFile)) : new JsonArray());
-        m_OpenHandlers["EvneDor.AdPriority.AdPriority.GetAdPriority"] = (r, s) => Answer("EvneDor.AdPriority.AdPriority.GetAdPriorityResponse",
-            "DataVersion", 1, "AllProviders", new JsonArray(), "Sectors", new JsonArray(), "VideoReward", 0, "AdFlags", "", "ProviderTiers", new JsonArray());
+        m_OpenHandlers["EvneDor.AdPriority.AdPriority.GetAdPriority"] = AdPriority;
         m_OpenHandlers["EvneDor.Analytics.Events.SessionStartRequest"] = AnalyticsStart;
         m_OpenHandlers["EvneDor.Analytics.Events.EventLog"] = AnalyticsEvent;
         m_OpenHandlers["EvneDor.Analytics.Events.SessionEndRequest"] = AnalyticsEvent;
@@ -70,7 +69,7 @@ public class GameServer
         m_PlayerHandlers[kCloud + "GetDocument"] = (r, s) => WithDocument(r, s, d => Answer(kCloud + "GetDocumentResponse", "Document", DocumentObject(r, d)));
         m_PlayerHandlers[kCloud + "SetDocument"] = SetDocument;
         m_PlayerHandlers[kCloud + "SetPartialDocument"] = SetDocument;
-        m_PlayerHandlers["EvneDor.Bulletin.Core.GetActiveBulletins"] = (r, s) => Answer("EvneDor.Bulletin.Core.GetActiveBulletinsResponse", "Bulletins", new JsonArray());
+        m_PlayerHandlers["EvneDor.Bulletin.Core.GetActiveBulletins"] = (r, s) => Answer("EvneDor.Bulletin.Core.GetActiveBulletinsResponse", "Bulletins", Bulletins(s));
         m_PlayerHandlers["EvneDor.Bulletin.Core.GetDebugBulletins"] = m_PlayerHandlers["EvneDor.Bulletin.Core.GetActiveBulletins"];
         m_PlayerHandlers["EvneDor.Facebook.SignIn.ConnectFacebook"] = (r, s) => Error("EvneDor.Facebook.SignIn.FacebookRequiresLogin", "Not signed in to Facebook");
         m_PlayerHandlers["EvneDor.Facebook.SignIn.DisconnectFacebook"] = m_PlayerHandlers["EvneDor.Facebook.SignIn.ConnectFacebook"];
@@ -79,7 +78,7 @@ public class GameServer
         m_PlayerHandlers[kLeaderboards + "GetFriendRaceCounts"] = (r, s) => Answer(kLeaderboards + "GetFriendRaceCountsResponse", "Counters", new JsonArray());
         m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.PokeFriend"] = (r, s) => WithFriends(new JsonArray((string)r["FriendIdentifier"]));
         m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.CollectFriendRaceCount"] = (r, s) => WithFriends(r["Identifiers"].AsArray());
-        m_PlayerHandlers["EvneDor.MiderelTrollRace2.Challenge.EventChallengeRequest"] = (r, s) => Answer("EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse", "m_Challenges", new JsonArray());
+        m_PlayerHandlers["EvneDor.MiderelTrollRace2.Challenge.EventChallengeRequest"] = (r, s) => Answer("EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse", "m_Challenges", Challenges());
         m_PlayerHandlers["EvneDor.Localisation.Core.RegisterUserLocale"] = (r, s) =>
         {
             m_Locales[s.Identity] = r;
@@ -104,12 +103,41 @@ public class GameServer
         return m_LastTimestamp;
     }
 
-    public string RequiredClientVersion(string lPlatform)
+    /// <summary>The operator's file FOLDER/name, or null when there is none.</summary>
+    JsonNode DataFile(string lName)
     {
-        return "0";
+        string lFile = Path.Combine(DataFolder ?? "", lName);
+        return File.Exists(lFile) ? JsonNode.Parse(File.ReadAllText(lFile)) : null;
     }
 
-    public string Batch(string lBody, string lSessionId)
+    /// <summary>The version the platform's clients need (FOLDER/RequiredClientVersion.json), "0" when none is set.</summary>
+    public string RequiredClientVersion(string lPlatform)
+    {
+        JsonNode lVersions = DataFile("RequiredClientVersion.json");
+        return (lVersions == null ? null : (string)lVersions[lPlatform ?? ""]) ?? "0";
+    }
+
+    static bool IsOlder(string lVersion, string lRequired)
+    {
+        string[] lParts = (lVersion ?? "0").Split('.');
+        string[] lRequiredParts = lRequired.Split('.');
+        for (int i = 0; i < Math.Max(lParts.Length, lRequiredParts.Length); i++)
+        {
+            int lPart = i < lParts.Length ? int.Parse(lParts[i]) : 0;
+            int lRequiredPart = i < lRequiredParts.Length ? int.Parse(lRequiredParts[i]) : 0;
+            if (lPart != lRequiredPart)
+            {
+                return lPart < lRequiredPart;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Answers a batch; a client older than its platform's required version gets an
+    /// IncompatibleClientError for its cloud document requests.
+    /// </summary>
+    public string Batch(string lBody, string lSessionId, string lClientVersion = null, string lClientPlatform = null)
     {
         JsonArray lAnswers = new JsonArray();
         lock (m_Lock)
@@ -133,12 +161,16 @@ public class GameServer
                 }
                 else if (m_PlayerHandlers.TryGetValue(lClassname, out lHandler))
                 {
-                    lAnswers.Add(lSession == null ? Error("EvneDor.SessionAuthenticationError", "No valid session") : lHandler(lRequest, lSession));
+                    lAnswers.Add(lSession == null ? Error("EvneDor.SessionAuthenticationError", "No valid session")
+                        : lClassname.StartsWith(kCloud) && IsOlder(lClientVersion, RequiredClientVersion(lClientPlatform))
+                        ? Error(kCloud + "IncompatibleClientError", "The client is older than its platform requires")
+                        : lHandler(lRequest, lSession));
                 }
                 else
                 {
                     lAnswers.Add(Error("EvneDor.SelnoRelError", "Unknown request: " + lClassname));
                 }
+                Console.WriteLine("[Server] " + lClassname + " -> " + (string)lAnswers[lAnswers.Count - 1]["$classname"]);
             }
         }
         return new JsonObject { ["r"] = lAnswers }.ToJsonString();
@@ -207,6 +239,61 @@ public class GameServer
             lElements["$timestamp"] = new DateTimeOffset(File.GetLastWriteTimeUtc(lFile)).ToUnixTimeMilliseconds();
         }
         return Answer("EvneDor.GenericConfiguration.Core.GetGenericConfigurationResponse", "Elements", lElements);
+    }
+
+    /// <summary>The operator's ad priority list for the request's platform (FOLDER/AdPriority.json).</summary>
+    JsonObject AdPriority(JsonObject lRequest, Session lSession)
+    {
+        JsonNode lLists = DataFile("AdPriority.json");
+        string lPlatform = (string)lRequest["Platform"] ?? "";
+        if (lLists == null || lLists[lPlatform] == null)
+        {
+            return Error("EvneDor.SelnoRelError", "No ad priority list for platform: " + lPlatform);
+        }
+        JsonObject lAnswer = lLists[lPlatform].DeepClone().AsObject();
+        lAnswer["$classname"] = "EvneDor.AdPriority.AdPriority.GetAdPriorityResponse";
+        return lAnswer;
+    }
+
+    static bool IsActive(JsonNode lNode, string lStart, string lEnd)
+    {
+        long lNow = Now();
+        long lEndTime = (long?)lNode[lEnd] ?? 0;
+        return ((long?)lNode[lStart] ?? 0) <= lNow && (lEndTime == 0 || lEndTime > lNow);
+    }
+
+    /// <summary>
+    /// The operator's bulletins (FOLDER/Bulletins.json) active now and meant for this player:
+    /// those that name no player or name this one.
+    /// </summary>
+    JsonArray Bulletins(Session lSession)
+    {
+        JsonArray lBulletins = new JsonArray();
+        JsonNode lAll = DataFile("Bulletins.json");
+        foreach (JsonNode lBulletin in lAll == null ? new JsonArray() : lAll.AsArray())
+        {
+            string lTarget = (string)lBulletin["TargetUserIdentifier"];
+            if (IsActive(lBulletin, "StartTimestamp", "EndTimestamp") && (string.IsNullOrEmpty(lTarget) || lTarget == lSession.Identity))
+            {
+                lBulletins.Add(lBulletin.DeepClone());
+            }
+        }
+        return lBulletins;
+    }
+
+    /// <summary>The operator's daily and event challenges (FOLDER/Challenges.json) that have not ended.</summary>
+    JsonArray Challenges()
+    {
+        JsonArray lChallenges = new JsonArray();
+        JsonNode lAll = DataFile("Challenges.json");
+        foreach (JsonNode lChallenge in lAll == null ? new JsonArray() : lAll.AsArray())
+        {
+            if (IsActive(lChallenge, "m_StartTime", "m_EndTime"))
+            {
+                lChallenges.Add(lChallenge.DeepClone());
+            }
+        }
+        return lChallenges;
     }
 
     JsonObject AnalyticsStart(JsonObject lRequest, Session lSession)

@@ -57,7 +57,7 @@ public static class Program
             else if (lContext.Request.HttpMethod == "POST" && lPath == "/api")
             {
                 string lBody = new StreamReader(lContext.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                lAnswer = lServer.Batch(lBody, lContext.Request.Headers["sessionid"]);
+                lAnswer = lServer.Batch(lBody, lContext.Request.Headers["sessionid"], lContext.Request.Headers["clientversion"], lContext.Request.Headers["clientplatform"]);
             }
             else
             {

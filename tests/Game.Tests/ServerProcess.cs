@@ -32,6 +32,8 @@ public class ServerProcess : IDisposable
             RedirectStandardOutput = true,
             UseShellExecute = false,
         });
+        // The server logs each request it answers; read, so that it never waits on a full pipe.
+        m_Process.BeginOutputReadLine();
         for (int i = 0; i < 200; i++)
         {
             try

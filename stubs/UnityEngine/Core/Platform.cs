@@ -1,6 +1,7 @@
 // Stand-in for the engine's platform services: analytics and crash reporting send nothing (no
-// service is set up), Java calls reach no Android runtime and return the type's default, and
-// the download cache has nothing in it to clean.
+// service is set up), Java calls reach no Android runtime and return the type's default (the
+// device's build names, android.os.Build's strings, read "unknown" as on a device that names
+// none), and the download cache has nothing in it to clean.
 using System;
 using System.Collections.Generic;
 
@@ -8,12 +9,18 @@ namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
+        internal string m_ClassName;
+
         internal AndroidJavaObject()
         {
         }
 
         public T GetStatic<T>(string fieldName)
         {
+            if (m_ClassName == "android.os.Build" && typeof(T) == typeof(string))
+            {
+                return (T)(object)"unknown";
+            }
             return default(T);
         }
 
@@ -36,6 +43,7 @@ namespace UnityEngine
     {
         public AndroidJavaClass(string className)
         {
+            m_ClassName = className;
         }
     }
 
