@@ -1,8 +1,11 @@
 // Stand-in for the game's server: answers each request of a batch in order with an object tagged
 // with its $classname, and keeps in memory what it is sent (players and their sessions, cloud
-// documents, analytics sessions and events). Requests on a player's own data need a live session
-// and get a SessionAuthenticationError without one; the rest are open, but a session that is sent
-// and has expired gets that error too (sign-in and analytics aside, which carry their own).
+// documents, analytics sessions and events). What the game's operators set is read from the data
+// folder as each request comes (the generic configuration, static data, the store catalogue, the
+// required client version per platform, the ad priority lists, bulletins and challenges). Requests
+// on a player's own data need a live session and get a SessionAuthenticationError without one; the
+// rest are open, but a session that is sent and has expired gets that error too (sign-in and
+// analytics aside, which carry their own). Each request is logged with the class of its answer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -170,7 +173,8 @@ public class GameServer
                 {
                     lAnswers.Add(Error("EvneDor.SelnoRelError", "Unknown request: " + lClassname));
                 }
-                Console.WriteLine("[Server] " + lClassname + " -> " + (string)lAnswers[lAnswers.Count - 1]["$classname"]);
+                string lText = lRequest.ToJsonString();
+                Console.WriteLine("[Server] " + (lText.Length > 200 ? lText.Substring(0, 200) + "..." : lText) + " -> " + (string)lAnswers[lAnswers.Count - 1]["$classname"]);
             }
         }
         return new JsonObject { ["r"] = lAnswers }.ToJsonString();

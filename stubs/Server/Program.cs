@@ -2,7 +2,10 @@
 // and answers the client library until stopped. Options: --session-seconds N (how long a signed-in
 // session lasts, 3600 by default) and --data FOLDER (static data documents in FOLDER/StaticData,
 // the store catalogue in FOLDER/StoreFronts.json, the generic configuration in
-// FOLDER/GenericConfiguration.json; by default the Data folder shipped with the server).
+// FOLDER/GenericConfiguration.json, the required client version per platform in
+// FOLDER/RequiredClientVersion.json, the ad priority list per platform in FOLDER/AdPriority.json,
+// the bulletins in FOLDER/Bulletins.json and the challenges in FOLDER/Challenges.json; by default
+// the Data folder shipped with the server).
 using System;
 using System.IO;
 using System.Net;

@@ -31,11 +31,14 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         Engine.Reset();
+        // Before the statics are touched: a class's static constructor may read saved data.
+        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
         ForgetStatics();
+        // The player's identity is saved data too: a fresh player has none yet.
+        typeof(EvneDor.AnonymousIdentifierManager).GetField("_anonymousIdentifier", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Engine.ResourceFolders.Clear();
         Engine.LogToConsole = false;
         Engine.DataPath = DataFolder;
-        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
     }
 
     /// <summary>Makes the game's classes forget the objects of the scenes before, as a new start of

@@ -1,6 +1,7 @@
 // The stand-in server, started as its own process on a free loopback port for a class of tests,
 // and the client pointed at it through a server definitions asset in a folder of its own.
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -13,6 +14,7 @@ public class ServerProcess : IDisposable
     readonly Process m_Process;
     public readonly int Port;
     public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "GameTests", "server-" + Guid.NewGuid().ToString("N"));
+    public readonly ConcurrentQueue<string> Output = new ConcurrentQueue<string>();
 
     public ServerProcess() : this(3600)
     {
@@ -32,7 +34,8 @@ public class ServerProcess : IDisposable
             RedirectStandardOutput = true,
             UseShellExecute = false,
         });
-        // The server logs each request it answers; read, so that it never waits on a full pipe.
+        // The server logs each request it answers.
+        m_Process.OutputDataReceived += (lSender, lLine) => Output.Enqueue(lLine.Data);
         m_Process.BeginOutputReadLine();
         for (int i = 0; i < 200; i++)
         {
