@@ -233,7 +233,7 @@ public class OnlineFeatureTests : SceneTest, IClassFixture<ServerProcess>
     }
 
     [Fact]
-    public void BulletinsReachTheirManagersAndTheGiftListBadgesTheMainMenu()
+    public void BulletinsReachTheirManagersAndTheGiftList()
     {
         Operators("Bulletins.json", "[" + kSale + ","
             + "{\"$classname\": \"EvneDor.MiderelTrollRace2.GameBulletins.PushSalesBulletin\", \"Identifier\": \"Push\", \"EndTimestamp\": 4102444800000, " + kSaleItem + "},"
