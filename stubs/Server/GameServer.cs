@@ -126,8 +126,9 @@ public class GameServer
         string[] lRequiredParts = lRequired.Split('.');
         for (int i = 0; i < Math.Max(lParts.Length, lRequiredParts.Length); i++)
         {
-            int lPart = i < lParts.Length ? int.Parse(lParts[i]) : 0;
-            int lRequiredPart = i < lRequiredParts.Length ? int.Parse(lRequiredParts[i]) : 0;
+            int lPart, lRequiredPart;
+            int.TryParse(i < lParts.Length ? lParts[i] : "0", out lPart);
+            int.TryParse(i < lRequiredParts.Length ? lRequiredParts[i] : "0", out lRequiredPart);
             if (lPart != lRequiredPart)
             {
                 return lPart < lRequiredPart;
