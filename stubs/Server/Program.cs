@@ -2,7 +2,10 @@
 // and answers the client library until stopped. Options: --session-seconds N (how long a signed-in
 // session lasts, 3600 by default) and --data FOLDER (static data documents in FOLDER/StaticData,
 // the store catalogue in FOLDER/StoreFronts.json, the generic configuration in
-// FOLDER/GenericConfiguration.json; by default the Data folder shipped with the server).
+// FOLDER/GenericConfiguration.json, the required client version per platform in
+// FOLDER/RequiredClientVersion.json, the ad priority list per platform in FOLDER/AdPriority.json,
+// the bulletins in FOLDER/Bulletins.json and the challenges in FOLDER/Challenges.json; by default
+// the Data folder shipped with the server).
 using System;
 using System.IO;
 using System.Net;
@@ -57,7 +60,7 @@ public static class Program
             else if (lContext.Request.HttpMethod == "POST" && lPath == "/api")
             {
                 string lBody = new StreamReader(lContext.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                lAnswer = lServer.Batch(lBody, lContext.Request.Headers["sessionid"]);
+                lAnswer = lServer.Batch(lBody, lContext.Request.Headers["sessionid"], lContext.Request.Headers["clientversion"], lContext.Request.Headers["clientplatform"]);
             }
             else
             {

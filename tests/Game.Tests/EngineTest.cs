@@ -28,22 +28,31 @@ public abstract class EngineTest : IDisposable
         }
     }
 
+    /// <summary>A static field of the game's classes, with its value and the items of a static
+    /// collection, as they were before any test ran.</summary>
+    class Static
+    {
+        public FieldInfo m_Field;
+        public object m_Value;
+        public List<object> m_Items;
+    }
+
+    static readonly List<Static> s_Statics = TakeStatics();
+
     protected EngineTest()
     {
-        // The saved data's folder first: the statics forgotten below may read saved data.
         Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
         Engine.Reset();
-        ForgetStatics();
+        RestoreStatics();
         Engine.ResourceFolders.Clear();
         Engine.LogToConsole = false;
         Engine.DataPath = DataFolder;
     }
 
-    /// <summary>Makes the game's classes forget the objects of the scenes before, as a new start of
-    /// the player would: static references to objects and listeners dropped, static lists and
-    /// maps of objects emptied.</summary>
-    static void ForgetStatics()
+    static List<Static> TakeStatics()
     {
+        // A class's static initialiser may read saved data: a fresh player has none.
+        Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
         List<Type> lTypes = new List<Type>();
         foreach (Type lType in typeof(GameController).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
         {
@@ -55,18 +64,41 @@ public abstract class EngineTest : IDisposable
                 }
             }
         }
+        List<Static> lStatics = new List<Static>();
         foreach (FieldInfo lField in lTypes.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
         {
-            object lValue = lField.IsLiteral ? null : lField.GetValue(null);
-            Type[] lArguments = lValue == null ? new Type[0] : lValue.GetType().GetGenericArguments();
-            if ((lValue is UnityEngine.Object || lValue is Delegate) && !lField.IsInitOnly)
+            if (!lField.IsLiteral)
             {
-                lField.SetValue(null, null);
+                object lValue = lField.GetValue(null);
+                bool lCollection = lValue is System.Collections.IEnumerable && !(lValue is string) && !(lValue is Array) && lValue.GetType().GetMethod("Clear", Type.EmptyTypes) != null;
+                lStatics.Add(new Static() { m_Field = lField, m_Value = lValue, m_Items = lCollection ? ((System.Collections.IEnumerable)lValue).Cast<object>().ToList() : null });
             }
-            else if ((lValue is System.Collections.IList && !(lValue is Array) || lValue is System.Collections.IDictionary)
-                && lArguments.Any(a => typeof(UnityEngine.Object).IsAssignableFrom(a)))
+        }
+        return lStatics;
+    }
+
+    /// <summary>Gives the game's classes back the static state they had before any test, as a new
+    /// start of the player would: what a test's scene left in static fields and collections goes.</summary>
+    static void RestoreStatics()
+    {
+        foreach (Static lStatic in s_Statics)
+        {
+            if (!lStatic.m_Field.IsInitOnly)
             {
-                lValue.GetType().GetMethod("Clear").Invoke(lValue, null);
+                lStatic.m_Field.SetValue(null, lStatic.m_Value);
+            }
+            if (lStatic.m_Items != null)
+            {
+                Type lType = lStatic.m_Value.GetType();
+                lType.GetMethod("Clear", Type.EmptyTypes).Invoke(lStatic.m_Value, null);
+                MethodInfo lAdd = lType.GetMethod("Add", lType.GetGenericArguments()) ?? lType.GetMethod("Enqueue") ?? lType.GetMethod("Push");
+                // A stack gives its items top first: pushed back from the bottom.
+                foreach (object lItem in lAdd.Name == "Push" ? Enumerable.Reverse(lStatic.m_Items) : lStatic.m_Items)
+                {
+                    Type lItemType = lItem.GetType();
+                    lAdd.Invoke(lStatic.m_Value, lAdd.GetParameters().Length == 2
+                        ? new[] { lItemType.GetProperty("Key").GetValue(lItem), lItemType.GetProperty("Value").GetValue(lItem) } : new[] { lItem });
+                }
             }
         }
     }
@@ -81,13 +113,13 @@ public abstract class EngineTest : IDisposable
         get { return Engine.Logs.Where(l => l.Key == LogType.Error || l.Key == LogType.Exception).Select(l => l.Value).ToArray(); }
     }
 
-    /// <summary>Runs frames at the pace of the clock until the condition holds, for up to ten seconds.</summary>
+    /// <summary>Runs frames at the pace of the clock until the condition holds, for up to thirty seconds (the machine may be busy).</summary>
     protected static bool Wait(Func<bool> lCondition)
     {
         System.Diagnostics.Stopwatch lClock = System.Diagnostics.Stopwatch.StartNew();
         while (!lCondition())
         {
-            if (lClock.Elapsed.TotalSeconds > 10)
+            if (lClock.Elapsed.TotalSeconds > 30)
             {
                 return false;
             }

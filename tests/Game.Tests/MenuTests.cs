@@ -241,9 +241,9 @@ public class MenuTests : SceneTest
         ToastManager.Instance.QueueToast(ToastMessageData.CreateMessage("Second"));
         UILabel lToast = UI.Instance.GetPanel("ToastMessage").GetComponentInChildren<UILabel>(true);
 
-        Assert.True(Wait(() => lToast.gameObject.activeInHierarchy));
+        Assert.True(Engine.RunUntil(() => lToast.gameObject.activeInHierarchy, 300));
         Assert.Equal("First", lToast.text);
-        Assert.True(Wait(() => lToast.text == "Second"));
+        Assert.True(Engine.RunUntil(() => lToast.text == "Second", 600));
 
         BulletinManager.Instance.giftList.Add(new EvneDor.MiderelTrollRace2.Gifting.GiftBulletin());
         MainMenuScreen.Instance.CreateGiftBadges();
@@ -304,10 +304,11 @@ public class MenuTests : SceneTest
         string lFolder = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"), "Resources");
         Directory.CreateDirectory(Path.Combine(lFolder, "PreCache", "Default"));
         File.WriteAllText(Path.Combine(lFolder, "PreCache", "Default", "PreCached_GlobalConfig.json"), "{\"$timestamp\": 1, \"NewContentVersion\": 2, \"WeeklyHunt\": {\"Rewards\": [], \"Hunts\": []}}");
+        File.WriteAllText(Path.Combine(lFolder, "PreCache", "StaticDataPreCache_HTR2StaticConfig_Default.json"),
+            "{\"TimeStamp\": 0, \"VariationName\": \"Default\", \"Data\": {\"requiredServerVersion\": \"9.0.0\"}}");
         Engine.ResourceFolders.Insert(0, lFolder);
         LoadScene();
         Game.tutorialComplete = true;
-        HTR2StaticConfig.Instance.requiredServerVersion = "9.0.0";
         Assert.True(Wait(() => Game.state == GameController.State.MainMenu));
 
         Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UpdateAvailablePopup>().IsScreenActive, 5));
