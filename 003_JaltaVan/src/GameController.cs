@@ -56,6 +56,11 @@ public class GameController : SingletonMonoBehaviour<GameController>
     private EndlessTrackControllerData m_EndlessTrackControllerData;
     [SerializeField]
     private BossTrackController m_BossTrackController;
+    /// <summary>
+    /// The boss track's pieces, laid from its start each time the boss is played.
+    /// </summary>
+    [SerializeField]
+    private TrackQueueItem[] m_BossTrackPieces;
     [SerializeField]
     private float m_BossStartVelocity = 16f;
     [SerializeField]
@@ -335,11 +340,25 @@ public class GameController : SingletonMonoBehaviour<GameController>
 
     public void StartBoss()
     {
+        float lVelocity = m_Hugo.CurrentVelocity > 0f ? m_Hugo.CurrentVelocity : m_BossStartVelocity;
         BossPlayCounterThisRun++;
         m_ActiveTrackController = m_BossTrackController;
         m_BossTrackController.Reset();
+        foreach (TrackQueueItem lPiece in m_BossTrackPieces)
+        {
+            TrackQueueItem lItem = new TrackQueueItem();
+            lItem.CopyFrom(lPiece);
+            lItem.themeContext = m_BossTrackController.themeContext;
+            m_BossTrackController.queue.PushBack(lItem);
+        }
+        m_BossTrackController.AddNodesAhead();
+        // The endless track waits where it is while the boss track is run.
+        endlessTrackController.enabled = false;
+        // The runner is put at the boss track's start, his pickups held until the chase ends.
+        m_Hugo.StartBoss();
+        m_Hugo.BossPickups(true);
         SetState(State.Boss);
-        m_Hugo.BeginBoss(m_Hugo.CurrentVelocity > 0f ? m_Hugo.CurrentVelocity : m_BossStartVelocity, m_BossTargetVelocity);
+        m_Hugo.BeginBoss(lVelocity, m_BossTargetVelocity);
     }
 
     /// <summary>
@@ -354,10 +373,12 @@ public class GameController : SingletonMonoBehaviour<GameController>
         }
         Vector3 lEnd = m_BossTrackController.GetEndTrackPosition();
         m_Hugo.EndBoss(lEnd);
+        endlessTrackController.enabled = true;
         endlessTrackController.bossExitState.PushState(lEnd, SavedTheme());
         m_ActiveTrackController = endlessTrackController;
         SetState(State.Endless);
         m_Hugo.StartRunning(true);
+        m_Hugo.BossPickups(false);
     }
 
     private void OnBossTrackOffscreen()
@@ -415,6 +436,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
             m_BossTrackController.Reset();
         }
         endlessTrackController.Reset();
+        endlessTrackController.enabled = true;
         m_ActiveTrackController = endlessTrackController;
         m_TrackJob = endlessTrackController.UpdatePoolsForTheme(SavedTheme(), true, new YieldTimer(kTrackBuildYieldTime));
         yield return StartCoroutine(FinishInitialisingTrack(null));

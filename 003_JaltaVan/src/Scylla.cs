@@ -60,6 +60,8 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
         if (pNew == GameController.State.Boss)
         {
             BeginChase();
+            // Her first spell as she takes up the chase: the runner looks back.
+            SingletonMonoBehaviour<HugoController>.Instance.ScyllaChase_FirstSpell();
             if (!TutorialDone())
             {
                 if (!string.IsNullOrEmpty(m_BossTutorialPanel))
