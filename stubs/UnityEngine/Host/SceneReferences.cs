@@ -4,8 +4,9 @@
 // placeholder: a new child object, named "<owner>.<field>", with that component (a prefab, outside
 // the scene, where the field's name says it is one); the data a placeholder of some class needs
 // comes from Resources/Scene/<class>.prefab when one ships (as does a named object's that the
-// start makes). An empty field of a ScriptableObject
-// type gets Resources/Scene/<class>.asset, else a blank one; other engine assets a blank one.
+// start makes). An empty field of a ScriptableObject type gets Resources/Scene/<class>.asset, else
+// a blank one; other engine assets a blank one. A field that saved data writes as null stays
+// empty, and a {"$scene": path} reference in saved data is pointed at that object of the scene.
 using System;
 using System.Collections;
 using System.Collections.Generic;
