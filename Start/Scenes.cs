@@ -22,6 +22,7 @@ public static class Scenes
         "Wait", "Fade", "Flash", "CutsceneFlash", "Resume", "Crack", "Dirt", "Leaves", "Smokescreen", "NearMiss", "Result",
         "ToastMessage", "HUDEndless", "HUDBoss", "BoostStartGauge", "BoostPanel", "Download", "DownloadDifficulty", "Purchase",
         "Power", "MysteryBox", "Awards", "CustomisationPanel", "ScoreProgress_Normal", "ScoreProgress_Complete", "CameraFXDebug",
+        "Tutorial_SwipeLeft",
     };
 
     public static void Register()
