@@ -27,18 +27,6 @@ public class RunTests : SceneTest
         return lStates;
     }
 
-    static void Swipe(float x, float y)
-    {
-        Vector2 lCentre = new Vector2(Screen.width / 2, Screen.height / 2);
-        Engine.SetTouches(new Touch() { phase = TouchPhase.Began, position = lCentre });
-        Engine.Frame();
-        Engine.SetTouches(new Touch() { phase = TouchPhase.Moved, position = lCentre + new Vector2(x, y) });
-        Engine.Frame();
-        Engine.SetTouches(new Touch() { phase = TouchPhase.Ended, position = lCentre + new Vector2(x, y) });
-        Engine.Frame();
-        Engine.SetTouches();
-    }
-
     [Fact]
     public void PlayRunsTheIntroThenTheEndlessRunWithItsHud()
     {

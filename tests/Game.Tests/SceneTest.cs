@@ -65,6 +65,19 @@ public abstract class SceneTest : EngineTest
         UnityEngine.Object.Destroy(lObstacle);
     }
 
+    /// <summary>A swipe across the middle of the screen, over three frames.</summary>
+    protected static void Swipe(float x, float y)
+    {
+        Vector2 lCentre = new Vector2(Screen.width / 2, Screen.height / 2);
+        Engine.SetTouches(new Touch() { phase = TouchPhase.Began, position = lCentre });
+        Engine.Frame();
+        Engine.SetTouches(new Touch() { phase = TouchPhase.Moved, position = lCentre + new Vector2(x, y) });
+        Engine.Frame();
+        Engine.SetTouches(new Touch() { phase = TouchPhase.Ended, position = lCentre + new Vector2(x, y) });
+        Engine.Frame();
+        Engine.SetTouches();
+    }
+
     /// <summary>Presses the button at the path below "UI Root".</summary>
     protected static void Click(string lPath)
     {
