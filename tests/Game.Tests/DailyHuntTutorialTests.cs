@@ -19,6 +19,11 @@ public class DailyHuntTutorialTests : SceneTest
         lLetters.RefreshDailyWordData();
         StartRun();
 
+        // The letter placed on the track shows the word's last letter.
+        LetterPickup lPlaced = null;
+        Assert.True(Engine.RunUntil(() => (lPlaced = Object.FindObjectOfType<LetterPickup>()) != null, 300));
+        Assert.Equal(new[] { "Letter_" + char.ToUpper(lLetters.CurrentWord[lLength - 1]) },
+            lPlaced.letterModelRoot.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
         Assert.True(Engine.RunUntil(() => lLetters.TodayComplete, 600));
 
         int lSaved;
