@@ -63,9 +63,13 @@ public class Report
     {
         foreach (UIScreen lScreen in Screens().Where(s => s.IsScreenActive))
         {
-            IEnumerable<string> lTexts = lScreen.GetComponentsInChildren<UILabel>().Select(l => l.text)
-                .Concat(lScreen.GetComponentsInChildren<TextMesh>().Select(m => m.text)).Where(t => !string.IsNullOrEmpty(t));
-            Console.WriteLine("[Start]   " + lScreen.GetType().Name + ": " + string.Join(" | ", lTexts));
+            Console.WriteLine("[Start]   " + lScreen.GetType().Name + ": " + string.Join(" | ", Texts(lScreen).Where(t => !string.IsNullOrEmpty(t))));
         }
+    }
+
+    /// <summary>The texts a screen shows: its active labels and text meshes.</summary>
+    public static IEnumerable<string> Texts(UIScreen lScreen)
+    {
+        return lScreen.GetComponentsInChildren<UILabel>().Select(l => l.text).Concat(lScreen.GetComponentsInChildren<TextMesh>().Select(m => m.text));
     }
 }

@@ -59,14 +59,13 @@ public static class Scenes
         GameObject lUIRoot = new GameObject("UI Root");
         foreach (Type lType in lGame.GetTypes().Where(t => t.IsSubclassOf(typeof(UIScreen)) && !t.IsAbstract && !t.ContainsGenericParameters).OrderBy(t => t.Name))
         {
-            GameObject lScreen = Create(lType, lType.Name);
+            GameObject lScreen = Root(lType);
             lScreen.transform.parent = lUIRoot.transform;
             string lPanel = ((UIScreen)lScreen.GetComponent(lType)).ScreenName;
             if (!string.IsNullOrEmpty(lPanel) && lScreen.transform.Find(lPanel) == null)
             {
                 new GameObject(lPanel, typeof(UIPanel)).transform.parent = lScreen.transform;
             }
-            SceneReferences.SceneInstances.Add(lScreen.GetComponent(lType));
         }
         foreach (string lName in kPanels)
         {
@@ -82,9 +81,8 @@ public static class Scenes
             }
         }
         // Last, so that every screen has woken before the UI hides the panels.
-        GameObject lUI = Create(typeof(UI), "UI");
+        GameObject lUI = Root(typeof(UI));
         lUI.transform.parent = lUIRoot.transform;
-        SceneReferences.SceneInstances.Add(lUI.GetComponent<UI>());
         lUI.AddComponent<UICamera>();
 
         SceneReferences.Fill(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToArray());

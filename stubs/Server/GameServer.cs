@@ -273,32 +273,29 @@ public class GameServer
     /// </summary>
     JsonArray Bulletins(Session lSession)
     {
-        JsonArray lBulletins = new JsonArray();
-        JsonNode lAll = DataFile("Bulletins.json");
-        foreach (JsonNode lBulletin in lAll == null ? new JsonArray() : lAll.AsArray())
-        {
-            string lTarget = (string)lBulletin["TargetUserIdentifier"];
-            if (IsActive(lBulletin, "StartTimestamp", "EndTimestamp") && (string.IsNullOrEmpty(lTarget) || lTarget == lSession.Identity))
-            {
-                lBulletins.Add(lBulletin.DeepClone());
-            }
-        }
-        return lBulletins;
+        return ActiveEntries("Bulletins.json", "StartTimestamp", "EndTimestamp",
+            b => string.IsNullOrEmpty((string)b["TargetUserIdentifier"]) || (string)b["TargetUserIdentifier"] == lSession.Identity);
     }
 
     /// <summary>The operator's daily and event challenges (FOLDER/Challenges.json) that have not ended.</summary>
     JsonArray Challenges()
     {
-        JsonArray lChallenges = new JsonArray();
-        JsonNode lAll = DataFile("Challenges.json");
-        foreach (JsonNode lChallenge in lAll == null ? new JsonArray() : lAll.AsArray())
+        return ActiveEntries("Challenges.json", "m_StartTime", "m_EndTime", c => true);
+    }
+
+    /// <summary>The entries of the operator's list FOLDER/name that are active now and pass the filter.</summary>
+    JsonArray ActiveEntries(string lName, string lStart, string lEnd, Func<JsonNode, bool> lFilter)
+    {
+        JsonArray lEntries = new JsonArray();
+        JsonNode lAll = DataFile(lName);
+        foreach (JsonNode lEntry in lAll == null ? new JsonArray() : lAll.AsArray())
         {
-            if (IsActive(lChallenge, "m_StartTime", "m_EndTime"))
+            if (IsActive(lEntry, lStart, lEnd) && lFilter(lEntry))
             {
-                lChallenges.Add(lChallenge.DeepClone());
+                lEntries.Add(lEntry.DeepClone());
             }
         }
-        return lChallenges;
+        return lEntries;
     }
 
     JsonObject AnalyticsStart(JsonObject lRequest, Session lSession)

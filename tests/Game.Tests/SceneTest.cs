@@ -55,7 +55,7 @@ public abstract class SceneTest : EngineTest
         Engine.Logs.Clear();
     }
 
-    /// <summary>The runner meets an obstacle of the tag, as the start's "hit" action does.</summary>
+    /// <summary>The runner meets an obstacle of the tag, as its collision object reports it.</summary>
     protected static void Crash(string lTag = "ObstacleBreakable")
     {
         GameObject lObstacle = new GameObject(lTag);
@@ -87,6 +87,6 @@ public abstract class SceneTest : EngineTest
     /// <summary>The texts a screen shows: its active labels and text meshes.</summary>
     protected static string[] Texts(UIScreen lScreen)
     {
-        return lScreen.GetComponentsInChildren<UILabel>().Select(l => l.text).Concat(lScreen.GetComponentsInChildren<TextMesh>().Select(m => m.text)).ToArray();
+        return Report.Texts(lScreen).ToArray();
     }
 }

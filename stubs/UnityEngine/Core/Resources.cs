@@ -37,19 +37,11 @@ namespace UnityEngine
         {
             foreach (string lFile in Candidates(path))
             {
-                Object lAsset = LoadFile(lFile);
-                if (lAsset != null && systemTypeInstance.IsInstanceOfType(lAsset))
+                // A prefab loaded as a component type gives that component of its root.
+                Object lAsset = Prefabs.AsType(LoadFile(lFile), systemTypeInstance);
+                if (lAsset != null)
                 {
                     return lAsset;
-                }
-                // A prefab loaded as a component type gives that component of its root.
-                if (lAsset is GameObject && typeof(Component).IsAssignableFrom(systemTypeInstance))
-                {
-                    Object lComponent = ((GameObject)lAsset).GetComponent(systemTypeInstance);
-                    if (lComponent != null)
-                    {
-                        return lComponent;
-                    }
                 }
             }
             return null;
