@@ -5,7 +5,7 @@ using EvneDor.MiderelTrollRace2.Gifting;
 using UnityEngine;
 using EvneDor.Bulletin.Core;
 using EvneDor.MiderelTrollRace2.GameBulletins;
-using EvneDor.HugoTrollRace2.MessageTypes;
+using EvneDor.MiderelTrollRace2.MessageTypes;
 using MessageScreens;
 
 public class BulletinManager : SingletonMonoBehaviour<BulletinManager>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using EvneDor;
 using EvneDor.Bulletin.Core;
 using EvneDor.MiderelTrollRace2.GameBulletins;
-using EvneDor.HugoTrollRace2.MessageTypes;
+using EvneDor.MiderelTrollRace2.MessageTypes;
 using UnityEngine;
 using MiniJSON;
 using FuzzyFullInspector;

@@ -4,7 +4,7 @@ using EvneDor.Bulletin.Core;
 using EvneDor.MiderelTrollRace2.GameBulletins;
 using UnityEngine;
 using MiniJSON;
-using EvneDor.HugoTrollRace2.MessageTypes;
+using EvneDor.MiderelTrollRace2.MessageTypes;
 using MessageScreens;
 
 public class PushSaleMgr : SingletonMonoBehaviour<PushSaleMgr>

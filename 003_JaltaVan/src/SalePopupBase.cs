@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 using OurTypes.Enums;
 
-using HugoTrollRace2;
+using MiderelTrollRace2;
 
 using EvneDor;
 using EvneDor.Store.Core;

@@ -6,7 +6,7 @@ using System.Linq;
 using Object = UnityEngine.Object;
 using EvneDor.Store.Core;
 using EvneDor.MiderelTrollRace2.StoreItems;
-using EvneDor.HugoTrollRace2.Invitation.Rewards;
+using EvneDor.MiderelTrollRace2.Invitation.Rewards;
 
 public abstract partial class ShopBase : UIScreen
 {

@@ -43,7 +43,6 @@ namespace EvneDor
 	{
 		public static object CreateObject(string classname)
 		{
-			classname = classname.Replace("EvneDor.HugoTrollRace2.", "EvneDor.MiderelTrollRace2.");
 			switch(classname)
 			{
 				case "EvneDor.SelnoRelSession":

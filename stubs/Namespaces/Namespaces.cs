@@ -64,26 +64,26 @@ namespace TKUtils
 {
 }
 
-namespace HugoTrollRace2
+namespace MiderelTrollRace2
 {
 }
 
-namespace EvneDor.HugoTrollRace2.AchievementOverride
+namespace EvneDor.MiderelTrollRace2.AchievementOverride
 {
 }
 
-namespace EvneDor.HugoTrollRace2.OldCharacterIds
+namespace EvneDor.MiderelTrollRace2.OldCharacterIds
 {
 }
 
-namespace EvneDor.HugoTrollRace2.MessageTypes
+namespace EvneDor.MiderelTrollRace2.MessageTypes
 {
 }
 
-namespace EvneDor.HugoTrollRace2.TrollGrandPrix.Races
+namespace EvneDor.MiderelTrollRace2.TrollGrandPrix.Races
 {
 }
 
-namespace EvneDor.HugoTrollRace2.Invitation.Rewards
+namespace EvneDor.MiderelTrollRace2.Invitation.Rewards
 {
 }

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 
 public class GameServer
 {
@@ -155,8 +154,7 @@ public class GameServer
             foreach (JsonNode lNode in JsonNode.Parse(lBody)["r"].AsArray())
             {
                 JsonObject lRequest = lNode.AsObject();
-                // Some of the client's message classes name their namespace under another spelling.
-                string lClassname = Regex.Replace((string)lRequest["$classname"], @"^EvneDor\.\w+TrollRace2\.", "EvneDor.MiderelTrollRace2.");
+                string lClassname = (string)lRequest["$classname"];
                 Handler lHandler;
                 bool lOwnSession = lClassname == "EvneDor.Session.Simple.SimpleSignIn" || lClassname.StartsWith("EvneDor.Analytics.");
                 if (m_OpenHandlers.TryGetValue(lClassname, out lHandler))

@@ -1,9 +1,9 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using System.Collections.Generic;
-using EvneDor.HugoTrollRace2.TrollGrandPrix.Races;
+using EvneDor.MiderelTrollRace2.TrollGrandPrix.Races;
 using EvneDor.MiderelTrollRace2.StoreItems;
-using EvneDor.HugoTrollRace2.TrollGrandPrix;
+using EvneDor.MiderelTrollRace2.TrollGrandPrix;
 
 namespace MysteryBox
 {

@@ -28,7 +28,7 @@ public class ChallengeResponse : SelnoRelResponse
 	{
 		// NOTE: Method calls must be made before any local members are assigned
 		base.SerialiseMembers (json);
-		json["$classname"] = "EvneDor.HugoTrollRace2.Challenge.ChallengeResponse";
+		json["$classname"] = "EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse";
 		json["m_Challenges"] = m_Challenges;
 	}    
         

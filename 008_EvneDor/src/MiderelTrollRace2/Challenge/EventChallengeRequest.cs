@@ -28,7 +28,7 @@ public class EventChallengeRequest : FuzzNetRequest
 	{
 		// NOTE: Method calls must be made before any local members are assigned
 		base.SerialiseMembers (json);
-		json["$classname"] = "EvneDor.HugoTrollRace2.Challenge.EventChallengeRequest";
+		json["$classname"] = "EvneDor.MiderelTrollRace2.Challenge.EventChallengeRequest";
 	}    
         
 	public override void Deserialise(Dictionary<string, System.Object> json)

@@ -28,7 +28,7 @@ public class SelnorelChallengeBasic : SelnoRelObject
 	{
 		// NOTE: Method calls must be made before any local members are assigned
 		base.SerialiseMembers (json);
-		json["$classname"] = "EvneDor.HugoTrollRace2.Challenge.SelnorelChallengeBasic";
+		json["$classname"] = "EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeBasic";
 		json["m_ChallengeID"] = m_ChallengeID;
 		json["m_GoalType"] = m_GoalType;
 		json["m_TargetValue"] = m_TargetValue;

@@ -28,7 +28,7 @@ public class SelnorelChallengeDaily : SelnorelChallengeBasic
 	{
 		// NOTE: Method calls must be made before any local members are assigned
 		base.SerialiseMembers (json);
-		json["$classname"] = "EvneDor.HugoTrollRace2.Challenge.SelnorelChallengeDaily";
+		json["$classname"] = "EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeDaily";
 		json["m_Reward"] = m_Reward;
 		json["m_ChallengeID"] = m_ChallengeID;
 		json["m_GoalType"] = m_GoalType;

@@ -28,7 +28,7 @@ public class SelnorelChallengeReward : SelnoRelObject
 	{
 		// NOTE: Method calls must be made before any local members are assigned
 		base.SerialiseMembers (json);
-		json["$classname"] = "EvneDor.HugoTrollRace2.Challenge.SelnorelChallengeReward";
+		json["$classname"] = "EvneDor.MiderelTrollRace2.Challenge.SelnorelChallengeReward";
 		json["m_RewardType"] = m_RewardType;
 		json["m_RewardValue"] = m_RewardValue;
 		json["m_IsCollected"] = m_IsCollected;
