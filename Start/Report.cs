@@ -1,5 +1,7 @@
 // What the start prints as it happens: the sign-in to the server, each change of the game's
-// state, each screen shown or hidden, and the run's distance, score and coins once a second.
+// state, each screen shown or hidden, each power-up beginning and ending (a pickup counted at
+// once: collected), each change of the runner's state, and the run's distance, score, coins and
+// the runner's greatest height above the track once a second.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,6 +13,8 @@ public class Report
     GameController m_Game;
     readonly Dictionary<UIScreen, bool> m_Shown = new Dictionary<UIScreen, bool>();
     float m_NextFigures;
+    float m_Height;
+    HugoController.eState m_RunnerState;
 
     static void Print(string lText)
     {
@@ -31,6 +35,17 @@ public class Report
             m_Game = GameController.Instance;
             Print("state " + m_Game.state);
             m_Game.OnDidBeginState += (pOld, pNew) => Print("state " + pOld + " -> " + pNew);
+            for (ePickups lPickup = ePickups.Hugo; lPickup <= ePickups.LetterPickup; lPickup++)
+            {
+                PickupManager.Instance.AddPickupEventDelegate(lPickup, PickupChanged);
+            }
+        }
+
+        HugoController lRunner = HugoController.Instance;
+        if (lRunner != null && lRunner.HugoState != m_RunnerState)
+        {
+            Print("runner " + m_RunnerState + " -> " + lRunner.HugoState);
+            m_RunnerState = lRunner.HugoState;
         }
 
         foreach (UIScreen lScreen in Screens())
@@ -44,11 +59,28 @@ public class Report
             }
         }
 
-        if (m_Game != null && (m_Game.state == GameController.State.Endless || m_Game.state == GameController.State.Boss) && Time.time >= m_NextFigures)
+        if (m_Game != null && (m_Game.state == GameController.State.Endless || m_Game.state == GameController.State.Boss))
         {
-            m_NextFigures = Time.time + 1f;
-            HUDEndlessPage lHud = HUDEndlessPage.Instance;
-            Print(string.Format("distance {0:f0}, score {1}, coins {2}", HugoController.Instance.Distance, lHud.Score, lHud.Coins));
+            m_Height = Mathf.Max(m_Height, lRunner.m_HugoTransform.localPosition.y);
+            if (Time.time >= m_NextFigures)
+            {
+                m_NextFigures = Time.time + 1f;
+                HUDEndlessPage lHud = HUDEndlessPage.Instance;
+                Print(string.Format("distance {0:f0}, score {1}, coins {2}, height {3:f1}", lRunner.Distance, lHud.Score, lHud.Coins, m_Height));
+                m_Height = 0f;
+            }
+        }
+    }
+
+    static void PickupChanged(ePickups pPickup, bool pEnabled)
+    {
+        if (!PickupManager.Instance.GetPickup(pPickup).m_Collect)
+        {
+            Print("power-up " + pPickup + (pEnabled ? " on" : " off"));
+        }
+        else if (pEnabled)
+        {
+            Print("collected " + pPickup);
         }
     }
 

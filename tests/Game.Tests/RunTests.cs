@@ -1,6 +1,6 @@
 // A run through scene 1 as the start builds it: Play from the main menu, the endless track of
-// the project's data (coins and a placed pickup in the middle lane, an obstacle in the right lane,
-// a mystery box in the left one), the player's touches, the crash.
+// the project's data (coins, a placed pickup and a placed power-up in the middle lane, an obstacle
+// in the right lane, a mystery box in the left one), the player's touches, the power-ups, the crash.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -122,6 +122,109 @@ public class RunTests : SceneTest
         Assert.Equal(lPickups.GetUpgradedDuration(ePickups.Magnet) + 1f, Time.time - lStart, 0);
         Engine.Frame();
         Assert.Null(lBars.Find("Magnet"));
+    }
+
+    static float Height
+    {
+        get { return Runner.m_HugoTransform.localPosition.y; }
+    }
+
+    /// <summary>Runs until the power-up placed on the track has been collected.</summary>
+    static void RunUntilCollected(ePickups lPowerUp)
+    {
+        Assert.True(Engine.RunUntil(() => PickupManager.Instance.IsPickupEnabled(lPowerUp), 1800));
+    }
+
+    /// <summary>The top of the jump a swipe up starts.</summary>
+    static float Jump()
+    {
+        Swipe(0f, 300f);
+        float lTop = 0f;
+        Assert.True(Engine.RunUntil(() => (lTop = Mathf.Max(lTop, Height)) > 0f && Runner.OnGround, 90));
+        return lTop;
+    }
+
+    [Fact]
+    public void CoinMultiplierCountsEachCoinTwiceUntilItEnds()
+    {
+        Play();
+        RunUntilCollected(ePickups.CoinMultiplier);
+        int lCoins = HUDEndlessPage.Instance.Coins;
+        Assert.True(Engine.RunUntil(() => HUDEndlessPage.Instance.Coins > lCoins, 60));
+
+        Assert.Equal(0, (HUDEndlessPage.Instance.Coins - lCoins) % 2);
+        Assert.True(HUDEndlessPage.Instance.transform.Find("HUDEndless/CoinMultiplier").gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => !PickupManager.Instance.IsPickupEnabled(ePickups.CoinMultiplier), 300));
+        Assert.False(HUDEndlessPage.Instance.transform.Find("HUDEndless/CoinMultiplier").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DoubleJumpJumpsHigherThanAPlainJump()
+    {
+        Play();
+        float lPlain = Jump();
+        RunUntilCollected(ePickups.DoubleJump);
+
+        Assert.True(Jump() > lPlain + 1f);
+    }
+
+    [Fact]
+    public void InvincibleRunnerMeetingAnObstacleFliesOnInsteadOfCrashing()
+    {
+        Play();
+        RunUntilCollected(ePickups.Invincibility);
+        Assert.True(Runner.m_Saucepan.activeSelf);
+
+        Swipe(300f, 0f);
+        Assert.True(Engine.RunUntil(() => !PickupManager.Instance.IsPickupEnabled(ePickups.Invincibility), 120));
+
+        Assert.Equal(HugoController.eState.Respawn, Runner.HugoState);
+        Assert.True(Engine.RunUntil(() => Runner.HugoState == HugoController.eState.Running, 150));
+        Assert.False(Runner.m_Saucepan.activeSelf);
+        Assert.False(UISingletonScreen<SaveMeScreen>.Instance.IsScreenActive);
+        Assert.Equal(GameController.State.Endless, Game.state);
+        NoException();
+    }
+
+    [Fact]
+    public void CoinJumpLiftsTheRunnerAlongItsArcThroughTheSkyCoins()
+    {
+        Play();
+        RunUntilCollected(ePickups.CoinJump);
+        int lCoins = HUDEndlessPage.Instance.Coins;
+
+        Assert.True(Engine.RunUntil(() => Height > 5f && HUDEndlessPage.Instance.Coins > lCoins + 2, 60));
+        Assert.True(Engine.RunUntil(() => Height > Runner.m_CoinJumpHeight - 1f, 90));
+        Assert.True(Engine.RunUntil(() => !PickupManager.Instance.IsPickupEnabled(ePickups.CoinJump), 240));
+        Assert.True(Runner.OnGround || Height < 1f);
+    }
+
+    [Fact]
+    public void TrollcopterFliesTheRunnerAboveTheTrackForItsTime()
+    {
+        Play();
+        RunUntilCollected(ePickups.Trollcopter);
+
+        Assert.Equal(HugoController.eBoostState.RocketBoost, Runner.BoostState);
+        Assert.True(Engine.RunUntil(() => Height == Runner.m_SkyCoins_Height, 60));
+        Assert.True(Engine.RunUntil(() => !PickupManager.Instance.IsPickupEnabled(ePickups.Trollcopter), 240));
+        Assert.Equal(HugoController.eBoostState.None, Runner.BoostState);
+        Assert.True(Engine.RunUntil(() => Height == 0f, 90));
+    }
+
+    [Fact]
+    public void GiftDiceIsPlacedAndCollectedOnceTheDaysWordIsComplete()
+    {
+        Boot();
+        for (int i = 0; i < 4; i++)
+        {
+            LetterPickupManager.Instance.LetterCollected();
+        }
+        Game.tutorialComplete = true;
+        Actions.Call("MainMenuScreen.Callback_StartGame", null);
+
+        Assert.True(Engine.RunUntil(() => Runner.GiftBoxesCollected == 1, 900));
+        Assert.Null(PickupManager.Instance.GetActivePickupHandler(ePickups.GiftDice));
     }
 
     [Fact]

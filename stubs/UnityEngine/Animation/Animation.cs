@@ -1,6 +1,7 @@
 // Stand-in for the engine's legacy Animation component, its states and clips: no pose is
 // sampled, but playback time runs on the player loop's clock (after Update), so IsPlaying,
-// queued clips, cross-fades and wrap modes behave as the engine's do for the clips' lengths.
+// queued clips, cross-fades and wrap modes behave as the engine's do for the clips' lengths. The
+// clips saved with the component (m_Animations) are its states, each under its clip's name.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -122,8 +123,11 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Animation : Behaviour
+    public sealed class Animation : Behaviour, ISerializationCallbackReceiver
     {
+        [SerializeField]
+        AnimationClip[] m_Animations = new AnimationClip[0];
+
         internal List<AnimationState> m_States = new List<AnimationState>();
         List<KeyValuePair<string, float>> m_Queue = new List<KeyValuePair<string, float>>();
         WrapMode m_WrapMode;
@@ -339,6 +343,18 @@ namespace UnityEngine
             if (m_Queue.Count > 0 && !isPlaying)
             {
                 StartQueued();
+            }
+        }
+
+        void ISerializationCallbackReceiver.OnBeforeSerialize()
+        {
+        }
+
+        void ISerializationCallbackReceiver.OnAfterDeserialize()
+        {
+            foreach (AnimationClip lClip in m_Animations)
+            {
+                AddClip(lClip, lClip.name);
             }
         }
 
