@@ -91,6 +91,14 @@ public class HUDEndlessPage : UISingletonScreen<HUDEndlessPage>
     }
 
     /// <summary>
+    /// The device's back key in a run does what the HUD's pause button does.
+    /// </summary>
+    protected override void BackButton()
+    {
+        UISingletonScreen<PauseMenu>.Instance.ShowMenu();
+    }
+
+    /// <summary>
     /// Clears the run: totals, multipliers, pickup bars.
     /// </summary>
     public void Reset()

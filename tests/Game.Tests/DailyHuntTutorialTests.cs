@@ -55,6 +55,20 @@ public class DailyHuntTutorialTests : SceneTest
     }
 
     [Fact]
+    public void NewPlayersMainMenuStartsTheTutorialRunFromTapToPlay()
+    {
+        Boot();
+        Assert.False(MainMenuScreen.Instance.m_MainContent.activeInHierarchy);
+
+        Click("MainMenuScreen/TapToPlay");
+
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Intro, 300));
+        Assert.True(Engine.RunUntil(() => Game.state == GameController.State.Endless && HUDEndlessPage.Instance.IsScreenActive, 600));
+        Assert.True(Engine.RunUntil(() => UI.Instance.IsPanelActive("Tutorial_SwipeLeft"), 600));
+        NoException();
+    }
+
+    [Fact]
     public void TutorialCrashRespawnsTheRunnerAndItsEndIsSaved()
     {
         Boot();

@@ -38,6 +38,26 @@ public class RunTests : SceneTest
     }
 
     [Fact]
+    public void BackKeyInARunOpensThePauseMenuThatHoldsTheRunAndASecondBackGoesOn()
+    {
+        Play();
+        Assert.True(Engine.RunUntil(() => HUDEndlessPage.Instance.IsScreenActive, 90));
+
+        Engine.PressKey(KeyCode.Escape);
+        Engine.Frame();
+        Assert.True(PauseMenu.Instance.IsScreenActive);
+        float lDistance = Runner.Distance;
+        Engine.Frames(30);
+        Assert.Equal(lDistance, Runner.Distance);
+
+        Engine.PressKey(KeyCode.Escape);
+        Engine.Frame();
+        Assert.False(PauseMenu.Instance.IsScreenActive);
+        Assert.True(HUDEndlessPage.Instance.IsScreenActive);
+        Assert.True(Engine.RunUntil(() => Runner.Distance > lDistance, 30));
+    }
+
+    [Fact]
     public void SwipeMovesTheRunnerOneLaneAndTheEdgeLaneHolds()
     {
         Play();

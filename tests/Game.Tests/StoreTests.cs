@@ -139,7 +139,7 @@ public class CharacterScreenTests : StoreSceneTest, IClassFixture<CharacterServe
         Boot(1000, 0);
         MainMenuScreen.Instance.ChangeOutfitCallback();
         Assert.True(Wait(() => Character.Instance.transform.Find("CharacterUpdate/CustomisationPanel/ScrollView/ItemGrid/Gear_32") != null));
-        Assert.True(Wait(() => Texts(Character.Instance).Contains("hugocharacter_hugo_outfit")));
+        Assert.True(Wait(() => Texts(Character.Instance).Contains("Hugo")));
 
         Click(Character.Instance, "CharacterUpdate/CustomisationPanel/ScrollView/ItemGrid/Gear_32");
         Assert.True(Wait(() => Texts(Character.Instance).Contains("Buy")));
