@@ -1,5 +1,6 @@
 // What the start prints as it happens: the sign-in to the server, each change of the game's
-// state, each screen shown or hidden, and the run's distance, score and coins once a second.
+// state, each screen shown or hidden, the download screen's progress as it changes (at most once a
+// second until it is done), and the run's distance, score and coins once a second.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,6 +12,7 @@ public class Report
     GameController m_Game;
     readonly Dictionary<UIScreen, bool> m_Shown = new Dictionary<UIScreen, bool>();
     float m_NextFigures;
+    string m_Download;
 
     static void Print(string lText)
     {
@@ -41,6 +43,19 @@ public class Report
             {
                 m_Shown[lScreen] = lScreen.IsScreenActive;
                 Print((lScreen.IsScreenActive ? "shown " : "hidden ") + lScreen.GetType().Name);
+            }
+        }
+
+        DownloadScreen lDownloadScreen = DownloadScreen.Instance;
+        if (lDownloadScreen != null && lDownloadScreen.IsScreenActive)
+        {
+            float lProgress = lDownloadScreen.GetComponentInChildren<ClippedProgressBar>(true).value;
+            string lDownload = "download " + (lProgress * 100).ToString("f0") + "%";
+            if (lDownload != m_Download && (Time.time >= m_NextFigures || lProgress >= 1f))
+            {
+                m_Download = lDownload;
+                m_NextFigures = Time.time + 1f;
+                Print(lDownload);
             }
         }
 

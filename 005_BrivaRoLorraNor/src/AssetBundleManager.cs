@@ -1,10 +1,13 @@
 /*
  * Loads, tracks and unloads asset bundles. A server type's bundles sit in one folder per platform
  * beneath StreamingAssets/AssetBundles; its manifest bundle, named after the platform, lists them.
- * A load waits in its numbered queue, where one bundle loads at a time (a negative queue starts at
- * once); operations handed out are updated every frame until done, then complete with their
- * callback. LoadAssetBundle adds a reference, UnloadAssetBundle drops one, and the bundle is
- * unloaded when none is left.
+ * A bundle of the manifest that is not there is downloaded from the same folders beneath the
+ * address of the build's AssetBundleURL setting and kept in the same folders beneath the saved
+ * data's AssetBundles, from where it loads from then on. A load waits in its numbered queue, where
+ * one bundle loads at a time (a negative queue starts at once); operations handed out are updated
+ * every frame until done, then complete with their callback. LoadAssetBundle adds a reference,
+ * UnloadAssetBundle drops one (and stops a download that no one waits for any more), and the bundle
+ * is unloaded when none is left.
  */
 using System;
 using System.Collections.Generic;
@@ -30,16 +33,20 @@ namespace BrivaRo.LorraNor
         }
 
         private const string kManifestAssetName = "AssetBundleManifest";
+        private const string kDownloadUrlSetting = "AssetBundleURL";
 
         [SerializeField]
         private AssetBundleDatabase m_AssetDatabase;
 
         private string m_BundleFolder;
+        private string m_CacheFolder;
+        private string m_DownloadUrl;
         private string m_ManifestBundleName;
         private readonly Dictionary<string, LoadedAssetBundle> m_LoadedAssetBundles = new Dictionary<string, LoadedAssetBundle>();
         private readonly Dictionary<string, int> m_PendingReferences = new Dictionary<string, int>();
         private readonly Dictionary<string, string> m_DownloadingErrors = new Dictionary<string, string>();
         private readonly Dictionary<string, AssetBundleCreateRequest> m_Downloading = new Dictionary<string, AssetBundleCreateRequest>();
+        private readonly Dictionary<string, WWW> m_WebDownloads = new Dictionary<string, WWW>();
         private readonly Dictionary<string, int> m_DownloadingQueues = new Dictionary<string, int>();
         private readonly List<KeyValuePair<int, string>> m_Queued = new List<KeyValuePair<int, string>>();
         private readonly List<AssetBundleLoadOperation> m_InProgressOperations = new List<AssetBundleLoadOperation>();
@@ -75,6 +82,8 @@ namespace BrivaRo.LorraNor
         public AssetBundleLoadAssetOperation Initialize(ServerType lServerType, bool lLocalManifest)
         {
             m_BundleFolder = Path.Combine(Application.streamingAssetsPath, "AssetBundles", lServerType.ToString(), PlatformName);
+            m_CacheFolder = Path.Combine(Application.persistentDataPath, "AssetBundles", lServerType.ToString(), PlatformName);
+            m_DownloadUrl = BuildConfig.GetData(kDownloadUrlSetting) + "/" + lServerType + "/" + PlatformName + "/";
             m_ManifestBundleName = PlatformName;
             if (lLocalManifest)
             {
@@ -93,6 +102,20 @@ namespace BrivaRo.LorraNor
                 || (AssetBundleManifestObject != null && Array.IndexOf(AssetBundleManifestObject.GetAllAssetBundles(), lBundleName) >= 0);
         }
 
+        private static bool IsAtHand(string lPath)
+        {
+            return Directory.Exists(lPath) || File.Exists(lPath);
+        }
+
+        /// <summary>
+        /// The bundle in the app's StreamingAssets, else where its download is kept.
+        /// </summary>
+        private string BundlePath(string lBundleName)
+        {
+            string lPath = Path.Combine(m_BundleFolder, lBundleName);
+            return IsAtHand(lPath) ? lPath : Path.Combine(m_CacheFolder, lBundleName);
+        }
+
         public LoadedState GetLoadedState(string lBundleName)
         {
             if (m_LoadedAssetBundles.ContainsKey(lBundleName))
@@ -103,7 +126,7 @@ namespace BrivaRo.LorraNor
             {
                 return LoadedState.NotLoaded;
             }
-            return Directory.Exists(Path.Combine(m_BundleFolder, lBundleName)) ? LoadedState.eInCache : LoadedState.Undownloaded;
+            return IsAtHand(BundlePath(lBundleName)) ? LoadedState.eInCache : LoadedState.Undownloaded;
         }
 
         public LoadedAssetBundle GetLoadedAssetBundle(string lBundleName, out string lError)
@@ -129,6 +152,11 @@ namespace BrivaRo.LorraNor
             if (m_LoadedAssetBundles.ContainsKey(lBundleName))
             {
                 return 1f;
+            }
+            WWW lDownload;
+            if (m_WebDownloads.TryGetValue(lBundleName, out lDownload))
+            {
+                return lDownload.progress;
             }
             AssetBundleCreateRequest lRequest;
             return m_Downloading.TryGetValue(lBundleName, out lRequest) ? lRequest.progress : 0f;
@@ -194,6 +222,12 @@ namespace BrivaRo.LorraNor
                     return;
                 }
                 m_PendingReferences.Remove(lBundleName);
+                WWW lDownload;
+                if (m_WebDownloads.TryGetValue(lBundleName, out lDownload))
+                {
+                    lDownload.Dispose();
+                    m_WebDownloads.Remove(lBundleName);
+                }
                 m_Downloading.Remove(lBundleName);
                 m_DownloadingQueues.Remove(lBundleName);
                 m_Queued.RemoveAll(q => q.Value == lBundleName);
@@ -248,7 +282,15 @@ namespace BrivaRo.LorraNor
                 m_DownloadingErrors[lBundleName] = "[AssetBundleManager] Bundle is not in the manifest: " + lBundleName;
                 return;
             }
-            m_Downloading[lBundleName] = AssetBundle.LoadFromFileAsync(Path.Combine(m_BundleFolder, lBundleName));
+            string lPath = BundlePath(lBundleName);
+            if (IsAtHand(lPath))
+            {
+                m_Downloading[lBundleName] = AssetBundle.LoadFromFileAsync(lPath);
+            }
+            else
+            {
+                m_WebDownloads[lBundleName] = new WWW(m_DownloadUrl + lBundleName);
+            }
             m_DownloadingQueues[lBundleName] = lQueue;
         }
 
@@ -261,6 +303,28 @@ namespace BrivaRo.LorraNor
                     m_Queued.Remove(lQueued);
                     StartLoad(lQueued.Value, lQueued.Key);
                 }
+            }
+
+            // A finished download is kept, then loaded as the bundles at hand are.
+            foreach (var lDownload in new List<KeyValuePair<string, WWW>>(m_WebDownloads))
+            {
+                if (!lDownload.Value.isDone)
+                {
+                    continue;
+                }
+                string lBundleName = lDownload.Key;
+                m_WebDownloads.Remove(lBundleName);
+                if (!string.IsNullOrEmpty(lDownload.Value.error))
+                {
+                    m_DownloadingQueues.Remove(lBundleName);
+                    m_PendingReferences.Remove(lBundleName);
+                    m_DownloadingErrors[lBundleName] = "[AssetBundleManager] Failed to download bundle: " + lBundleName + " " + lDownload.Value.error;
+                    continue;
+                }
+                string lPath = Path.Combine(m_CacheFolder, lBundleName);
+                Directory.CreateDirectory(Path.GetDirectoryName(lPath));
+                File.WriteAllBytes(lPath, lDownload.Value.bytes);
+                m_Downloading[lBundleName] = AssetBundle.LoadFromFileAsync(lPath);
             }
 
             foreach (var lDownload in new List<KeyValuePair<string, AssetBundleCreateRequest>>(m_Downloading))

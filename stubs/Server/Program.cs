@@ -5,7 +5,7 @@
 // FOLDER/GenericConfiguration.json, the required client version per platform in
 // FOLDER/RequiredClientVersion.json, the ad priority list per platform in FOLDER/AdPriority.json,
 // the bulletins in FOLDER/Bulletins.json and the challenges in FOLDER/Challenges.json; by default
-// the Data folder shipped with the server).
+// the Data folder shipped with the server), and --bundle-rate N (see BundleHost).
 using System;
 using System.IO;
 using System.Net;
@@ -18,7 +18,7 @@ public static class Program
     {
         if (args.Length < 1)
         {
-            Console.Error.WriteLine("usage: Server PORT [--session-seconds N] [--data FOLDER]");
+            Console.Error.WriteLine("usage: Server PORT [--session-seconds N] [--data FOLDER] [--bundle-rate N]");
             return 2;
         }
         int lPort = int.Parse(args[0]);
@@ -33,6 +33,10 @@ public static class Program
             else if (args[i] == "--data")
             {
                 lServer.DataFolder = args[i + 1];
+            }
+            else if (args[i] == "--bundle-rate")
+            {
+                BundleHost.Rate = int.Parse(args[i + 1]);
             }
         }
 
@@ -50,6 +54,11 @@ public static class Program
     static void Answer(GameServer lServer, HttpListenerContext lContext)
     {
         string lPath = lContext.Request.Url.AbsolutePath;
+        if (lContext.Request.HttpMethod == "GET" && lPath.StartsWith(BundleHost.kPath))
+        {
+            BundleHost.Send(lServer.DataFolder, lPath, lContext.Response);
+            return;
+        }
         string lAnswer;
         try
         {

@@ -1,4 +1,3 @@
-using System.IO;
 using BrivaRo.LorraNor;
 using UnityEngine;
 using UnityEngine.Host;
@@ -27,34 +26,17 @@ public class BootTests : SceneTest
     }
 
     [Fact]
-    public void ThemeInAnUndownloadedBundleShowsTheDownloadScreenThenTheBootGoesOn()
+    public void ThemeInAnUndownloadedBundleShowsTheDownloadScreenThenWithNoServerTheBootGoesOn()
     {
-        // The project's bundles, with one more in the manifest that was never downloaded.
-        string lData = Path.Combine(Path.GetTempPath(), "GameTests", System.Guid.NewGuid().ToString("N"));
-        string lBundles = Path.Combine("StreamingAssets", "AssetBundles", "testingAndDev", "Android");
-        foreach (string lFile in Directory.GetFiles(Path.Combine(ProjectFolder, lBundles), "*", SearchOption.AllDirectories))
-        {
-            string lCopy = Path.Combine(lData, Path.GetRelativePath(ProjectFolder, lFile));
-            Directory.CreateDirectory(Path.GetDirectoryName(lCopy));
-            File.Copy(lFile, lCopy);
-        }
-        string lManifest = Path.Combine(lData, lBundles, "Android", "AssetBundleManifest.asset");
-        File.WriteAllText(lManifest, File.ReadAllText(lManifest).Replace("\"basic_cart\"", "\"basic_cart\", \"blockworld\""));
-        Directory.CreateDirectory(Path.Combine(lData, "Resources", "Blockworld"));
-        File.WriteAllText(Path.Combine(lData, "Resources", "Blockworld", "AssetSeparatorDatabase.asset"),
-            "{\"m_Script\": \"BrivaRo.LorraNor.Modules.AssetSeparatorModule.AssetSeparatorDatabase\", \"m_BundleIndexPath\": \"AssetSeparatorBundleIndex\"}");
-        Engine.ResourceFolders.Add(Path.Combine(ProjectFolder, "Resources"));
-        Engine.DataPath = lData;
-
         LoadScene();
-        ThemeAssetBundleData lBundleData = Object.FindObjectOfType<ThemeAssetBundleData>();
-        lBundleData.themeBundleData = new[] { new ThemeAssetBundleData.ThemeEntry() { themeName = "Blockworld", assetBundleName = "blockworld" } };
 
         Assert.True(Wait(() => DownloadScreen.Instance.IsScreenActive));
-        Assert.Equal(AssetBundleManager.LoadedState.Undownloaded, AssetBundleManager.Instance.GetLoadedState("blockworld"));
+        Assert.Equal(AssetBundleManager.LoadedState.Undownloaded, AssetBundleManager.Instance.GetLoadedState("desert"));
 
-        // No server holds the bundle: the download fails and the game goes on with the themes at hand.
+        // No host holds the bundle: the download fails and the game goes on with the themes at hand.
         Assert.True(Wait(() => Game.state == GameController.State.MainMenu));
         Assert.False(DownloadScreen.Instance.IsScreenActive);
+        Assert.Contains("Desert", ThemeManager.Instance.GetThemesToDownload());
+        NoException();
     }
 }

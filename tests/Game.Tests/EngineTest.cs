@@ -103,6 +103,15 @@ public abstract class EngineTest : IDisposable
         }
     }
 
+    /// <summary>Quits the game and gives its classes back the static state they started with, as a
+    /// player closing the game does; the saved data stays for the next start.</summary>
+    protected static void Restart()
+    {
+        Engine.Quit();
+        Engine.Reset();
+        RestoreStatics();
+    }
+
     public void Dispose()
     {
         Engine.Reset();

@@ -15,9 +15,10 @@ public abstract class SceneTest : EngineTest
         Scenes.Register();
         string lFolder = Path.Combine(Path.GetTempPath(), "GameTests", "offline", "Resources");
         Directory.CreateDirectory(lFolder);
-        // No server listens on port 1: the client goes offline.
+        // No server listens on port 1: the client goes offline, and no bundle is downloaded.
         File.WriteAllText(Path.Combine(lFolder, "SelnoRelterDefinitions.asset"),
             "{\"m_Script\":\"EvneDor.SelnoRelterDefinitions\",\"SelnoRelters\":[{\"Name\":\"Default\",\"DevSeedAddresses\":[\"127.0.0.1:1\"],\"LiveSeedAddresses\":[]}]}");
+        ServerProcess.WriteBuildConfig(lFolder, 1);
         Engine.ResourceFolders.Add(lFolder);
     }
 
@@ -38,6 +39,19 @@ public abstract class SceneTest : EngineTest
     {
         LoadScene();
         Assert.True(Wait(() => Game.state == GameController.State.MainMenu));
+    }
+
+    /// <summary>Copies the bundles the content's host serves into the folder, as the host's data
+    /// holds them and as the game keeps them once downloaded.</summary>
+    protected static void CopyTheBundles(string lFolder)
+    {
+        string lBundles = Path.Combine(ProjectFolder, "stubs", "Server", "Data");
+        foreach (string lFile in Directory.GetFiles(Path.Combine(lBundles, "AssetBundles"), "*", SearchOption.AllDirectories))
+        {
+            string lCopy = Path.Combine(lFolder, Path.GetRelativePath(lBundles, lFile));
+            Directory.CreateDirectory(Path.GetDirectoryName(lCopy));
+            File.Copy(lFile, lCopy, true);
+        }
     }
 
     protected static void NoException()

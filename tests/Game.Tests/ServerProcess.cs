@@ -1,11 +1,13 @@
 // The stand-in server, started as its own process on a free loopback port for a class of tests,
-// and the client pointed at it through a server definitions asset in a folder of its own.
+// and the client pointed at it through a server definitions asset and the build's settings in a
+// folder of its own.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine.Host;
 
@@ -60,9 +62,17 @@ public class ServerProcess : IDisposable
         File.WriteAllText(Path.Combine(lFolder, "SelnoRelterDefinitions.asset"),
             "{\"m_Script\":\"EvneDor.SelnoRelterDefinitions\",\"SelnoRelters\":[{\"Name\":\"Default\",\"DevSeedAddresses\":[\"127.0.0.1:" + Port
             + "\"],\"LiveSeedAddresses\":[],\"Options\":{\"errorMode\":0,\"networkErrorAsSelnoRelError\":false}}]}");
+        WriteBuildConfig(lFolder, Port);
         Engine.ResourceFolders.Clear();
         Engine.ResourceFolders.Add(lFolder);
         Engine.ResourceFolders.Add(Path.Combine(EngineTest.ProjectFolder, "Resources"));
+    }
+
+    /// <summary>Writes the project's build settings into the folder with the bundles' host at the port.</summary>
+    public static void WriteBuildConfig(string lFolder, int lPort)
+    {
+        string lSettings = File.ReadAllText(Path.Combine(EngineTest.ProjectFolder, "Resources", "BuildConfig.json"));
+        File.WriteAllText(Path.Combine(lFolder, "BuildConfig.json"), Regex.Replace(lSettings, @"127\.0\.0\.1:\d+", "127.0.0.1:" + lPort));
     }
 
     public void Dispose()

@@ -1,13 +1,16 @@
 // The run's tunnels through scene 1 as the start builds it: a theme tunnel into the next theme,
-// and, with the boss unlocked, the boss tunnel, the chase and the way back to the endless track.
+// kept in a bundle downloaded before, and, with the boss unlocked, the boss tunnel, the chase and
+// the way back to the endless track.
+using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
 
 public class TunnelTests : SceneTest
 {
     [Fact]
-    public void TheTunnelTakenLoadsTheNextThemeInPlaceOfTheOldAndSavesIt()
+    public void TheTunnelTakenLoadsTheNextThemeFromItsBundleInPlaceOfTheOldAndSavesIt()
     {
+        CopyTheBundles(Application.persistentDataPath);
         Boot();
         StartRun();
         EndlessTrackController lTrack = Game.endlessTrackController;
@@ -18,6 +21,11 @@ public class TunnelTests : SceneTest
         Assert.True(Engine.RunUntil(() => lTrack.currentNode.themeContext.Equals(lDesert), 3000));
         Assert.True(lTrack.builder.IsAssetThemeLoaded(lDesert));
         Assert.False(lTrack.builder.IsAssetThemeLoaded(lForest));
+        // The theme's coin, from the project's prefab with the bundle's mesh and animation.
+        Assert.True(ThemeManager.Instance.GetThemeState("Desert").AreAssetsLoaded());
+        Transform lCoin = ResourceMan.ResMan.Instance.LoadObjectWithContext<GameObject>(lDesert, "Prefabs/Models/Pickups/Coin.prefab").transform.Find("Model");
+        Assert.Equal("Coin", lCoin.GetComponent<MeshFilter>().sharedMesh.name);
+        Assert.Equal("Spin", lCoin.GetComponent<Animation>().clip.name);
         EndlessThemeDescriptor lSaved;
         Assert.True(EndlessState.TryGetSavedTheme(lThemes, out lSaved));
         Assert.Equal(1, lSaved.themeIndex);

@@ -1,26 +1,42 @@
-// Stand-in for the engine's asset bundles. A bundle here is a folder: its files are its assets,
-// read as Resources reads them, and named by their path inside it (with or without extension).
-// The manifest is an AssetBundleManifest.asset file in the manifest bundle's folder.
+// Stand-in for the engine's asset bundles. A bundle here is a folder, or that folder packed in a
+// zip file (a bundle downloaded is one file): its files are its assets, read as Resources reads
+// them, and named by their path inside it (with or without extension). The manifest is an
+// AssetBundleManifest.asset file in the manifest bundle's folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine
 {
     public sealed class AssetBundle : Object
     {
         string m_Folder;
+        bool m_Unpacked;
         readonly List<Object> m_LoadedAssets = new List<Object>();
 
         public static AssetBundle LoadFromFile(string path)
         {
-            if (!Directory.Exists(path))
+            AssetBundle lBundle = new AssetBundle();
+            lBundle.m_Folder = path;
+            if (File.Exists(path))
+            {
+                lBundle.m_Folder = Path.Combine(Path.GetTempPath(), "AssetBundles", Guid.NewGuid().ToString("N"));
+                lBundle.m_Unpacked = true;
+                try
+                {
+                    ZipFile.ExtractToDirectory(path, lBundle.m_Folder);
+                }
+                catch (InvalidDataException)
+                {
+                    lBundle.m_Folder = path;
+                }
+            }
+            if (!Directory.Exists(lBundle.m_Folder))
             {
                 Debug.LogError("Unable to open archive file: " + path);
                 return null;
             }
-            AssetBundle lBundle = new AssetBundle();
-            lBundle.m_Folder = path;
             lBundle.name = Path.GetFileName(path);
             return lBundle;
         }
@@ -101,6 +117,10 @@ namespace UnityEngine
                 }
             }
             m_LoadedAssets.Clear();
+            if (m_Unpacked)
+            {
+                Directory.Delete(m_Folder, true);
+            }
             m_Destroyed = true;
         }
     }

@@ -1,8 +1,10 @@
 // Stand-in for the engine's WWW: real HTTP (GET, or POST with a body and headers) run in the
-// background; isDone turns true when the answer or the failure is in. An HTTP status of 400 or
-// more, or a failed connection, is reported in error.
+// background; isDone turns true when the answer or the failure is in, and progress follows the
+// answer's bytes as they arrive. An HTTP status of 400 or more, or a failed connection, is reported
+// in error.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Http;
 using System.Threading;
 using UnityEngine.Host;
@@ -17,6 +19,8 @@ namespace UnityEngine
         volatile bool m_Done;
         string m_Error;
         byte[] m_Bytes = new byte[0];
+        long m_Received;
+        long m_Length;
         readonly Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public WWW(string url) : this(url, null, null)
@@ -53,9 +57,19 @@ namespace UnityEngine
         {
             try
             {
-                using (HttpResponseMessage lResponse = await s_Client.SendAsync(lRequest, m_Cancel.Token))
+                using (HttpResponseMessage lResponse = await s_Client.SendAsync(lRequest, HttpCompletionOption.ResponseHeadersRead, m_Cancel.Token))
+                using (Stream lStream = await lResponse.Content.ReadAsStreamAsync())
                 {
-                    m_Bytes = await lResponse.Content.ReadAsByteArrayAsync();
+                    m_Length = lResponse.Content.Headers.ContentLength ?? 0;
+                    MemoryStream lBytes = new MemoryStream();
+                    byte[] lBuffer = new byte[4096];
+                    int lRead;
+                    while ((lRead = await lStream.ReadAsync(lBuffer, 0, lBuffer.Length, m_Cancel.Token)) > 0)
+                    {
+                        lBytes.Write(lBuffer, 0, lRead);
+                        m_Received = lBytes.Length;
+                    }
+                    m_Bytes = lBytes.ToArray();
                     m_ResponseHeaders["STATUS"] = "HTTP/1.1 " + (int)lResponse.StatusCode + " " + lResponse.ReasonPhrase;
                     foreach (KeyValuePair<string, IEnumerable<string>> lHeader in lResponse.Headers)
                     {
@@ -86,6 +100,11 @@ namespace UnityEngine
         public string error
         {
             get { return m_Done ? m_Error : null; }
+        }
+
+        public float progress
+        {
+            get { return m_Length > 0 ? (float)m_Received / m_Length : m_Done && m_Error == null ? 1f : 0f; }
         }
 
         public byte[] bytes
