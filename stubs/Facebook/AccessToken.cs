@@ -1,13 +1,13 @@
-// Stand-in for the Facebook SDK's AccessToken: the signed-in person's token, which the stand-in
-// never has (CurrentAccessToken stays null).
+// Stand-in for the Facebook SDK's AccessToken: the signed-in person's token, set by the FB
+// stand-in's sign-in (null while no one is signed in).
 namespace Facebook.Unity
 {
     public class AccessToken
     {
-        public static AccessToken CurrentAccessToken { get; private set; }
+        public static AccessToken CurrentAccessToken { get; internal set; }
 
-        public string UserId { get; private set; }
+        public string UserId { get; internal set; }
 
-        public string TokenString { get; private set; }
+        public string TokenString { get; internal set; }
     }
 }

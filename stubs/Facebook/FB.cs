@@ -1,5 +1,7 @@
-// Stand-in for the Facebook SDK's FB entry point: initialises at once and never signs in; every
-// request answers its callback straight away with a cancelled or error result.
+// Stand-in for the Facebook SDK's FB entry point: initialises at once, and a login signs in the
+// account that the environment variable FACEBOOK_USER_ID names (with a token string made from it);
+// without it a login answers as a closed dialog. Every request answers its callback straight away;
+// shares and app-link look-ups fail.
 using System;
 using System.Collections.Generic;
 
@@ -18,10 +20,9 @@ namespace Facebook.Unity
             get { return s_IsInitialized; }
         }
 
-        /// <summary>Always false: there is no account to sign in to.</summary>
         public static bool IsLoggedIn
         {
-            get { return false; }
+            get { return AccessToken.CurrentAccessToken != null; }
         }
 
         public static void Init(InitDelegate onInitComplete = null)
@@ -37,9 +38,14 @@ namespace Facebook.Unity
         {
         }
 
-        /// <summary>Answers as if the person closed the sign-in dialog.</summary>
+        /// <summary>Signs in the account FACEBOOK_USER_ID names, else answers as a closed dialog.</summary>
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
+            string lUserId = Environment.GetEnvironmentVariable("FACEBOOK_USER_ID");
+            if (!string.IsNullOrEmpty(lUserId))
+            {
+                AccessToken.CurrentAccessToken = new AccessToken() { UserId = lUserId, TokenString = "stand-in-token-" + lUserId };
+            }
             if (callback != null)
             {
                 callback(new LoginResult());
@@ -48,6 +54,7 @@ namespace Facebook.Unity
 
         public static void LogOut()
         {
+            AccessToken.CurrentAccessToken = null;
         }
 
         public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)

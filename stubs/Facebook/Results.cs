@@ -1,5 +1,5 @@
 // Stand-in for the Facebook SDK's result types: what a callback receives. The stand-in's results
-// are cancelled logins and failed shares and app-link look-ups.
+// are logins (cancelled while no one is signed in) and failed shares and app-link look-ups.
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -34,7 +34,7 @@ namespace Facebook.Unity
 
         public bool Cancelled
         {
-            get { return true; }
+            get { return !FB.IsLoggedIn; }
         }
     }
 

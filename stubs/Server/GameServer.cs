@@ -6,12 +6,13 @@
 // on a player's own data need a live session and get a SessionAuthenticationError without one; the
 // rest are open, but a session that is sent and has expired gets that error too (sign-in and
 // analytics aside, which carry their own). Each request is logged with the class of its answer.
+// The Facebook requests, friends and gifts are in GameServer.Facebook.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
 
-public class GameServer
+public partial class GameServer
 {
     class Session
     {
@@ -73,13 +74,13 @@ public class GameServer
         m_PlayerHandlers[kCloud + "SetPartialDocument"] = SetDocument;
         m_PlayerHandlers["EvneDor.Bulletin.Core.GetActiveBulletins"] = (r, s) => Answer("EvneDor.Bulletin.Core.GetActiveBulletinsResponse", "Bulletins", Bulletins(s));
         m_PlayerHandlers["EvneDor.Bulletin.Core.GetDebugBulletins"] = m_PlayerHandlers["EvneDor.Bulletin.Core.GetActiveBulletins"];
-        m_PlayerHandlers["EvneDor.Facebook.SignIn.ConnectFacebook"] = (r, s) => Error("EvneDor.Facebook.SignIn.FacebookRequiresLogin", "Not signed in to Facebook");
-        m_PlayerHandlers["EvneDor.Facebook.SignIn.DisconnectFacebook"] = m_PlayerHandlers["EvneDor.Facebook.SignIn.ConnectFacebook"];
+        m_PlayerHandlers["EvneDor.Facebook.SignIn.ConnectFacebook"] = ConnectFacebook;
+        m_PlayerHandlers["EvneDor.Facebook.SignIn.DisconnectFacebook"] = DisconnectFacebook;
         m_PlayerHandlers[kLeaderboards + "SubmitScore"] = SubmitScore;
         m_PlayerHandlers[kLeaderboards + "GetFriendsLeaderboard"] = FriendsLeaderboard;
-        m_PlayerHandlers[kLeaderboards + "GetFriendRaceCounts"] = (r, s) => Answer(kLeaderboards + "GetFriendRaceCountsResponse", "Counters", new JsonArray());
-        m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.PokeFriend"] = (r, s) => WithFriends(new JsonArray((string)r["FriendIdentifier"]));
-        m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.CollectFriendRaceCount"] = (r, s) => WithFriends(r["Identifiers"].AsArray());
+        m_PlayerHandlers[kLeaderboards + "GetFriendRaceCounts"] = FriendRaceCounts;
+        m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.PokeFriend"] = (r, s) => WithFriends(s, new JsonArray((string)r["FriendIdentifier"]), null);
+        m_PlayerHandlers["EvneDor.MiderelTrollRace2.FriendInteraction.CollectFriendRaceCount"] = (r, s) => WithFriends(s, r["Identifiers"].AsArray(), f => m_CollectedRuns[s.Identity + "/" + f] = Runs(f));
         m_PlayerHandlers["EvneDor.MiderelTrollRace2.Challenge.EventChallengeRequest"] = (r, s) => Answer("EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse", "m_Challenges", Challenges());
         m_PlayerHandlers["EvneDor.Localisation.Core.RegisterUserLocale"] = (r, s) =>
         {
@@ -267,12 +268,23 @@ public class GameServer
 
     /// <summary>
     /// The operator's bulletins (FOLDER/Bulletins.json) active now and meant for this player:
-    /// those that name no player or name this one.
+    /// those that name no player or name this one, by identifier or by Facebook id
+    /// (TargetNetworkUserId); a gift's sender named by Facebook id is the friend linked to it.
     /// </summary>
     JsonArray Bulletins(Session lSession)
     {
-        return ActiveEntries("Bulletins.json", "StartTimestamp", "EndTimestamp",
-            b => string.IsNullOrEmpty((string)b["TargetUserIdentifier"]) || (string)b["TargetUserIdentifier"] == lSession.Identity);
+        JsonArray lBulletins = ActiveEntries("Bulletins.json", "StartTimestamp", "EndTimestamp",
+            b => (string.IsNullOrEmpty((string)b["TargetUserIdentifier"]) || (string)b["TargetUserIdentifier"] == lSession.Identity)
+                && (string.IsNullOrEmpty((string)b["TargetNetworkUserId"]) || (string)b["TargetNetworkUserId"] == FacebookId(lSession.Identity)));
+        foreach (JsonNode lBulletin in lBulletins)
+        {
+            string lSender = lBulletin["Sender"] == null ? null : (string)lBulletin["Sender"]["NetworkUserId"];
+            if (!string.IsNullOrEmpty(lSender))
+            {
+                lBulletin["Sender"] = SocialUser(lSender);
+            }
+        }
+        return lBulletins;
     }
 
     /// <summary>The operator's daily and event challenges (FOLDER/Challenges.json) that have not ended.</summary>
@@ -314,9 +326,14 @@ public class GameServer
         return Answer("EvneDor.VoidResponse");
     }
 
-    /// <summary>Keeps the player's best score on each leaderboard.</summary>
+    /// <summary>Keeps the player's best score on each leaderboard, and counts the runs (the
+    /// single-run leaderboard's submissions).</summary>
     JsonObject SubmitScore(JsonObject lRequest, Session lSession)
     {
+        if ((string)lRequest["LeaderboardKey"] == "Single")
+        {
+            m_Runs[lSession.Identity] = Runs(lSession.Identity) + 1;
+        }
         string lKey = lSession.Identity + "/" + (string)lRequest["LeaderboardKey"];
         long lScore = (long?)lRequest["Score"] ?? 0;
         long lBest;
@@ -325,29 +342,6 @@ public class GameServer
             m_BestScores[lKey] = lScore;
         }
         return Answer("EvneDor.VoidResponse");
-    }
-
-    /// <summary>
-    /// The friends' board holds the player's friends, whom only a social sign-in would bring, and
-    /// the player's own best score when asked for.
-    /// </summary>
-    JsonObject FriendsLeaderboard(JsonObject lRequest, Session lSession)
-    {
-        JsonArray lEntries = new JsonArray();
-        long lBest;
-        if (((bool?)lRequest["IncludeMe"] ?? false) && m_BestScores.TryGetValue(lSession.Identity + "/" + (string)lRequest["LeaderboardKey"], out lBest))
-        {
-            lEntries.Add(Answer("EvneDor.Leaderboards.Standard.LeaderboardEntry",
-                "User", Answer("EvneDor.UserAccount.Common.BasicSocialUserInformation", "Identifier", lSession.Identity),
-                "Score", lBest, "IsMe", true));
-        }
-        return Answer("EvneDor.Leaderboards.Standard.GetLeaderboardResponse", "Entries", lEntries);
-    }
-
-    /// <summary>Pokes and collections need the other player to be a friend, which no one is without a social sign-in.</summary>
-    static JsonObject WithFriends(JsonArray lIdentifiers)
-    {
-        return lIdentifiers.Count == 0 ? Answer("EvneDor.VoidResponse") : Error("EvneDor.SelnoRelError", "Not a friend: " + (string)lIdentifiers[0]);
     }
 
     static string DocumentKey(JsonObject lRequest, Session lSession)

@@ -47,6 +47,8 @@ public abstract class EngineTest : IDisposable
         Engine.ResourceFolders.Clear();
         Engine.LogToConsole = false;
         Engine.DataPath = DataFolder;
+        // No Facebook account is named for the sign-in stand-in unless a test names one.
+        Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", null);
     }
 
     static List<Static> TakeStatics()

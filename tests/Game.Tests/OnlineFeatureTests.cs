@@ -13,7 +13,7 @@ using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
 
-public class OnlineFeatureTests : SceneTest, IClassFixture<ServerProcess>
+public partial class OnlineFeatureTests : SceneTest, IClassFixture<ServerProcess>
 {
     const string kSaleItem = """
         "OldCosts": [{"$classname": "EvneDor.MiderelTrollRace2.StoreItems.GemPackage", "Gems": 20}],

@@ -5,7 +5,9 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 using UnityEngine.Host;
 
@@ -63,6 +65,20 @@ public class ServerProcess : IDisposable
         Engine.ResourceFolders.Clear();
         Engine.ResourceFolders.Add(lFolder);
         Engine.ResourceFolders.Add(Path.Combine(EngineTest.ProjectFolder, "Resources"));
+    }
+
+    /// <summary>Posts a batch of requests as another client would, in the session given; its answers.</summary>
+    public JsonArray Post(string lSessionId, params string[] lRequests)
+    {
+        using (HttpClient lClient = new HttpClient())
+        {
+            HttpRequestMessage lMessage = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + Port + "/api") { Content = new StringContent("{\"r\":[" + string.Join(",", lRequests) + "]}") };
+            if (lSessionId != null)
+            {
+                lMessage.Headers.Add("sessionid", lSessionId);
+            }
+            return JsonNode.Parse(lClient.Send(lMessage).Content.ReadAsStringAsync().Result)["r"].AsArray();
+        }
     }
 
     public void Dispose()
