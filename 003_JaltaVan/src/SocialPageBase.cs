@@ -1,8 +1,9 @@
 /*
- * Base of the social list pages (the friends leaderboard). Whenever the page's panel is shown it
- * clears the old rows and, if the player is signed in with Facebook, shows the loading indicator
- * and calls OnConnected, where the page requests and builds its list; otherwise it shows the
- * connect prompt in the error label. _DisplayError replaces the loading indicator with a message.
+ * Base of the social list pages (the friends leaderboard and the gifts). Whenever the page's panel
+ * is shown it clears the old rows and, if the player is signed in with Facebook, shows the loading
+ * indicator and calls OnConnected, where the page requests and builds its list; otherwise it shows
+ * the connect prompt in the error label. _DisplayError replaces the loading indicator with a
+ * message.
  */
 using UnityEngine;
 
