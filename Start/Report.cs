@@ -1,7 +1,8 @@
 // What the start prints as it happens: the sign-in to the server, each change of the game's
-// state, each screen shown or hidden, each power-up beginning and ending (a pickup counted at
-// once: collected), each change of the runner's state, and the run's distance, score, coins and
-// the runner's greatest height above the track once a second.
+// state, each screen shown or hidden, the download screen's progress as it changes (at most once a
+// second until it is done), each power-up beginning and ending (a pickup counted at once:
+// collected), each change of the runner's state, and the run's distance, score, coins and the
+// runner's greatest height above the track once a second.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,7 @@ public class Report
     float m_NextFigures;
     float m_Height;
     HugoController.eState m_RunnerState;
+    string m_Download;
 
     static void Print(string lText)
     {
@@ -56,6 +58,19 @@ public class Report
             {
                 m_Shown[lScreen] = lScreen.IsScreenActive;
                 Print((lScreen.IsScreenActive ? "shown " : "hidden ") + lScreen.GetType().Name);
+            }
+        }
+
+        DownloadScreen lDownloadScreen = DownloadScreen.Instance;
+        if (lDownloadScreen != null && lDownloadScreen.IsScreenActive)
+        {
+            float lProgress = lDownloadScreen.GetComponentInChildren<ClippedProgressBar>(true).value;
+            string lDownload = "download " + (lProgress * 100).ToString("f0") + "%";
+            if (lDownload != m_Download && (Time.time >= m_NextFigures || lProgress >= 1f))
+            {
+                m_Download = lDownload;
+                m_NextFigures = Time.time + 1f;
+                Print(lDownload);
             }
         }
 

@@ -47,6 +47,8 @@ public abstract class EngineTest : IDisposable
         Engine.ResourceFolders.Clear();
         Engine.LogToConsole = false;
         Engine.DataPath = DataFolder;
+        // No Facebook account is named for the sign-in stand-in unless a test names one.
+        Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", null);
     }
 
     static List<Static> TakeStatics()
@@ -101,6 +103,15 @@ public abstract class EngineTest : IDisposable
                 }
             }
         }
+    }
+
+    /// <summary>Quits the game and gives its classes back the static state they started with, as a
+    /// player closing the game does; the saved data stays for the next start.</summary>
+    protected static void Restart()
+    {
+        Engine.Quit();
+        Engine.Reset();
+        RestoreStatics();
     }
 
     public void Dispose()
