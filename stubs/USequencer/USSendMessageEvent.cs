@@ -1,6 +1,6 @@
 // Stand-in for the uSequencer send-message event: when the timeline reaches it, it sends its
-// action as a message to the receiver object (SendMessage), which is how a sequence calls back
-// into the game's scripts.
+// action as a message to the receiver object (SendMessage) with its value (a receiver taking no
+// argument ignores it), which is how a sequence calls back into the game's scripts.
 using UnityEngine;
 
 namespace JaltaVan
@@ -9,12 +9,13 @@ namespace JaltaVan
     {
         public GameObject receiver;
         public string action = "OnSignal";
+        public float value;
 
         public override void FireEvent()
         {
             if (receiver != null)
             {
-                receiver.SendMessage(action);
+                receiver.SendMessage(action, value);
             }
             else
             {

@@ -38,6 +38,16 @@ public class RunTests : SceneTest
     }
 
     [Fact]
+    public void FollowCameraTakesOverFromTheIntroAsTheRunStarts()
+    {
+        Play();
+
+        CameraController lCamera = CameraController.Instance;
+        Assert.Same(lCamera.GetBehaviour("Follow"), lCamera.CurrentBehaviour);
+        Assert.False(lCamera.InTransition);
+    }
+
+    [Fact]
     public void SwipeMovesTheRunnerOneLaneAndTheEdgeLaneHolds()
     {
         Play();
