@@ -311,6 +311,7 @@ public class HugoController : LanvoRioBase<HugoController>
 
 	float m_AirTime = 0;
 	int m_NearMisses = 0;
+	List<Collider> m_NearMissColliders = new List<Collider>();
 
 	float m_RecoveryTime = 0;
 	float m_VulnerableTime = 0;
@@ -3382,6 +3383,39 @@ public class HugoController : LanvoRioBase<HugoController>
 		Vector3 lDirection = lMovement.sqrMagnitude > 0.0f ? lMovement.normalized : Vector3.forward;
 		Vector3 lOrigin = lShape.position - lMovement;
 		RaycastHit[] lHits = Physics.SphereCastAll(lOrigin, m_CC_Radius, lDirection, lMovement.magnitude + m_CurrentControlSettings.m_CC_Distance, ~(1 << gameObject.layer));
+		UpdateNearMiss(lHits, lOrigin, lDirection, lMovement.magnitude + m_CurrentControlSettings.m_CC_Distance);
 		CollisionsSystem(lHits, 10);
+	}
+
+	/// <summary>
+	/// Near misses: beside the collision sweep, a sphere of the near-miss radius is swept the same
+	/// way at the near-miss distance to each side (not toward the lane being changed to). An
+	/// obstacle it comes to and the runner does not (a closed lane aside) counts once while it stays
+	/// beside: its points go to the score as the distance's do, and the near-miss panel shows.
+	/// </summary>
+	void UpdateNearMiss(RaycastHit[] lHits, Vector3 lOrigin, Vector3 lDirection, float lLength)
+	{
+		List<Collider> lBeside = new List<Collider>();
+		for (int lSide = -1; lSide <= 1; lSide += 2)
+		{
+			if (m_LaneChanging && !m_CancelLaneChange && lSide == (m_IsChangingLanesLeft ? -1 : 1))
+				continue;
+
+			foreach (RaycastHit lHit in Physics.SphereCastAll(lOrigin + Vector3.right * (lSide * m_NearMissDistance), m_NearMissRadius, lDirection, lLength, 2048))
+			{
+				Collider lObstacle = lHit.collider;
+				if (lObstacle.CompareTag("ObstacleLaneClosed") || lBeside.Contains(lObstacle))
+					continue;
+
+				lBeside.Add(lObstacle);
+				if (!m_NearMissColliders.Contains(lObstacle) && !System.Array.Exists(lHits, h => h.collider == lObstacle))
+				{
+					++m_NearMisses;
+					UISingletonScreen<HUDEndlessPage>.Instance.AddScoreMultiplier(m_NearMissPoints);
+					SingletonMonoBehaviour<UI>.Instance.NearMissCallback();
+				}
+			}
+		}
+		m_NearMissColliders = lBeside;
 	}
 }

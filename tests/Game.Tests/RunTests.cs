@@ -1,6 +1,7 @@
 // A run through scene 1 as the start builds it: Play from the main menu, the endless track of
 // the project's data (coins and a placed pickup in the middle lane, an obstacle in the right lane,
 // a mystery box in the left one), the player's touches, the crash.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -177,6 +178,33 @@ public class RunTests : SceneTest
 
         UILabel[] lToast = UI.Instance.GetPanel("ToastMessage").GetComponentsInChildren<UILabel>(true);
         Assert.True(Engine.RunUntil(() => lToast.Any(l => l.text == "10/10") && lToast[0].gameObject.activeInHierarchy, 900));
+    }
+
+    [Fact]
+    public void ObstacleDodgedAtTheLastMomentIsANearMissScoredOnce()
+    {
+        Play();
+        // The next obstacle in the right lane: passed from the middle lane, then the one after from its lane.
+        Func<float> lNext = () => UnityEngine.Object.FindObjectsOfType<Collider>()
+            .Where(c => c.gameObject.layer == 11 && c.transform.position.x == 3f && c.transform.position.z > Runner.InterpolatedLanePosition.z)
+            .Min(c => c.transform.position.z);
+        float lObstacle = lNext();
+        Assert.True(Engine.RunUntil(() => Runner.InterpolatedLanePosition.z > lObstacle + 1f, 300));
+        Swipe(300f, 0f);
+        lObstacle = lNext();
+        Assert.True(Engine.RunUntil(() => Runner.InterpolatedLanePosition.z > lObstacle - 5f, 300));
+        float lDistance = Runner.Distance;
+        int lScore = HUDEndlessPage.Instance.Score;
+
+        Swipe(-300f, 0f);
+        Assert.True(Engine.RunUntil(() => Runner.NearMisses == 1, 30));
+        Engine.Frames(30);
+
+        Assert.Equal(1, Runner.NearMisses);
+        Assert.True(UI.Instance.GetPanel("NearMiss").gameObject.activeSelf);
+        Assert.Equal(Runner.CurrentScoreMultiplier * (Runner.m_NearMissPoints + Runner.Distance - lDistance), HUDEndlessPage.Instance.Score - lScore, 2f);
+        Assert.Equal(HugoController.eState.Running, Runner.HugoState);
+        NoException();
     }
 
     [Fact]
