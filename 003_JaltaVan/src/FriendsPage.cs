@@ -8,7 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
-using Telririo.Games.HugoTrollRace;
+using Telririo.Games.MiderelTrollRace;
 using EvneDor;
 using EvneDor.MiderelTrollRace2.FriendInteraction;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;

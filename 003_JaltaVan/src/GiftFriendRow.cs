@@ -6,7 +6,7 @@
  * on this row, which happens only when Init received no page.
  */
 using UnityEngine;
-using Telririo.Games.HugoTrollRace;
+using Telririo.Games.MiderelTrollRace;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using EvneDor.Leaderboards.Standard;
 using SSTools;

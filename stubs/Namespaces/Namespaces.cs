@@ -56,7 +56,7 @@ namespace Stores
 {
 }
 
-namespace Telririo.Games.HugoTrollRace
+namespace Telririo.Games.MiderelTrollRace
 {
 }
 
