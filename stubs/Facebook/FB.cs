@@ -1,9 +1,12 @@
 // Stand-in for the Facebook SDK's FB entry point: initialises at once, and a login signs in the
 // account that the environment variable FACEBOOK_USER_ID names (with a token string made from it);
-// without it a login answers as a closed dialog. Every request answers its callback straight away;
-// shares and app-link look-ups fail.
+// without it a login answers as a closed dialog. As the SDK does, it keeps the signed-in account
+// between starts (FacebookSession.txt in the saved-data folder, apart from PlayerPrefs): Init signs
+// it in again, LogOut forgets it. Every request answers its callback straight away; shares and
+// app-link look-ups fail.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Facebook.Unity
 {
@@ -14,6 +17,11 @@ namespace Facebook.Unity
     public static class FB
     {
         private static bool s_IsInitialized;
+
+        private static string SessionPath
+        {
+            get { return Path.Combine(UnityEngine.Application.persistentDataPath, "FacebookSession.txt"); }
+        }
 
         public static bool IsInitialized
         {
@@ -28,6 +36,11 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete = null)
         {
             s_IsInitialized = true;
+            if (File.Exists(SessionPath))
+            {
+                string[] lSession = File.ReadAllLines(SessionPath);
+                AccessToken.CurrentAccessToken = new AccessToken() { UserId = lSession[0], TokenString = lSession[1] };
+            }
             if (onInitComplete != null)
             {
                 onInitComplete();
@@ -45,6 +58,7 @@ namespace Facebook.Unity
             if (!string.IsNullOrEmpty(lUserId))
             {
                 AccessToken.CurrentAccessToken = new AccessToken() { UserId = lUserId, TokenString = "stand-in-token-" + lUserId };
+                File.WriteAllLines(SessionPath, new[] { lUserId, AccessToken.CurrentAccessToken.TokenString });
             }
             if (callback != null)
             {
@@ -55,6 +69,7 @@ namespace Facebook.Unity
         public static void LogOut()
         {
             AccessToken.CurrentAccessToken = null;
+            File.Delete(SessionPath);
         }
 
         public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)

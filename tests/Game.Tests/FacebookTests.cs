@@ -84,6 +84,27 @@ public partial class OnlineFeatureTests
     }
 
     [Fact]
+    public void TheNextStartRestoresTheFacebookSessionAndTheFriendsBoardListsTheFriend()
+    {
+        string lFriend = Guid.NewGuid().ToString("N");
+        string lMe = FacebookAccount();
+        Operators("FacebookFriends.json", "[[\"" + lMe + "\", \"" + lFriend + "\"]]");
+        OtherPlayer(lFriend, new long[] { 100 });
+        Boot();
+        ConnectFacebook();
+        Environment.SetEnvironmentVariable("FACEBOOK_USER_ID", null);
+
+        Restart();
+        Boot();
+
+        Assert.True(Wait(() => HugoFacebookMgr.Instance.IsLoggedIn()));
+        Assert.Equal(2, m_Server.Output.Count(l => l != null && l.Contains("ConnectFacebook\",\"UserId\":\"" + lMe)));
+        MainMenuScreen.Instance.OpenFriendsLeaderboardCallback();
+        Assert.True(Wait(() => Texts(FriendsLeaderboard.Instance).Contains(lFriend)));
+        NoException();
+    }
+
+    [Fact]
     public void FriendsLeaderboardListsTheLinkedFriendsBestScoreWithThePlayersOwn()
     {
         Transform lRow = FriendsBoard(120, 300);
