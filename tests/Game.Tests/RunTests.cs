@@ -1,6 +1,6 @@
 // A run through scene 1 as the start builds it: Play from the main menu, the endless track of
 // the project's data (coins, a placed pickup and a placed power-up in the middle lane, an obstacle
-// in the right lane, a mystery box in the left one), the player's touches, the power-ups, the crash.
+// in the right lane), the player's touches, the power-ups, the crash.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -244,7 +244,7 @@ public class RunTests : SceneTest
     }
 
     [Fact]
-    public void GiftDiceIsPlacedAndCollectedOnceTheDaysWordIsComplete()
+    public void GiftDiceAndOneMysteryBoxArePlacedAndCollectedOnceTheDaysWordIsComplete()
     {
         Boot();
         for (int i = 0; i < 4; i++)
@@ -256,6 +256,9 @@ public class RunTests : SceneTest
 
         Assert.True(Engine.RunUntil(() => Runner.GiftBoxesCollected == 1, 900));
         Assert.Null(PickupManager.Instance.GetActivePickupHandler(ePickups.GiftDice));
+        // The mystery box as its pickup data places it: at most one a run.
+        Assert.True(Engine.RunUntil(() => Runner.Distance > 470f, 900));
+        Assert.Equal(1, Runner.MysteryBoxesCollectedCount);
     }
 
     [Fact]
