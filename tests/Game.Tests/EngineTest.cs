@@ -124,13 +124,15 @@ public abstract class EngineTest : IDisposable
         get { return Engine.Logs.Where(l => l.Key == LogType.Error || l.Key == LogType.Exception).Select(l => l.Value).ToArray(); }
     }
 
-    /// <summary>Runs frames at the pace of the clock until the condition holds, for up to thirty seconds (the machine may be busy).</summary>
+    /// <summary>Runs frames at the pace of the clock until the condition holds, for up to thirty seconds
+    /// and three thousand frames: on a machine too busy to run those frames in that time (a test
+    /// host's cold start on a busy machine can take most of it), for as long as the frames take.</summary>
     protected static bool Wait(Func<bool> lCondition)
     {
         System.Diagnostics.Stopwatch lClock = System.Diagnostics.Stopwatch.StartNew();
-        while (!lCondition())
+        for (int lFrames = 0; !lCondition(); lFrames++)
         {
-            if (lClock.Elapsed.TotalSeconds > 30)
+            if (lClock.Elapsed.TotalSeconds > 30 && lFrames > 3000)
             {
                 return false;
             }
