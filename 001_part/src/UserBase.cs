@@ -436,7 +436,16 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
 
     public void SetSettingCloud(string lKey, object lValue)
     {
-        SetSetting(lKey, lValue);
+        var lCloudKeyValidation = m_ValidateCloudKeys;
+        m_ValidateCloudKeys = null; //cloud key is validated by SetCloudDocumentValue below
+        try
+        {
+            SetSetting(lKey, lValue);
+        }
+        finally
+        {
+            m_ValidateCloudKeys = lCloudKeyValidation;
+        }
         SetCloudDocumentValue(lKey, lValue);
     }
 
@@ -468,6 +477,7 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
         string lTestString  = "";
         long lTestLong      = 0;
         bool lTestBool      = false;
+        float lTestFloat    = 0;
 
         for (int i = 0; i < lCloudKeys.Count; i++)
         {
@@ -497,6 +507,13 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
                 if (GetSetting(lCloudKeys[i].m_Key, out lTestLong) == true)
                 {
                     SetCloudDocumentValue(lCloudKeys[i].m_Key, lTestLong);
+                }
+            }
+            else if (lCloudKeys[i].m_DataType == typeof(float))
+            {
+                if (GetSetting(lCloudKeys[i].m_Key, out lTestFloat) == true)
+                {
+                    SetCloudDocumentValue(lCloudKeys[i].m_Key, lTestFloat);
                 }
             }
             else
@@ -574,7 +591,7 @@ public abstract class UserBase<T> : SingletonMonoBehaviour<T> where T:UserBase<T
         color32.r = (byte)int.Parse(lColors[0]);
         color32.g = (byte)int.Parse(lColors[1]);
         color32.b = (byte)int.Parse(lColors[2]);
-        color32.a = 255;
+        color32.a = (byte)int.Parse(lColors[3]);
 
         return color32;
     }
