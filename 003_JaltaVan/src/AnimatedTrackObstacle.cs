@@ -106,25 +106,25 @@ public class AnimatedTrackObstacle : MonoBehaviour, ValidationUtility.IValidatab
     //-------------------------------------------------
     public float GetHugoPosZ()
     {
-        return m_Hugo.GetHugoCollisionFront().z;
+        return m_DebugMode ? m_DebugDummyHugoTransform.position.z : m_Hugo.GetHugoCollisionFront().z;
     }
 
     //-------------------------------------------------
     public float GetHugoVelocity()
     {
-        return m_Hugo.TargetVelocity;
+        return m_DebugMode ? m_DebugTargetSpeed : m_Hugo.TargetVelocity;
     }
 
     //-------------------------------------------------
     public float GetHugoMinVelocity()
     {
-        return m_Hugo.MinVelocity;
+        return m_DebugMode ? m_DebugMinSpeed : m_Hugo.MinVelocity;
     }
 
     //-------------------------------------------------
     public float GetHugoMaxVelocity()
     {
-        return m_Hugo.MaxVelocity;
+        return m_DebugMode ? m_DebugMaxSpeed : m_Hugo.MaxVelocity;
     }
 
     //-------------------------------------------------
