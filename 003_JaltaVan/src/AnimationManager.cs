@@ -166,14 +166,14 @@ public class AnimationManager : MonoBehaviour {
 
             for(int i = 0; i < variations.Count; ++i)
             {
-                PreLoadAnimation(anim, variations[i], string.Format("{0}_Variant{1}", animName, i + 1));
+                PreLoadAnimation(anim, variations[i], variations[i].m_Name);
             }
 
             if (variations.Count > 0)
             {
                 // Setup randomisation
                 //
-                float weightTotal = this.anim.m_variantWeighting;
+                float weightTotal = this.anim != null ? this.anim.m_variantWeighting : 0f;
                 for (int i = 0; i < variations.Count; i++)
                 {
                     weightTotal += variations[i].m_variantWeighting;
@@ -181,7 +181,7 @@ public class AnimationManager : MonoBehaviour {
 
                 int[] lazybagArray = new int[10];
 
-                int firstWeightCutoff = Mathf.FloorToInt((this.anim.m_variantWeighting / weightTotal) * 10);
+                int firstWeightCutoff = this.anim != null ? Mathf.FloorToInt((this.anim.m_variantWeighting / weightTotal) * 10) : 0;
                 for (int i = 0; i < variations.Count; i++)
                 {
                     int thisWeightCutoff = Mathf.FloorToInt((variations[i].m_variantWeighting / weightTotal) * 10);
@@ -274,7 +274,7 @@ public class AnimationManager : MonoBehaviour {
 
             // Otherwise check that we're not playing our base animation.
             //
-            if (!animObject.IsPlaying(anim.m_Name))
+            if (anim == null || !animObject.IsPlaying(anim.m_Name))
             {
                 // If that isn't playing then check if any of our other variations are playing.
                 //
@@ -407,6 +407,11 @@ public class AnimationManager : MonoBehaviour {
                 m_AnimationDictionary[nameWithoutAnim].AddAnim(animItem, suffix);
 
             }
+        }
+
+        if (m_AnimationDictionary == null)
+        {
+            m_AnimationDictionary = new Dictionary<string, AnimationGrouping>();
         }
 
         // Cache references to animations listed as being linked.
