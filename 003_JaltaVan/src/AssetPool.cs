@@ -59,7 +59,14 @@ public class AssetPool : IAssetTokenHandler
 	public void UpdateInstanceCountImmediately()
 	{
 		IEnumerator updateCoroutine = UpdateInstanceCount( YieldTimer.NeverYield, null );
-		while( updateCoroutine.MoveNext() ) {}
+		while( updateCoroutine.MoveNext() )
+		{
+			if( freeAssets.Count == 0 && allAssets.Count > targetInstanceCount )
+			{
+				Debug.LogWarning( "AssetPool:" + poolName + " cannot shrink to " + targetInstanceCount + " now, all instances are taken." );
+				break;
+			}
+		}
 	}
 	
 	/// <summary>
