@@ -12,14 +12,20 @@ namespace AudienceNetwork {
 
         public void executeOnMainThread(Action action)
         {
-            executeOnMainThreadQueue.Enqueue(action);
+            lock (executeOnMainThreadQueue)
+            {
+                executeOnMainThreadQueue.Enqueue(action);
+            }
         }
 
         void Update()
         {
-            while (executeOnMainThreadQueue.Count > 0)
+            lock (executeOnMainThreadQueue)
             {
-                executeOnMainThreadQueue.Dequeue()();
+                while (executeOnMainThreadQueue.Count > 0)
+                {
+                    executeOnMainThreadQueue.Dequeue()();
+                }
             }
         }
 
