@@ -95,7 +95,7 @@ public class BadgeManager : SingletonMonoBehaviour<BadgeManager>
 
         private void PathCleared(BadgeComponent badge)
         {
-            if (Array.FindIndex(_endOfPath, b => b == badge) != -1)
+            if (_endOfPath != null && Array.FindIndex(_endOfPath, b => b == badge) != -1)
             {
                 SingletonMonoBehaviour<BadgeManager>.Instance.RemoveBadgePath(this);
                 _endOfPath = null;
@@ -290,7 +290,6 @@ public class BadgeManager : SingletonMonoBehaviour<BadgeManager>
                         if (!path.IsActive(this))
                         {
                             count--;
-                            break;
                         }
                     }
                     return count;
