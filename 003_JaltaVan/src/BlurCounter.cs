@@ -88,11 +88,11 @@ public class BlurCounter : MonoBehaviour
 			this.m_BlurLabels[i].gameObject.SetActive(true);
 		}
 
-		// Uses at most 50 steps, fewer when the target is smaller, with the increment being the
-		// target divided by the steps and rounded up; example: 0 to 1234 over 2 s gives an
+		// Uses at most the requested steps, fewer when the range is smaller, with the increment being the
+		// range divided by the steps and rounded up; example: 0 to 1234 over 2 s with 50 steps gives an
 		// increment of 25, 50 steps and 0.04 s per step.
-		int lSteps = Mathf.Min(this.m_ToValue, 50);
-		int lInc = Mathf.CeilToInt(Mathf.Max((float)this.m_ToValue / lSteps, 1));
+		int lSteps = Mathf.Min(this.m_ToValue - this.m_FromValue, this.m_Steps);
+		int lInc = Mathf.CeilToInt(Mathf.Max((float)(this.m_ToValue - this.m_FromValue) / lSteps, 1));
 
 		int lScore = this.m_FromValue;
 		float lTimeIncrement = this.m_OverTime / lSteps;
