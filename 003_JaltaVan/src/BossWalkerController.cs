@@ -157,7 +157,7 @@ public class BossWalkerController : MonoBehaviour
 
 		bool reachedMax = false;
 
-		float distance = timeDelta * speed;
+		float distance = timeDelta * Mathf.Abs( speed );
 
 		if( totalDistanceTravelled + Mathf.Abs( distance ) >= maxDistance )
 		{
