@@ -16,6 +16,7 @@ namespace BrivaRo.Adverts
 
 		private bool _isEnabled = true;
         private bool _receivedLinkedCallback = false;
+        private bool _videoIncomplete = false;
 
         #region AdProvider
 
@@ -210,6 +211,7 @@ namespace BrivaRo.Adverts
             else if (state.Equals("incentivized_result_incomplete"))
             {
                 // User didn't watch the whole video
+                _videoIncomplete = true;
                 HZIncentivizedAd.Fetch(tag);
 
                 if (_receivedLinkedCallback)
@@ -233,9 +235,10 @@ namespace BrivaRo.Adverts
         {
             if(_callback != null)
             {
-                _callback(AdvertDisplayResult.Complete);
+                _callback(_videoIncomplete ? AdvertDisplayResult.Failed : AdvertDisplayResult.Complete);
                 _callback = null;
             }
+            _videoIncomplete = false;
         }
 
         void OnAdFailed()
