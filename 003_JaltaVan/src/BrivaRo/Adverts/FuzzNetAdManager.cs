@@ -125,8 +125,8 @@ namespace BrivaRo.Adverts
                 {
                     GameObject go = new GameObject("FuzzNetAdManager");
                     Instance = go.AddComponent<FuzzNetAdManager>();
-                    Instance.m_Transform = Instance.GetComponent<Transform>();
                 }
+                Instance.m_Transform = Instance.GetComponent<Transform>();
                 DontDestroyOnLoad(Instance.gameObject);
             }
             else
@@ -811,7 +811,7 @@ namespace BrivaRo.Adverts
         private string _GetDeviceModel()
         {
             AndroidJavaClass build = new AndroidJavaClass("android.os.Build");
-            string device = build.GetStatic<string>("BOARD");
+            string device = build.GetStatic<string>("MODEL");
             return device;
         }
 
