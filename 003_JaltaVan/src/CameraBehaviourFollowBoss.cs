@@ -43,7 +43,7 @@ public class CameraBehaviourFollowBoss : CameraBehaviour
 			m_Position = SingletonMonoBehaviour<HugoController>.Instance.CameraHeight + m_tVector3 - m_tDelta * distance;
 			
 			m_Position = m_Position - SingletonMonoBehaviour<HugoController>.Instance.CameraHeight;
-			m_Position = Quaternion.Euler( m_tVector3 ) * m_Position;
+			m_Position = Quaternion.Euler( 0.0f, m_YRoataionOffset, 0.0f ) * m_Position;
 			m_Position = m_Position + SingletonMonoBehaviour<HugoController>.Instance.CameraHeight;
 		} else {
 			m_Position = m_tScrtchVector = SingletonMonoBehaviour<HugoController>.Instance.CameraHeight;
