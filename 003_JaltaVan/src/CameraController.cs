@@ -204,6 +204,10 @@ public class CameraController : SingletonMonoBehaviour<CameraController>
             m_LastBehaviour = m_CurrentBehaviour;
             m_CurrentBehaviour = lBehaviour;
             InTransition = lTransition && m_LastBehaviour != null;
+            if (!InTransition && m_LastBehaviour != null)
+            {
+                this.EndUse(m_LastBehaviour);
+            }
             m_TransitionTime = m_CurrentBehaviour.transitionTime;
             m_TransitionWeight = 0.0f;
 
