@@ -45,8 +45,9 @@ class CameraCullController : SingletonMonoBehaviour<CameraCullController> {
 
 		if (this.m_EnableOverdraw)
 		{
-			if (!m_RenderObjectCalledSanity)
+			if (!m_RenderObjectCalledSanity && m_MainCamera.fieldOfView == this.preCullFOV)
 			{
+				m_MainCamera.fieldOfView = this._fovCache;
 			}
 			this._fovCache = this.m_MainCamera.fieldOfView;
 			m_MainCamera.fieldOfView = this.preCullFOV;
