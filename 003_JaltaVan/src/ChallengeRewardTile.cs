@@ -118,7 +118,7 @@ public class ChallengeRewardTile : MonoBehaviour {
 	private void _FacebookCallback(IShareResult lResult) {
 		if (!string.IsNullOrEmpty(lResult.Error)) {
 			Message.Instance.DisplaySimpleMessage("Facebook", "Unable to post", null, null);
-		} else {
+		} else if (!lResult.Cancelled) {
 			m_ShareButton.gameObject.SetActive(false);
 		}
 	}
