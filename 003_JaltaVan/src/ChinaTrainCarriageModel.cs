@@ -28,7 +28,7 @@ public class ChinaTrainCarriageModel : TrainCarriageModel
 
 	public override void OnPlacedInTrack(int pCarriageIndex)
 	{
-		base.OnPlacedInTrack(carriageIndex);
+		base.OnPlacedInTrack(pCarriageIndex);
 		carriageIndex = pCarriageIndex;
 		this.time = 0.0f;
 		this.randMouthFrequency = this.frequency * 0.5f + UnityEngine.Random.Range(0f, this.frequency);
