@@ -75,6 +75,7 @@ public class DailyWordDisplay : MonoBehaviour {
 		m_LetterTemplate.SetActive(false);
 
         if (m_RegionWidget != null) {
+            int lastFontSize = -1;
             while (totalWidth > m_RegionWidget.width) {
                 totalWidth = 0f;
                 int currentFontSize = 0;
@@ -88,6 +89,10 @@ public class DailyWordDisplay : MonoBehaviour {
                         }
                     }
                 }
+                if (currentFontSize == lastFontSize) {
+                    break;
+                }
+                lastFontSize = currentFontSize;
             }
         }
 
