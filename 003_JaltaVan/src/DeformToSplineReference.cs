@@ -37,6 +37,8 @@ public class DeformToSplineReference : MonoBehaviour
 	public void OnDrawGizmosSelected()
 	{
 		Mesh m = GetSharedMesh();
+		if (m == null)
+			return;
 
 		Vector3 r0 = new Vector3(0, m.bounds.min.y, 0);
 		Vector3 r1 = r0, r2 = r0, r3 = r0;
