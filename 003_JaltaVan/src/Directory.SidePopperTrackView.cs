@@ -158,7 +158,7 @@ public class SidePopperTrackView : TrackObjectTrackView
         int offset = 0;
         while (offset < this.carriageCount) {
             this.SmashCarriage(offsetIndex + offset);
-            this.SmashCarriage(offsetIndex - offset);
+            if (offset > 0) this.SmashCarriage(offsetIndex - offset);
             offset += 1;
             yield return new WaitForSeconds(0.1f);
         }
