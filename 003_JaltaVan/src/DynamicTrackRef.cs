@@ -84,11 +84,6 @@ public class DynamicTrackRef : TrackRefBase
 		r1.x = r0.x = b.min.x;
 		r3.x = r2.x = b.max.x;
 		
-		r2 = transform.TransformPoint(r2);
-		r3 = transform.TransformPoint(r3);
-		r0 = transform.TransformPoint(r0);
-		r1 = transform.TransformPoint(r1);
-		
 
 		Gizmos.DrawLine(t.TransformPoint(r2), t.TransformPoint(r3));
 		Gizmos.DrawLine(t.TransformPoint(r3), t.TransformPoint(r0));
