@@ -208,7 +208,7 @@ public class EffectsManager : SingletonMonoBehaviour<EffectsManager>, Validation
 				// kept as a separate copy.
 				m_LastEffect = new EffectsState();
 				m_LastEffect.CopyFrom(m_CurrentEffect);
-				m_BloomTime = Mathf.Min( 0.001f, m_LastEffect.bloomTime );
+				m_BloomTime = Mathf.Max( 0.001f, m_LastEffect.bloomTime );
 				m_BloomTimeDelta = 1.0f / m_BloomTime;
 
                 // The blend begins startOffset units ahead of the runner's present collision
