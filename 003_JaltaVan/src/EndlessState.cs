@@ -728,7 +728,7 @@ public class EndlessState : EndlessStateBase
 
             if (passThroughMoveDist > pCutoffPoint)
             {
-                movedTrack = idxPopback + 1;
+                movedTrack = newIdx + 1;
                 break;
             }
 
