@@ -119,7 +119,7 @@ public class EndlessThemeDescriptor
 
     public bool IsValidForThemePackage(EndlessThemePackage pPackage)
     {
-        return pPackage.themes.Length > (themeIndex) && pPackage.themes[themeIndex].subThemes.Length > (subThemeIndex);
+        return themeIndex >= 0 && pPackage.themes.Length > (themeIndex) && pPackage.themes[themeIndex].subThemes.Length > (subThemeIndex);
     }
 
 }
