@@ -218,7 +218,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
             GUILayout.Label("Ahead:");
             int nodeIndex = 0;
             {
-                TrackNode aheadNode = currentNode.childNodes[0];
+                TrackNode aheadNode = currentNode != null ? currentNode.childNodes[0] : null;
                 while (aheadNode != null)
                 {
                     TrackNodeLayerMgr laneItemLayerMgr = aheadNode.GetLayerMgr(TrackNode.LayerMgrId.LaneItem);
@@ -535,7 +535,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
     public float FindLengthFromHugoToStartOfActiveTracks(eDistanceType pDistanceType)
     {
         float travelInTrack = builder.current.GetApproximateTravelInTrack(HugoController.Instance.GetHugoCollisionFront());
-        float length = builder.current.GetApproxLength() * travelInTrack;
+        float length = builder.current.GetApproxLength(pDistanceType) * travelInTrack;
         TrackNode node = builder.current.parentNode;
         while (node != null)
         {
@@ -572,7 +572,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
                 if (remainingLength <= lengthInNode)
                 {
                     pTrackNode = searchNode;
-                    pTravelInTrack = remainingLength / searchNode.GetApproxLength(pDistanceType);
+                    pTravelInTrack = remainingLength / searchNode.GetApproxLength(pDistanceType) + (searchNode == builder.current ? travelInCurrent : 0f);
                     return true;
                 }
                 remainingLength -= lengthInNode;
@@ -594,14 +594,14 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
             float lengthInNode = travelInCurrent * searchNode.GetApproxLength(pDistanceType);
             while (true)
             {
-                if (remainingLength >= lengthInNode)
+                if (-remainingLength <= lengthInNode)
                 {
                     pTrackNode = searchNode;
-                    pTravelInTrack = -remainingLength / searchNode.GetApproxLength(pDistanceType);
+                    pTravelInTrack = (searchNode == builder.current ? travelInCurrent : 1f) + remainingLength / searchNode.GetApproxLength(pDistanceType);
                     return true;
                 }
                 remainingLength += lengthInNode;
-                searchNode = searchNode.GetAnyChildNode();
+                searchNode = searchNode.parentNode;
                 if (searchNode != null)
                 {
                     lengthInNode = searchNode.GetApproxLength(pDistanceType);
@@ -718,8 +718,8 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
         else
         {
             // Looking backwards to find distance
-            rawDistance += node.GetApproxLength() * travelInNode;
-            pDificultyDistance += node.GetApproxLengthDifficultyScaled() * travelInNode;
+            rawDistance += node.GetApproxLength() * (1f - travelInNode);
+            pDificultyDistance += node.GetApproxLengthDifficultyScaled() * (1f - travelInNode);
             while (node != null)
             {
                 if(rawDistance - node.GetApproxLength() < pRawDistance)
@@ -817,7 +817,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
         }
         for (int outro = 0; outro < pData.outro.Length; ++outro)
         {
-            length += EnqueueTrack(ref pTracksAdded, pData.zone.trackNodeData, pData.outro[outro].trackCriteria, -1f, 1);
+            length += EnqueueTrack(ref pTracksAdded, pData.outro[outro].trackNodeData, pData.outro[outro].trackCriteria, -1f, 1);
         }
         return length;
     }
