@@ -22,6 +22,7 @@ namespace UnityEngine.SocialPlatforms
 
     public interface IScore
     {
+        string leaderboardID { get; }
     }
 }
 
