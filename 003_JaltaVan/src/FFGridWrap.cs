@@ -7,6 +7,7 @@
  * far the scroll view moved since the last call. That distance decides when a click sound plays
  * and when snapping to the centred child is switched back on.
  */
+using System.Collections.Generic;
 using UnityEngine;
 
 public class FFGridWrap : UIWrapContent
@@ -41,6 +42,8 @@ public class FFGridWrap : UIWrapContent
 	/// Number of children before Init adds any clones.
 	/// </summary>
 	private int m_ItemCount;
+
+	private List<Transform> m_Clones = new List<Transform>();
 
 	/// <summary>
 	/// Set while the list is moving, so snapping is re-enabled only once, on the first still frame
@@ -116,8 +119,9 @@ public class FFGridWrap : UIWrapContent
 		m_HasDragged = false;
 		if (m_Transform.childCount > 0)
 		{
-			// Recorded before cloning, so ItemCount reports the real items.
-			m_ItemCount = m_Transform.childCount;
+			// Clones made by earlier calls are left out, so ItemCount reports the real items.
+			m_Clones.RemoveAll(c => c == null || c.parent != m_Transform);
+			m_ItemCount = m_Transform.childCount - m_Clones.Count;
 			mChildren.Clear();
 			// Each pass clones every current child, so the count doubles: with one child and
 			// m_OnScreenItems 3, it goes from 1 to 2 to 4.
@@ -130,6 +134,7 @@ public class FFGridWrap : UIWrapContent
 					gameObject = NGUITools.AddChild(base.gameObject, transform.gameObject);
 					gameObject.name = transform.name;
 					mChildren.Add(gameObject.transform);
+					m_Clones.Add(gameObject.transform);
 				}
 			}
 			m_WidgetList = new UIWidget[m_Transform.childCount];
