@@ -130,6 +130,7 @@ public class FFWindow : MonoBehaviour
 
                 // Clears any tween that was still running when this object was last disabled.
                 m_AnimateState = eAnimationState.None;
+                m_AnimateTime = 0.0f;
 
                 // The class also runs in edit mode; tweens and alpha changes are applied only in
                 // play mode.
@@ -222,6 +223,7 @@ public class FFWindow : MonoBehaviour
         {
             // Reversing mid-tween keeps progress continuous: with m_Time 0.5 and 0.2 s of a close
             // left, the open starts with 0.3 s left, so the alpha stays at 0.4 across the switch.
+            if ( m_AnimateState == eAnimationState.In ) return;
             m_AnimateTime = (m_Time - m_AnimateTime);
         }
 
@@ -242,6 +244,7 @@ public class FFWindow : MonoBehaviour
         }
         else
         {
+            if ( m_AnimateState == eAnimationState.Out ) return;
             m_AnimateTime = (m_Time - m_AnimateTime);
         }
 
