@@ -206,7 +206,7 @@ public class FacebookLoginManager : MonoBehaviour
 
             ConnectFacebook loginRequest = new ConnectFacebook(null, null);
             loginRequest.fuzznetError = new FuzzNetError(){message = error};
-            FacebookLoginComplete(loginRequest);
+            FireFacebookLoginComplete(loginRequest);
         } 
         else if (!FB.IsLoggedIn)
         {
@@ -370,6 +370,9 @@ public class FacebookLoginManager : MonoBehaviour
         } 
         else
         {
+            UI.Instance.DisplayWaitPanelWithCancelButton(false);
+            UI.Instance.OnWaitBackButtonPressed -= cancelButtonCallback;
+
             FireFacebookLoginComplete(connectFacebook);
             
             if (onComplete != null)
