@@ -165,6 +165,10 @@ public class FacebookReward : UISingletonScreen<FacebookReward> {
                 else reward = null;
 
             }
+            else
+            {
+                reward = null;
+            }
 
             if (reward != null)
             {
