@@ -32,7 +32,7 @@ public class GiftRequestPopup : UISingletonScreen<GiftRequestPopup>, MessageScre
 		base.ShowMenu();
 
 		friendFace.gameObject.SetActive(false);
-		subtitle.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.FriendGiftPopupMessage).Replace("{0}", "Spit the dog");
+		subtitle.text = SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation(LocalisationEnum.FriendGiftPopupMessage).Replace("{0}", friendInfo.DisplayName);
 
 		friendFace.mainTexture = null;
 		friendFace.gameObject.SetActive(false);
@@ -59,6 +59,7 @@ public class GiftRequestPopup : UISingletonScreen<GiftRequestPopup>, MessageScre
 		if (loadPictureTask != null)
 		{
 			StopCoroutine(loadPictureTask);
+			((System.IDisposable)loadPictureTask).Dispose();
 		}
 
 		// The downloaded texture belongs to this screen, so it is unloaded and destroyed on close
@@ -75,22 +76,26 @@ public class GiftRequestPopup : UISingletonScreen<GiftRequestPopup>, MessageScre
 	{
 
 		WWW getImageWWW = new WWW(url);
-
-		yield return getImageWWW;
-
-		// On a download error the callback still runs with null, which keeps the face hidden and
-		// clears the pending task.
-		if (!string.IsNullOrEmpty(getImageWWW.error))
+		try
 		{
-			MoonBug.Log("[UI] Error downloading image at url:" + url + "  error: " + getImageWWW.error);
-			onComplete(null);
-		}
-		else
-		{
-			onComplete(getImageWWW.textureNonReadable);
-		}
+			yield return getImageWWW;
 
-		getImageWWW.Dispose();
+			// On a download error the callback still runs with null, which keeps the face hidden and
+			// clears the pending task.
+			if (!string.IsNullOrEmpty(getImageWWW.error))
+			{
+				MoonBug.Log("[UI] Error downloading image at url:" + url + "  error: " + getImageWWW.error);
+				onComplete(null);
+			}
+			else
+			{
+				onComplete(getImageWWW.textureNonReadable);
+			}
+		}
+		finally
+		{
+			getImageWWW.Dispose();
+		}
 		yield break;
 	}
 
