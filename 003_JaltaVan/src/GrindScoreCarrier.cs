@@ -17,6 +17,7 @@ public class GrindScoreCarrier : MonoBehaviour
     public int m_score;
 
     private Vector2 _scratchVector;
+    private float _rotationToZ;
 
     private Rigidbody2D _rigidBody;
     private TweenPosition _tweenPos;
@@ -43,6 +44,7 @@ public class GrindScoreCarrier : MonoBehaviour
         _tweenScale.enabled = false;
 
         _tweenRotation = transform.GetComponent<TweenRotation>();
+        _rotationToZ = _tweenRotation.to.z;
     }
 
     public void Start()
@@ -68,11 +70,12 @@ public class GrindScoreCarrier : MonoBehaviour
     private void ApplyForce()
     {
         _scratchVector.Set(Random.Range(m_minVelocity.x,m_maxVelocity.x),Random.Range(m_minVelocity.y,m_maxVelocity.y));
+        _tweenRotation.to.z = _rotationToZ;
         if (_scratchVector.x > 0)
         {
-            // The stored rotation target is negated in place, so its sign toggles on every
-            // rightward launch instead of being set from the direction.
-            _tweenRotation.to.z *= -1f;
+            // The original rotation target is negated for a rightward launch, so the sign is
+            // set from the direction.
+            _tweenRotation.to.z = -_rotationToZ;
         }
         _rigidBody.AddForce(_scratchVector); 
     }
