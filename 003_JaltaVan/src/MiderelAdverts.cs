@@ -232,6 +232,7 @@ public class MiderelAdverts : SingletonMonoBehaviour<MiderelAdverts> {
         User.Instance.GetSetting("LastVideoDay", out lLastPlayedDay);
         if (lLastPlayedDay != System.DateTime.Now.DayOfYear) {
             lCounter = 0;
+            User.Instance.SetSetting("DailyVideoCounter", 0);
             User.Instance.SetSetting("LastVideoDay", System.DateTime.Now.DayOfYear);
         }
 
