@@ -3191,14 +3191,14 @@ public class HugoController : LanvoRioBase<HugoController>
 		if (m_RespawnDistanceUnscaled < 0)
 			return false;
 
-		if (m_RespawnDistanceUnscaled - DistanceUnscaled > kMaxRespawnDistanceUnscaled)
+		if (DistanceUnscaled - m_RespawnDistanceUnscaled > kMaxRespawnDistanceUnscaled)
 			return false;
 
 		if (SingletonMonoBehaviour<GameController>.Instance == null || SingletonMonoBehaviour<GameController>.Instance.endlessTrackController == null)
 			return false;
 
 		float _TotalTrackLengthWeHaveTraveled = DistanceUnscaled - SingletonMonoBehaviour<GameController>.Instance.endlessTrackController.FindLengthFromHugoToStartOfActiveTracks(eDistanceType.RawDistance);
-		if (m_RespawnDistanceScaled < _TotalTrackLengthWeHaveTraveled)
+		if (m_RespawnDistanceUnscaled < _TotalTrackLengthWeHaveTraveled)
 			return false;
 
 		return true;
