@@ -117,7 +117,7 @@ public class HugoCurvedWorldController : CurvedWorld_GlobalController
 
         Shader.SetGlobalTexture("CW_GLOBAL_FOGGRADIENT_TEXTURE", FogGradientTexture);
 
-        camHeightT = ((p_MainCamera.mainCamera.transform.position.y - camMinHeight) / camMaxHeight);
+        camHeightT = ((p_MainCamera.mainCamera.transform.position.y - camMinHeight) / (camMaxHeight - camMinHeight));
         fogGradientScale = Mathf.Lerp(fogGradientMin, fogGradientMax, Mathf.Clamp01(camHeightT));
 
         Shader.SetGlobalFloat("CW_GLOBAL_FOGGRADIENT_SCALE", fogGradientScale);
