@@ -83,7 +83,7 @@ public class HugoNotificationMgr : NotificationMgr<HugoNotificationMgr> {
         //If their daily challenge isn't complete, score a notification for day 0 (Today)
         if (!LetterPickupManager.Instance.TodayComplete)
         {
-            CreateNotification(textSelector.GetNextTextLocalised(), 0, 20, 0, CreateUniqueNotificationId());
+            CreateNotification(textSelector.GetNextTextLocalised(), 0, challengeHour, challengeMinute, CreateUniqueNotificationId());
         }
 
         //Create a notification for day 1 (Tomorrow)
