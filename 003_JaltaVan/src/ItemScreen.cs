@@ -39,7 +39,7 @@ public class UISingletonItemScreen<T> : ItemScreen where T : class
         base.Awake();
 
         // A second instance only logs and returns, so it never sets m_Transform or m_GameObject.
-        if (m_Instance != null && (this as T) != m_Instance)
+        if ((m_Instance as Object) != null && (this as T) != m_Instance)
         {
             Debug.LogWarning(string.Format("[Singleton]{0}.Awake DEFINED", GetType().Name));
             return;

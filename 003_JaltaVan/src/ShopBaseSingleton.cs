@@ -30,7 +30,7 @@ public abstract class ShopBaseSingleton<T> : ShopBase where T : class
     {
         base.Awake();
         // A second copy logs a warning and keeps the first as the instance.
-        if (m_Instance != null && m_Instance != (this as T))
+        if ((m_Instance as Object) != null && m_Instance != (this as T))
         {
             Debug.LogWarning(string.Format("[Singleton]{0}.Awake DEFINED", GetType().Name));
             return;

@@ -28,7 +28,7 @@ public class UISingletonScreen<T> : UIScreen where T:class {
     public override void Awake() {
         base.Awake();
         // A second copy logs a warning and keeps the first as the instance.
-        if (m_Instance != null && m_Instance != (this as T)) {
+        if ((m_Instance as Object) != null && m_Instance != (this as T)) {
             Debug.LogWarning(string.Format("[Singleton]{0}.Awake DEFINED", GetType().Name));
             return;
         }
