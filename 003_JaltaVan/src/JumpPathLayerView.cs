@@ -101,6 +101,7 @@ public class JumpPathLayerView : TrackObjectLayerView
         if (pickupVisualisers == null)
             pickupVisualisers = new Dictionary<string, MeshVisualiser>();
 
+        if (parent)
         {
             var manager = StaticTrackServiceProvider.Get().pickupManager;
   
@@ -202,12 +203,13 @@ public class JumpPathLayerView : TrackObjectLayerView
             if ( jumpData.jumpType != JumpPathData.eJumpType.BoostJump )
                 visualiserToUse = visualiser;
             else
-            if( i < pointsCount-2)
+            if( i < pointsCount-1)
             {
                 float percentage = i / (float)(pointsCount - 1);
                 string pickup = StaticTrackServiceProvider.Get().pickupManager.GetCoinJumpPickup( viewCoinJumpUpgradeLevel, percentage );
 
-                visualiserToUse = pickupVisualisers[pickup];
+                if (pickupVisualisers != null)
+                    pickupVisualisers.TryGetValue(pickup, out visualiserToUse);
             }
 
             if (visualiserToUse != null)
