@@ -46,7 +46,7 @@ public class LaneWalkerTrackView : LaneWalkerTrackViewBase
         modelToken.assetTransform.rotation = localOrientation * lateralOrientation;
         modelToken.assetTransform.localScale = new Vector3(1f, 1f, pScaleZ);
 
-        if ((pUpdate & LaneWalkerTrackViewBase.UpdateType.Collision) == LaneWalkerTrackViewBase.UpdateType.Collision)
+        if ((pUpdate & LaneWalkerTrackViewBase.UpdateType.Collision) == LaneWalkerTrackViewBase.UpdateType.Collision && collisionToken != null)
         {
             collisionToken.assetTransform.position = localPosition + (localOrientation * lateralOffset);
             collisionToken.assetTransform.rotation = localOrientation * lateralOrientation;
@@ -58,7 +58,10 @@ public class LaneWalkerTrackView : LaneWalkerTrackViewBase
     protected void SetModelsActive(bool active)
     {
         modelToken.assetGameObject.SetActive(active);
-        collisionToken.assetGameObject.SetActive(active);
+        if (collisionToken != null)
+        {
+            collisionToken.assetGameObject.SetActive(active);
+        }
     }
 
     public override bool HasModels
@@ -79,9 +82,9 @@ public class LaneWalkerTrackView : LaneWalkerTrackViewBase
 
         model = modelToken.GetCachedComponent<LaneWalkerModel>();
 
-        if (!string.IsNullOrEmpty(data.collisionPrefabPath))
+        if (!string.IsNullOrEmpty(data.collisionPrefabPath)
+            && serviceProvider.themedAssetProvider.TryTakeAsset(data.collisionPrefabPath, themeContext, out collisionToken))
         {
-            serviceProvider.themedAssetProvider.TryTakeAsset(data.collisionPrefabPath, themeContext, out collisionToken);
             collisionToken.assetTransform.parent = _transform;
 
             collision = collisionToken.GetCachedComponent<TrackObjectCollision>();
@@ -117,7 +120,10 @@ public class LaneWalkerTrackView : LaneWalkerTrackViewBase
 
     public override void ReturnModels()
     {
-        model.RemovedFromTrack();
+        if (model)
+        {
+            model.RemovedFromTrack();
+        }
 
         if (collisionToken != null)
         {
