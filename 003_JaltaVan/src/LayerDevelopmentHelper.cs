@@ -110,7 +110,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
         searchCount = 0;
         lockIndex = false;
         int startIndex = index;
-        int i = transform.childCount -1;
+        int i = transform.childCount;
         while (i-- > 0)
         {
             startIndex--;
@@ -186,7 +186,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
         searchCount = 0;
         lockIndex = false;
         int startIndex = index;
-        int i = transform.childCount -1;
+        int i = transform.childCount;
         while (i-- > 0)
         {
             startIndex--;
@@ -234,7 +234,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
             TrackLayer trackLayer = transform.GetChild(startIndex).GetComponent<TrackLayer>();
             if (trackLayer != null)
             {
-                if ( trackLayer.categoryFlags.ToString().Contains( searchCategoryInclude.ToString() ))
+                if ( (trackLayer.categoryFlags & searchCategoryInclude) == searchCategoryInclude )
                 {
                     if (!lockIndex)
                     {
@@ -258,7 +258,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
         searchCount = 0;
         lockIndex = false;
         int startIndex = index;
-        int i = transform.childCount - 1;
+        int i = transform.childCount;
         while (i-- > 0)
         {
             startIndex--;
@@ -270,7 +270,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
             TrackLayer trackLayer = transform.GetChild(startIndex).GetComponent<TrackLayer>();
             if (trackLayer != null)
             {
-                if ( trackLayer.categoryFlags.ToString().Contains( searchCategoryInclude.ToString() ) )
+                if ( (trackLayer.categoryFlags & searchCategoryInclude) == searchCategoryInclude )
                 {
                     if (!lockIndex)
                     {
@@ -606,6 +606,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
                     {
                         if (placeholder.carriages.Count() == 1)
                         {
+                            i++;
                             fred.collision = null;
                         }
                         
