@@ -63,10 +63,10 @@ public class TrackLayerMetricVisualiser : MonoBehaviour {
             if (v.entries.Count == 0) {
                 continue;
             }
-            Color col = Color.Lerp(voxelColorCold, voxelColorHot, ((v.entries.Count - 1.0f) / (voxels.Count)));
+            Color col = Color.Lerp(voxelColorCold, voxelColorHot, ((v.entries.Count - 1.0f) / (maxEntry)));
             col = new Color(col.r, col.g, col.b, alpha);
             Gizmos.color = col;
-            Gizmos.DrawCube(v.position, Vector3.one * voxelDimensions);
+            Gizmos.DrawCube(v.position * voxelDimensions, Vector3.one * voxelDimensions);
         }
     }
 
