@@ -71,6 +71,7 @@ public class LoadingScreenBase<T> : UISingletonScreen<T> where T : UIScreen
 	public void ResetLoadingProgress()
 	{
 		m_LastLoadProgress = 0.0f;
+		m_CurrentLoadProgress = 0.0f;
 		progressBar.SetValue(0.0f,0.0f);
 		progressBar.ForceAnimationEnd();
 	}
