@@ -145,7 +145,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>, MessageScreens.
         SingletonMonoBehaviour<BulletinManager>.Instance.OnBulletinsLoaded += Instance_OnBulletinsLoaded;
         
         bool result = false;
-        m_MainContent.SetActive(SingletonMonoBehaviour<User>.Instance.GetSetting("TutorialComplete", out result));
+        m_MainContent.SetActive(SingletonMonoBehaviour<User>.Instance.GetSetting("TutorialComplete", out result) && result);
         
         SingletonMonoBehaviour<LetterPickupManager>.Instance.ResetPerRunValues();
 

@@ -112,6 +112,10 @@ public class MenuTests : SceneTest
         bool lVerbose;
         User.Instance.GetSetting("HugoAdverts.VerboseLogging", out lVerbose);
         Assert.True(lVerbose);
+
+        Restart();
+        Boot();
+        Assert.False(MainMenuScreen.Instance.m_MainContent.activeSelf);
         NoException();
     }
 
