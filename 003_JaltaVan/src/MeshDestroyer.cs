@@ -7,6 +7,9 @@ public class MeshDestroyer : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		Destroy(meshToDestroy);
+		if (Application.isPlaying)
+			Destroy(meshToDestroy);
+		else
+			DestroyImmediate(meshToDestroy);
 	}
 }
