@@ -49,7 +49,7 @@ public class MeshVisualiser {
 			
 			var mesh = new Mesh();
 			meshRenderer.BakeMesh( mesh );
-            meshRenderer.name = "BakedSkinMeshRenderer:" + source.name;
+            mesh.name = "BakedSkinMeshRenderer:" + source.name;
             models.Add(new Model() { 
 				mesh = mesh, matrix = worldToLocalMatrix * meshRenderer.transform.localToWorldMatrix,
 				materials = new List<Material>( meshRenderer.sharedMaterials ), destroyMesh = true 
