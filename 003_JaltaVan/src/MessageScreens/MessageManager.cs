@@ -366,6 +366,7 @@ namespace MessageScreens
 			}
 
 			// Otherwise re-queue the message quietly
+			_activeMessages.Remove(msg);
 			CreateMessage(msg.messageTypeName, msg.messageData);
 		}
 
