@@ -171,7 +171,7 @@ public class Mission
 	public void ForceComplete()
 	{
 		m_Counter = GetScaledTarget();
-		if (!IsComplete())
+		if (!m_Complete)
 		{
 			CheckForCompletion();
 		}
