@@ -14,7 +14,7 @@ namespace MysteryBox
 
         public int RandomQuantity()
         {
-            return UnityEngine.Random.Range(quantityMin,quantityMax);
+            return UnityEngine.Random.Range(quantityMin,quantityMax + 1);
         }
     }
 
@@ -54,6 +54,7 @@ namespace MysteryBox
             float totalWeight = GetTotalWeighting();
             float weightRand = UnityEngine.Random.Range(0f, totalWeight);
             float worstWeight = 0;
+            PrizeData lastPrize = null;
 
             for (int i = 0; i < prizes.Count; i++)
             {
@@ -62,10 +63,15 @@ namespace MysteryBox
                     return prizes[i];
                 }
 
+                if (prizes[i].probabilityWeight > 0 || lastPrize == null)
+                {
+                    lastPrize = prizes[i];
+                }
+
                 worstWeight += prizes[i].probabilityWeight;
             }
 
-            return null;
+            return lastPrize;
         }
     }
 }
