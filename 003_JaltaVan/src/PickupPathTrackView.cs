@@ -84,6 +84,7 @@ public class PickupPathTrackView : MonoBehaviour, ITrackObjectTrackView, ITrackV
         if (modelCount >= kMaxModels)
         {
             Debug.LogError("[TrackBuilder] Maximum model count exceeeded. This should be corrected in the template.", _gameObject);
+            modelCount = kMaxModels;
         }
 
         this.trackLayerDistanceOffset = pTrackLayerDistanceOffset;
