@@ -251,7 +251,7 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
             sb.AppendLine( "[Pickups] Pickup requested at " + pPickupDifficultyDistance + " " + actualDist + " ahead of hugo (Distance since last placeholder:" + globalPickupInterval + "). Considered Pickups:" );
 
         // Execute
-        float[] pickupProbabilities = new float[ pickupList.Count ];
+        float[] pickupProbabilities = new float[ pValidPickupModels.Count ];
         float totalProbability = 0;
         for( int i = 0; i < pValidPickupModels.Count; i++ )
         {
