@@ -75,6 +75,10 @@ public class PlaceholderPickupTrackView : MonoBehaviour, ITrackObjectTrackView, 
             {
                 Debug.LogError(name + " could not find spline:\'" + data.splineName + "\' on track:" + pTrack.name, gameObject);
             }
+            this.trackLayerScale = pTrackLayerScale;
+            chosenPickupIdx = -1;
+            state = PlaceholderPickupTrackView.EState.None;
+            return;
         }
 
         this.trackLayerScale = pTrackLayerScale;
