@@ -88,7 +88,7 @@ public class PlaySFX : MonoBehaviour, ValidationUtility.IValidatable
 		{
 			_audioSource.volume = 0;
 		}
-		else
+		else if (distance >= 0)
 		{
 			_audioSource.volume = Time.timeScale;
 		}
