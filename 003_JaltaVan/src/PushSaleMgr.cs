@@ -30,6 +30,7 @@ public class PushSaleMgr : SingletonMonoBehaviour<PushSaleMgr>
 			if (lastSeenIdentifier != lSaleBulletin.Identifier
 				&& lSaleBulletin.EndTimestamp > FuzzNetTime.DateTimeToEpoch(FuzzNetTime.UtcNow))
 			{
+				activeSale = lSaleBulletin;
 				SingletonMonoBehaviour<MessageManager>.Instance.CreateMessage("PushSale", lSaleBulletin);
 			}
 		}
@@ -38,7 +39,7 @@ public class PushSaleMgr : SingletonMonoBehaviour<PushSaleMgr>
 	public void OnBulletin(PushSalesBulletin sale)
 	{
 		// Already have this deal active
-		if (activeSale != null && activeSale.Identifier == sale.Identifier)
+		if ((activeSale != null && activeSale.Identifier == sale.Identifier) || lastSeenIdentifier == sale.Identifier)
 		{
 			return;
 		}
