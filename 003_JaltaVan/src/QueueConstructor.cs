@@ -574,6 +574,7 @@ public class QueueConstructor
         {
             // Add Track layer chunks - since we aren't bothering to verify they are compatible (They aren't in the TrackLayerMatix)                        
             int queueTracksIter = 0;
+            int safetyIter = 0;
             while (true)
             {
                 if (pQueueTargetLength != -1)
@@ -583,6 +584,12 @@ public class QueueConstructor
                 if (pQueueTargetCount != -1)
                     if (queueTracksIter >= pQueueTargetCount)
                         break;
+
+                if (safetyIter++ > 1000)
+                {
+                    LogError("[Track]  Search Breakout:" + safetyIter);
+                    break;
+                }
 
                 int index = pRandom.Next(0, combinedTrackAvailability.Count);
                 var availabilityEnumerator = combinedTrackAvailability.GetEnumerator();
