@@ -55,7 +55,7 @@ public class RazzleDazzle : MonoBehaviour
 
 	void Update()
 	{
-		_stateTimeRemain -= Time.fixedDeltaTime;
+		_stateTimeRemain -= Time.deltaTime;
 		if( _stateTimeRemain <= 0f)
 		{
 			//! time out, so change states
@@ -118,14 +118,15 @@ public class RazzleDazzle : MonoBehaviour
 			scaleTween.ResetToBeginning();
 			scaleTween.PlayForward();
 				
-			_stateTimeRemain = rotationTween.duration - alphaTween.duration;
+			_stateTimeRemain = rotationTween.duration - (alphaTween != null ? alphaTween.duration : 0f);
 			
 		}
 		else if(eState == EState.kFadeOut)
 		{
 			TweenAlpha tweenAlpha = _currentSparkle.GetComponent<TweenAlpha>();
-			tweenAlpha.PlayReverse();
-			_stateTimeRemain = tweenAlpha.duration;
+			if( tweenAlpha != null )
+				tweenAlpha.PlayReverse();
+			_stateTimeRemain = tweenAlpha != null ? tweenAlpha.duration : 0f;
 		}
 		
 		_state = eState;
