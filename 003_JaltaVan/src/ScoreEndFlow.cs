@@ -587,7 +587,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
             m_HighScoreBanner.SetActive(true);
             m_ScoreBanner.SetActive(false);
             SingletonMonoBehaviour<HugoController>.Instance.PlayAnimationQueued("Highscore");
-            m_AnimTimer += SingletonMonoBehaviour<HugoController>.Instance.AnimationTime("Highscore");
+            m_AnimTimer -= SingletonMonoBehaviour<HugoController>.Instance.AnimationTime("Highscore");
 
             if (m_HighScoreAudio != null)
             {
