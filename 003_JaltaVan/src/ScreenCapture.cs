@@ -63,7 +63,7 @@ public class ScreenCapture : SingletonMonoBehaviour<ScreenCapture>
 			lWidth = lTexture.width;
 			lHeight = lTexture.height;
 		}
-		RenderTexture temporary = RenderTexture.GetTemporary(lWidth, lHeight);
+		RenderTexture temporary = RenderTexture.GetTemporary(lWidth, lHeight, 24);
 		temporary.DiscardContents();
 		RenderTexture active = RenderTexture.active;
 		lCamera.targetTexture = temporary;

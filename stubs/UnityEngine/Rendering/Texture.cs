@@ -115,6 +115,11 @@ namespace UnityEngine
             return new RenderTexture(width, height, 0);
         }
 
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
+        {
+            return new RenderTexture(width, height, depthBuffer);
+        }
+
         public static void ReleaseTemporary(RenderTexture temp)
         {
         }
