@@ -29,7 +29,7 @@ public class SidePopperCollision : TrackObjectCollision
 			Gizmos.color = Color.gray;
 		}
 
-		Vector3 start = transform.position - Vector3.forward * length * 0.5f;
+		Vector3 start = -Vector3.forward * length * 0.5f;
 		Vector3 direction = Vector3.forward * length;
 
 		Gizmos.DrawRay(start, direction);
