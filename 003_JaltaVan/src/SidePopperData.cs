@@ -125,12 +125,12 @@ public class SidePopperData : TrackObjectData
 
     public float GetStartOffset()
     {
-        return -(startDistance / speedFactor);
+        return speedFactor == 0 ? 0 : -(startDistance / speedFactor);
     }
 
     public float GetEndOffset()
     {
-        return overrunDistance / speedFactor;
+        return speedFactor == 0 ? 0 : overrunDistance / speedFactor;
     }
 
     public override void MirrorAboutSpline()
