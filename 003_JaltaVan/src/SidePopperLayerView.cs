@@ -144,7 +144,7 @@ public class SidePopperLayerView: TrackObjectLayerView
 				carriageMeshes[i].BuildGameObject(model, model.transform.worldToLocalMatrix);
 
 				GameObject collisionGameObject = parent.LoadThemedPrefab<GameObject>(gid.collision);
-				carriageCollision[i] = collisionGameObject.GetComponent<SidePopperCollision>();
+				carriageCollision[i] = collisionGameObject != null ? collisionGameObject.GetComponent<SidePopperCollision>() : null;
 			}
 		}
 	}
