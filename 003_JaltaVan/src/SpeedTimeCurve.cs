@@ -152,6 +152,6 @@ public class SpeedTimeCurve : MonoBehaviour
 
             l_SpeedStart = l_SpeedCurrent;
         }
-        return speedRampDuration;
+        return l_DistDelta + (pDistance - l_DistCounter) / speedMax;
     }
 }
