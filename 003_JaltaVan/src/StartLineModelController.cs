@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[RequireComponent(typeof(AudioClip))]
+[RequireComponent(typeof(AudioSource))]
 public class StartLineModelController : MonoBehaviour
 {
     [ResourceMan.ResManAsset("Audio")]
