@@ -40,8 +40,8 @@ public class StaticTrackRef : TrackRefBase
 				// Get the y rotation
 				float yRot = rot.eulerAngles.y % AngleIncrement;
 				
-				// We can get away with a tiny bit away from zero (in whole numbers - floating point errors are being transformed to a large value!)
-				if(Mathf.Abs(yRot) > 0.0001f)
+				// We can get away with a tiny bit away from zero or from the increment (in whole numbers - floating point errors are being transformed to a large value!)
+				if(Mathf.Abs(yRot) > 0.0001f && Mathf.Abs(yRot - AngleIncrement) > 0.0001f)
 				{
 					if(logErrors)
                         Debug.LogError("[TrackBuilder] Expected control points at ends of alignment curves to be in 45 degree increments to reduce floating point error.", cp.gameObject);
