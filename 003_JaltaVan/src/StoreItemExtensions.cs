@@ -165,7 +165,7 @@ public static class StoreItemExtensions
 
     public static string GetLocalisedId(string lStoreItemName)
     {
-        if (lStoreItemName.StartsWith("Skateboard"))
+        if (lStoreItemName.StartsWith("Skateboard") || !lStoreItemName.Contains("_"))
         {
             return lStoreItemName;
         }
