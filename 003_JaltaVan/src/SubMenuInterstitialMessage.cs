@@ -35,6 +35,12 @@ public class SubMenuInterstitialMessage : InterstitalMessage
 		}
 	}
 
+	void OnDestroy()
+	{
+		UI.Instance.OnPanelEnabled -= OnUIPanelChanged;
+		UI.Instance.OnPanelDisabled -= OnUIPanelChanged;
+	}
+
 	void OnUIPanelChanged(UIPanel pPanel)
 	{
 		if (SingletonMonoBehaviour<GameController>.Instance.state != GameController.State.MainMenu)
