@@ -176,6 +176,8 @@ public class ThemeSelectState : EndlessStateBase
         for ( int i = 0; i < allTunnelData.Length; i++ )
         {
             AssetPool lAssetPool = allTunnelData[i].entranceAssetPool;
+            if ( lAssetPool == null )
+                continue;
             lAssetPool.targetInstanceCount = 0;
             lAssetPool.UpdateInstanceCountImmediately();
         }
