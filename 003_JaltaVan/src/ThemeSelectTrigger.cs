@@ -18,7 +18,7 @@ public class ThemeSelectTrigger : TrackTriggerBase
 		else
 		{
 			var themeIdx = name[name.Length - 1] - 48;
-			if(themeIdx < 9)
+			if(themeIdx >= 0 && themeIdx < 9)
 			{
 				if(OnThemeSelected != null)
 				{
