@@ -74,7 +74,7 @@ public class ThemedLayerMatrices : MonoBehaviour
             if (l_MatrixForContext != null)
                 return true;
         }
-        return true;
+        return false;
     }
 
     public void RunValidation()
@@ -244,7 +244,7 @@ public class ThemedLayerMatrices : MonoBehaviour
 
         for (int i = 0; i < matrices.Count; i++)
         {
-            var buildRequirementsForTrackMatrix = matrices[i].BuildPoolRequirements(decorationlevel, pMaxObjectDistance, pMaxObjectDistance, pYieldTimer,
+            var buildRequirementsForTrackMatrix = matrices[i].BuildPoolRequirements(decorationlevel, pMaxViewableDistance, pMaxObjectDistance, pYieldTimer,
                 progress => {
                     if(pOnProgressReport != null) 
                         pOnProgressReport((i + progress) / matrices.Count);
