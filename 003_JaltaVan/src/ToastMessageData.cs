@@ -52,7 +52,7 @@ public class ToastMessageData
         result.message = pCodeWord;
         result.rewardDesc = pRawWord;
         result.onComplete = pOnComplete;
-        result.rewardSoundIn = pSound;
+        result.rewardSoundIn = pSound == null ? result.rewardSoundIn : pSound;
         result.total = 0;
 
         return result;
