@@ -65,13 +65,15 @@ public class TokenUnlock : UISingletonItemScreen<TokenUnlock>
 
             ShowMenu();
         }
-        else if (m_Callback != null)
+        else
         {
             // Clearing the name lets the next ShowTokenUnlock open the popup instead of queueing.
             m_ItemName = string.Empty;
 
-            m_Callback();
+            Callback lCallback = m_Callback;
             m_Callback = null;
+            if (lCallback != null)
+                lCallback();
         }
     }
 
