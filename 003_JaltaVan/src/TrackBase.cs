@@ -808,7 +808,7 @@ public partial class TrackBase : MonoBehaviour {
 				numUnconnectedOutputs++;
 		}
 
-		var list = FindAllConnectionsWithinRange(tracks, DefaultAutoConnectDistance, skipConnected: true);
+		var list = FindAllConnectionsWithinRange(tracks, maxDistance, skipConnected: true);
 		for(int i=0;i<list.Count;i++)
 		{
 			var o = list[i];
