@@ -7,6 +7,6 @@ public class TrackBendTrigger : TrackTriggerBase
 
 	public void OnTriggerEnter(Collider other)
 	{
-		SingletonMonoBehaviour<CameraController>.Instance.trackCurveAnimator.EnqueueBend(TrackCurveAnimator.BendPlane.yz, bend);
+		SingletonMonoBehaviour<CameraController>.Instance.trackCurveAnimator.EnqueueBend(plane, bend);
 	}
 }
