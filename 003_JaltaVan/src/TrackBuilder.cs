@@ -644,6 +644,10 @@ public class TrackBuilder : MonoBehaviour {
         }
 		TrackNodePool nextPool;
 		bool hasPool = trackPoolsDict.TryGetValue(pItem.trackPrefabPath, out nextPool);
+		if (!hasPool || nextPool == null) {
+			UnityEngine.Debug.LogError("Cannot add TrackQueueItem as no TrackNodePool is built for track path:" + pItem.trackPrefabPath);
+			return null;
+		}
         TrackNode nextNode = nextPool.TakeFromPool();
 		
 		nextNode.transform.parent = activePooledTrackGroup;
@@ -749,6 +753,8 @@ public class TrackBuilder : MonoBehaviour {
             TrackNode node = activeTracks[activeTracks.Count - 1];
             if (node != null) {
                 CullNode(node);
+            } else {
+                activeTracks.RemoveAt(activeTracks.Count - 1);
             }
         }
         DestroyImmediate(activePooledTrackGroup.gameObject);
