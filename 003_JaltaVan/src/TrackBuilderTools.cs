@@ -33,10 +33,10 @@ public static class TrackBuilderTools
 						{
 							continue;
 						}
-						if ( trackZ < closestRespawnDistance )
+						if ( -trackZ < closestRespawnDistance )
 						{
 							closestRespawn = displayedObject;
-							closestRespawnDistance = trackZ;
+							closestRespawnDistance = -trackZ;
 						}
 					}
 				}
