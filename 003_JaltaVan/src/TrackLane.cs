@@ -106,7 +106,7 @@ public class TrackLane
 			{
 				lPosition--;
 				lPosition = lPosition * lane.Length / nextLane.Length;
-				return laneBaked.Interpolate(lPosition+nextLaneStartingPosition);
+				return nextLane.owner.owner.GetCachedSpline(nextLane).Interpolate(lPosition+nextLaneStartingPosition);
 			}
 			else
 				lPosition = 1.0f;
