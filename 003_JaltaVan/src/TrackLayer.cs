@@ -921,9 +921,9 @@ public partial class TrackLayer : MonoBehaviour, ValidationUtility.IValidatable
     // For all speeds in the controller's velocity range
     float from = StaticTrackServiceProvider.Get().hugoController.MinVelocity;
     float to = StaticTrackServiceProvider.Get().hugoController.MaxVelocity;
-    for (float p = 0f; p < 1f; p += 0.05f)
+    for (int step = 0; step <= 20; ++step)
     {
-      float speed = Mathf.Lerp(from, to, p);
+      float speed = step < 20 ? Mathf.Lerp(from, to, step / 20f) : to;
       bool found = false;
       for (int i = 0; i < this.configurations.Count; ++i)
       {
