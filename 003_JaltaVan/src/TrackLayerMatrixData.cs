@@ -94,11 +94,13 @@ public class TrackLayerMatrixData : MonoBehaviour, ValidationUtility.IValidatabl
 			entry.enabled.Add(false);
 		
 		layers.Add(entry);
+		layersMap = null;
 	}
 	
 	public void RemoveLayer(LayerEntry entry)
 	{
 		layers.Remove(entry);
+		layersMap = null;
 	}
 	
 	public List<string> GetTracksForLayer(string pLayerPath)
