@@ -569,6 +569,11 @@ public class TrackNode : MonoBehaviour
 	{
 		TrackNode self = FindRoot();
 
+		if (func.Evaluate(self))
+		{
+			return self;
+		}
+
 		//then hierarchy down
 		return self.FindNodeInDescendants(func);
 	}
@@ -659,6 +664,7 @@ public class TrackNode : MonoBehaviour
 	public int FindMaxDepth(int currentDepth)
 	{
 		currentDepth++;
+		int maxDepth = currentDepth;
 		for (int i = 0; i < childNodes.Length; ++i)
 		{
 			if (childNodes[i] == null)
@@ -666,9 +672,9 @@ public class TrackNode : MonoBehaviour
 				continue;
 			}
 
-			currentDepth = Mathf.Max(currentDepth, childNodes[i].FindMaxDepth(currentDepth));
+			maxDepth = Mathf.Max(maxDepth, childNodes[i].FindMaxDepth(currentDepth));
 		}
-		return currentDepth;
+		return maxDepth;
 	}
 
 	public TrackNode FindNodeWithTrack(TrackBase track)
