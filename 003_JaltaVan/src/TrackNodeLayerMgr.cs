@@ -84,6 +84,9 @@ public class TrackNodeLayerMgr : MonoBehaviour
 				reason = "Reason: " + skippedReason.ToString() + " Check there are valid Track & Layer combinations in the Track Layer matrix";
 			}
 			Debug.LogError($"Cannot set layer to track - {reason} \n TrackPrefab: {parentNode.trackPrefabPath} \n Layer: {layerMeta.layerPath} \n ThemeContext: {pThemeContext}");
+			layerMeta = null;
+			maxLayerViews = 0;
+			return;
 		}
 		maxLayerViews = layerMeta.GetConfigCache(layerConfigIdx).orderedTrackObjectData.Length * layerTrackCache.iterations;
 	}
@@ -371,7 +374,7 @@ public class TrackNodeLayerMgr : MonoBehaviour
 				float distFromHugo;
 				if(parentNode.isDynamicTrack)
 				{
-					distFromHugo = pHugoDistAlongTrack - layerTrackCache.scale * (data.layerSplineDist + layerTrackCache.sourceLayer.dynamicLength * i);
+					distFromHugo = pHugoDistAlongTrack - layerTrackCache.scale * (data.layerSplineDist + (layerMeta.layerPrefab.isRefTrackDynamic ? layerMeta.layerPrefab.dynamicLength : 1.0f) * i);
 				}
 				else
 				{
