@@ -54,7 +54,7 @@ public class TrackNodePool : MonoBehaviour
 			node.transform.parent = base.transform;
 			if (OnProgressReport != null)
 			{
-				OnProgressReport((float)built / (float)(this.available.Capacity - start));
+				OnProgressReport((float)(built + 1) / (float)(this.available.Capacity - start));
 			}
 			if (timer.ShouldYield())
 			{
