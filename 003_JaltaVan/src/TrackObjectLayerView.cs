@@ -162,6 +162,9 @@ public class TrackObjectLayerView : MonoBehaviour, ITrackObjectLayerView
         Vector2 posSplineLocal;
         float objectSplineDist;
 
+        if (data == null)
+            return;
+
         if (parent != null
             && CalcTrackObjectSplineOffset(parent, data.splineName, transform.position, transform.rotation, out posSnappedToSpline, out rotationSnappedToSpline, out posSplineLocal, out objectSplineDist)
             )

@@ -19,6 +19,8 @@ public class TriggerObjectLayerView : TrackObjectLayerView
 
     public override void RefreshName()
     {
+        if (data == null)
+            return;
         if (string.IsNullOrEmpty(data.triggerName))
         {
             name = GetLayerPrefixName() + " !!! UNNAMED !!!";
