@@ -85,7 +85,11 @@ public class TrackObjectTrackView : MonoBehaviour, ITrackObjectTrackView, ITrack
         spline = pTrack.GetCachedSpline(data.splineName);
 
         if (spline == null)
+        {
             Debug.LogError(name + " could not find spline:\'" + data.splineName + "\' on track:" + pTrack.name, _gameObject);
+            _gameObject.SetActive(false);
+            return;
+        }
 
         this.trackLayerScale = pTrackLayerScale;
         trackSplineDist = pTrackLayerDistanceOffset + (pTrackLayerScale * data.layerSplineDist);
@@ -183,6 +187,7 @@ public class TrackObjectTrackView : MonoBehaviour, ITrackObjectTrackView, ITrack
         if (collisionToken != null)
         {
             collision.RemovedFromTrack();
+            collision = null;
 
             collisionToken.Return();
             collisionToken = null;
