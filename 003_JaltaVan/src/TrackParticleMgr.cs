@@ -140,6 +140,7 @@ public class TrackParticleMgr : SingletonMonoBehaviour<TrackParticleMgr>, Valida
 		if (pfxDict.TryGetValue(name, out poolEntry))
 		{
 			ParticleSystem reuse = null;
+			poolEntry.pool.RemoveAll(p => p == null);
 			for(int i = 0; i < poolEntry.pool.Count; ++i)
 			{
 				if(!poolEntry.pool[i].isPlaying)
@@ -166,7 +167,8 @@ public class TrackParticleMgr : SingletonMonoBehaviour<TrackParticleMgr>, Valida
 				}
 			}
 			
-			pfxActive.Add(reuse);
+			if(!pfxActive.Contains(reuse))
+				pfxActive.Add(reuse);
 			return reuse;
 		}
 		
@@ -175,6 +177,11 @@ public class TrackParticleMgr : SingletonMonoBehaviour<TrackParticleMgr>, Valida
 	
 	private void ReturnToPool(ParticleSystem pSystem, bool pStop = true)
 	{
+		if( pSystem == null )
+		{
+			pfxActive.Remove(pSystem);
+			return;
+		}
 		if( pStop )
 		{
 			pSystem.Stop(true);
@@ -197,7 +204,7 @@ public class TrackParticleMgr : SingletonMonoBehaviour<TrackParticleMgr>, Valida
 		{
 			ParticleSystem pSystem = pfxActive[i];
 
-			if( pSystem.gameObject.activeSelf && pSystem.IsAlive(true) == false )
+			if( pSystem == null || (pSystem.gameObject.activeSelf && pSystem.IsAlive(true) == false) )
 			{
 				ReturnToPool(pSystem, false);
 			}
