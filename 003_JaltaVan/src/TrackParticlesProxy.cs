@@ -53,6 +53,7 @@ public class TrackParticlesProxy : MonoBehaviour, ValidationUtility.IValidatable
 
 	private void OnEnable()
 	{
+		m_Transform = transform;
 		if ((m_PlayEvents & eEvent.OnEnable)!=0)
 			Play();
 	}
