@@ -49,14 +49,15 @@ public partial class TrackSplineWalker : MonoBehaviour
 				if (protectionCounter++ > 100)
 				{
 					Debug.LogError("[TrackBuilder] While loop breakout walking spline", spline.gameObject);
+					break;
 				}
 
 				var cp = CurvySpline_GetLastControlPoint.GetLastControlPoint(currentSpline);
 				var cc = cp.ConnectionAny;
 				if (cc == null)
 				{
-					newCurveDistance = (float)spline.Length;
-					return deltaDistance - ((float)spline.Length - currentCurveDistance);
+					newCurveDistance = (float)currentSpline.Length;
+					return deltaDistance - ((float)currentSpline.Length - currentCurveDistance);
 				}
 				else
 				{
@@ -78,6 +79,7 @@ public partial class TrackSplineWalker : MonoBehaviour
 				if (protectionCounter++ > 100)
 				{
 					Debug.LogError("[TrackBuilder] While look breakout walking spline", spline.gameObject);
+					break;
 				}
 
 				var cp = CurvySpline_GetLastControlPoint.GetFirstControlPoint(currentSpline);
