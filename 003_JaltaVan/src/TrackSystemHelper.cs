@@ -527,7 +527,7 @@ public class TrackSystemHelper
         cutsceneView.transform.parent = null;
 
         Matrix4x4 meshSpace = view.transform.worldToLocalMatrix * data.cutsceneInfo.marker.localToWorldMatrix;
-        Matrix4x4 cutSceneObject = meshSpace.inverse * Matrix4x4.TRS( pTargetWorldPos, pTargetWorldRotation, Vector3.one );
+        Matrix4x4 cutSceneObject = Matrix4x4.TRS( pTargetWorldPos, pTargetWorldRotation, Vector3.one ) * meshSpace.inverse;
 
         cutsceneView.transform.position = cutSceneObject.GetColumn( 3 );
         cutsceneView.transform.rotation = cutSceneObject.GetRotation();
