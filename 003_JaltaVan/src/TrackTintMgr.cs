@@ -20,8 +20,8 @@ public class TrackTintMgr : SingletonMonoBehaviour<TrackTintMgr>
 	private Color m_CurrentTint = Color.white;									///< Property for Current Tint
 	public Color CurrentTint { get { return m_CurrentTint; } }
 
-	private Color m_TargetTint;													///< The color we're aiming for as we edge aroung the tunnel.
-	private Color m_StartTint;													///< The color at the beginning of the tunnel.
+	private Color m_TargetTint = Color.white;									///< The color we're aiming for as we edge aroung the tunnel.
+	private Color m_StartTint = Color.white;									///< The color at the beginning of the tunnel.
 	private float m_StartTrackDistance;											///< Store the distanc ealong the tunnel when we changed.
 	private float m_TransitionLength;											///< How long the transition between the colours should be
 

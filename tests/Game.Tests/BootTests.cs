@@ -21,6 +21,7 @@ public class BootTests : SceneTest
         Assert.Contains("1234", Texts(MainMenuScreen.Instance));
         Assert.Contains("56", Texts(MainMenuScreen.Instance));
         Assert.Contains("7890", Texts(MainMenuScreen.Instance));
+        Assert.Equal(Color.white, TrackTintMgr.Instance.CurrentTint);
         Assert.Null(Game.fuzzNetter.Session);
         NoException();
     }
