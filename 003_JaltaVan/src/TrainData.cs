@@ -128,6 +128,9 @@ public class TrainData : LaneWalkerData {
 
     public override void MirrorAboutSpline() {
         base.MirrorAboutSpline();
+        if (carriageData == null) {
+            return;
+        }
         foreach (var carriage in carriageData) {
             TrackSystemHelper.TryMirrorAssetPath(carriage.carriageModel, out carriage.carriageModel);
             TrackSystemHelper.TryMirrorAssetPath(carriage.carriageCollision,
