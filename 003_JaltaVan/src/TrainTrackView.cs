@@ -91,7 +91,7 @@ public class TrainTrackView : LaneWalkerTrackViewBase
             float carriageLengthRatio = 0; 
             if (i > 0)
             {
-                carriageLengthRatio = (collisionData.carriageLength - modelData.truckSpacing) * 0.5f;   
+                carriageLengthRatio = (carriageCollision[i - 1].carriageLength - carriageModels[i - 1].truckSpacing) * 0.5f;   
             }
 
             carriageLengthRatio += (collisionData.carriageLength - modelData.truckSpacing) * 0.5f;
