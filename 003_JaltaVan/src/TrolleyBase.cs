@@ -83,7 +83,7 @@ public class TrolleyBase : MonoBehaviour
 
 			if(m_TrolleyHandleTransform == null)
 			{
-				m_Trolley_HandleGO.transform.localRotation = Quaternion.Euler(SingletonMonoBehaviour<TrolleyManager>.Instance.m_TrolleyHandleCurve.Evaluate(Time.timeSinceLevelLoad) * 38f, 0, 0);
+				if(m_Trolley_HandleGO != null) m_Trolley_HandleGO.transform.localRotation = Quaternion.Euler(SingletonMonoBehaviour<TrolleyManager>.Instance.m_TrolleyHandleCurve.Evaluate(Time.timeSinceLevelLoad) * 38f, 0, 0);
 			}
 			else
 			{
