@@ -326,7 +326,8 @@ public class UI : UIBase<UI>
         SingletonMonoBehaviour<MusicBehaviour>.Instance.PauseMusic(false);
         Time.timeScale = 1.0f;
         SingletonMonoBehaviour<SwipeInterpreter>.Instance.Reset();
-        this.DisplayPanel("Resume", true);
+        if (lShowResume)
+            this.DisplayPanel("Resume", true);
     }
 
     public List<UIPanel> GetAndDisableActivePanels(string ignoreMe)
