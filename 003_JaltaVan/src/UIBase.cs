@@ -121,18 +121,17 @@ public class UIBase<T> : SingletonMonoBehaviour<T> where T : UIBase<T>
             lPanel.gameObject.SetActive(lShow);
             if(lShow)
             {
-                if(OnPanelEnabled != null)
+                if(m_ActivePanelList.Contains(lName) == false)
                 {
-                    if(m_ActivePanelList.Contains(lName) == false)
-                    {
+                    if(OnPanelEnabled != null)
                         OnPanelEnabled(lPanel);
-                        m_ActivePanelList.Add(lName);
-                    }
+                    m_ActivePanelList.Add(lName);
                 }
             }
-            else if(OnPanelDisabled != null)
+            else
             {
-                OnPanelDisabled(lPanel);
+                if(OnPanelDisabled != null)
+                    OnPanelDisabled(lPanel);
                 m_ActivePanelList.Remove(lName);
             }
         }
@@ -210,6 +209,7 @@ public class UIBase<T> : SingletonMonoBehaviour<T> where T : UIBase<T>
                         p.Value.name != "ToastMessage" && p.Value.name != "TapInstruction" && p.Value.name.StartsWith("Window0")==false)
                     {
                         lTopPanel = p.Value;
+                        lDepth = p.Value.depth;
                     }
                 }
             }
