@@ -19,7 +19,10 @@ public abstract class ShopBaseSingleton<T> : ShopBase where T : class
                 {
                     // Inactive children are searched too, so a hidden shop can still be found.
                     T[] goArray = rootGO.GetComponentsInChildren<T>(true);
-                    m_Instance = goArray[0];
+                    if (goArray.Length > 0)
+                    {
+                        m_Instance = goArray[0];
+                    }
                 }
             }
             return m_Instance;

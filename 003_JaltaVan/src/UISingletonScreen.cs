@@ -18,7 +18,9 @@ public class UISingletonScreen<T> : UIScreen where T:class {
                     // Passing true also searches inactive children, so a hidden screen can still
                     // be found.
                     T[] goArray = rootGO.GetComponentsInChildren<T>(true);
-                    m_Instance = goArray[0];
+                    if (goArray.Length > 0) {
+                        m_Instance = goArray[0];
+                    }
                 }
             }
             return m_Instance;
