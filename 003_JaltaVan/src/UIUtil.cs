@@ -11,6 +11,7 @@ public static class UIUtil
         public TimedScoreUpdate(float duration, T currentScore)
         {
             _currentScore = currentScore;
+            _scoreTarget = currentScore;
             _timerDuration = duration;
         }
 
