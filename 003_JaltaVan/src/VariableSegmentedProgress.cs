@@ -65,7 +65,7 @@ public class VariableSegmentedProgress : MonoBehaviour
         for (int i = 0; i < this.m_SegmentCount; i++)
         {
             Transform segment = this.m_SegmentGroup.FindChild("Segment_" + i);
-            if (!segment.gameObject.activeInHierarchy)
+            if (!segment.FindChild("Segment Inner").gameObject.activeSelf)
             {
                 return segment.position;
             }
@@ -83,7 +83,7 @@ public class VariableSegmentedProgress : MonoBehaviour
     public void RefreshDisplay()
     {
         Vector3 position = Vector3.up * (float)this.m_Widget.height * -0.5f;
-        Vector3 segmentStep = Vector3.up * (float)(this.m_Widget.height / this.m_SegmentCount);
+        Vector3 segmentStep = Vector3.up * ((float)this.m_Widget.height / (float)this.m_SegmentCount);
         if (this.m_SegmentGroup != null && this.m_SegmentCount != this.m_SegmentGroup.childCount)
         {
             Debug.Log(string.Format("Segment count does not match current state Count({0}) Children({1}) Updating..", this.SegmentCount, this.m_SegmentGroup.childCount));
