@@ -24,7 +24,7 @@ namespace WeeklyHunt
                 Reward hWeeklyReward = null;
                 if(!lRewardDict.TryGetValue(lServerData.Prizes[i], out hWeeklyReward))
                 {
-                    int randomIndex = UnityEngine.Random.Range(0, lRewardDict.Count - 1);
+                    int randomIndex = UnityEngine.Random.Range(0, lRewardDict.Count);
                     var iter = lRewardDict.GetEnumerator();
                     do { iter.MoveNext(); }
                     while(--randomIndex >= 0);
