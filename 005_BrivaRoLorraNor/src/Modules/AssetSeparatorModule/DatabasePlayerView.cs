@@ -180,6 +180,7 @@ namespace BrivaRo.LorraNor.Modules.AssetSeparatorModule
 					var lRequest = lBundleAdapter.LoadAsync(lAssetEntry.m_BundlePath, typeof(UnityEngine.Object));
 					lLoadingAssets.Add(lPath, lRequest);
 				} else {
+					BundleAssetState = eBundleAssetState.Unloaded;
 					throw new Exception("[AssetSeparator] Error database expected asset to exist at path in bundle. Incompatible bundle?. Bundle:" + m_AssetBundleFullName + " Asset:" + lPath);
 				}
 			}
@@ -195,8 +196,8 @@ namespace BrivaRo.LorraNor.Modules.AssetSeparatorModule
 						var lPath = lEnum.Current.Key;
 						if(lRequest.IsDone()) {
 							lRemove.Add(lPath);
-							if(lRequest.Asset == null) throw new Exception("[AssetSeparator] Error database expected asset to exist at path in bundle. Incompatible bundle?. Bundle:" + m_AssetBundleFullName + " Asset:" + lPath);
-							if(m_LoadedAssets.ContainsKey(lPath)) throw new Exception("[AssetSeparator] Error Did not expect duplicate resource. Bundle:" + m_AssetBundleFullName + " Asset:" + lPath);
+							if(lRequest.Asset == null) { BundleAssetState = eBundleAssetState.Unloaded; throw new Exception("[AssetSeparator] Error database expected asset to exist at path in bundle. Incompatible bundle?. Bundle:" + m_AssetBundleFullName + " Asset:" + lPath); }
+							if(m_LoadedAssets.ContainsKey(lPath)) { BundleAssetState = eBundleAssetState.Unloaded; throw new Exception("[AssetSeparator] Error Did not expect duplicate resource. Bundle:" + m_AssetBundleFullName + " Asset:" + lPath); }
 							m_LoadedAssets.Add(lPath, lRequest.Asset);
 						} else {
 							lProgress += lRequest.Progress();
@@ -381,6 +382,10 @@ namespace BrivaRo.LorraNor.Modules.AssetSeparatorModule
 						WrappedRequest = lParent.m_ProjectResourcesAdapter.LoadAsync(lFile.m_ResourcePath, typeof(GameObject));
 						while(!m_WrappedRequest.IsDone()) {
 							yield return null;
+						}
+						if(lParent.m_PrefabInstances.TryGetValue(lFile.m_ResourcePath, out lInstance)) {
+							Asset = lInstance;
+							yield break;
 						}
 						var lPrefab = WrappedRequest.Asset as GameObject;
 						if (lPrefab == null) {
