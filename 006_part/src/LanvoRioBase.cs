@@ -269,7 +269,7 @@ public abstract class LanvoRioBase<V> : SingletonMonoBehaviour<V> where V : Lanv
 
             if (m_BufferedTap && ControlsTap())
             {
-                m_BufferedDoubleTap = false;
+                m_BufferedTap = false;
             }
 
             if (m_BufferedDoubleTap && ControlsDoubleTap())
@@ -429,6 +429,11 @@ public abstract class LanvoRioBase<V> : SingletonMonoBehaviour<V> where V : Lanv
         {
             //Slow down
             m_CurrentVelocity -= lDeceleration * Time.deltaTime;
+
+            if (m_CurrentVelocity <= lNewSpeed)
+            {
+                m_CurrentVelocity = lNewSpeed;
+            }
         }
     }
 

@@ -16,6 +16,14 @@ public class InputTests : EngineTest
             get { return m_BufferedTap; }
         }
 
+        public int Taps;
+
+        protected override bool ControlsTap()
+        {
+            Taps++;
+            return true;
+        }
+
         void Update()
         {
             UpdateControllerInput();
@@ -66,8 +74,9 @@ public class InputTests : EngineTest
     {
         Touch(TouchPhase.Began, 540, 960);
         Touch(TouchPhase.Ended, 560, 970);
+        Engine.Frame();
 
         Assert.Equal(0, m_Runner.BufferedLaneSwitch);
-        Assert.True(m_Runner.BufferedTap);
+        Assert.Equal(1, m_Runner.Taps);
     }
 }
