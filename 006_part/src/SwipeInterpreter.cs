@@ -40,7 +40,7 @@ public class SwipeInterpreter : SingletonMonoBehaviour<SwipeInterpreter>
 
     //How much should be tolerated between taps, for them to be considered double tap
     public float m_TapTolerance = 1.0f;
-    private float m_TapTime = 0;
+    private float m_TapTime = float.NegativeInfinity;
 
     //How much should the delta-y be tolerated for a swipe to be still considered side-way
     public float m_SwipeDelta_4_3 = 0.6f;
@@ -195,9 +195,12 @@ public class SwipeInterpreter : SingletonMonoBehaviour<SwipeInterpreter>
             m_Detected = true;
         }
 
-        m_InputController.m_Tilt = Input.GetAxis( "Tilt" );
-        m_InputController.m_Tilt += Input.acceleration.x;
-        m_InputController.m_Tilt = Mathf.Clamp( m_InputController.m_Tilt, -1.0f, 1.0f );
+        if ( !Application.isMobilePlatform )
+        {
+            m_InputController.m_Tilt = Input.GetAxis( "Tilt" );
+            m_InputController.m_Tilt += Input.acceleration.x;
+            m_InputController.m_Tilt = Mathf.Clamp( m_InputController.m_Tilt, -1.0f, 1.0f );
+        }
     }
 
     protected virtual void ProcessSwipe( SwipeState state, Vector3 position )
@@ -243,7 +246,7 @@ public class SwipeInterpreter : SingletonMonoBehaviour<SwipeInterpreter>
                             if ( Time.timeSinceLevelLoad - m_TapTime < m_TapTolerance )
                             {
                                 m_InputController.SetState( InputController.State.DoubleTap, true );
-                                m_TapTime = 0;
+                                m_TapTime = float.NegativeInfinity;
                             }
                             else
                             {
@@ -388,6 +391,6 @@ public class SwipeInterpreter : SingletonMonoBehaviour<SwipeInterpreter>
         m_Detected = false;
         m_IsDown = false;
         m_NspDownAt = Vector3.zero;
-        m_TapTime = 0;
+        m_TapTime = float.NegativeInfinity;
     }
 }//End Class:SwipeInterpreter
