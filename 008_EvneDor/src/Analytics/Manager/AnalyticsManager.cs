@@ -78,7 +78,7 @@ namespace EvneDor.Analytics.Manager{
 
 		private void _Init(string[] lSelnoRelEndpoints){
 			m_Pending = new List<EventLog>();
-			m_OfflineCacheFile = Path.Combine( Application.dataPath, "FuzzyAnalytics.log" );
+			m_OfflineCacheFile = Path.Combine( Application.persistentDataPath, "FuzzyAnalytics.log" );
 
 			m_PrevConnectionState = false;
 
@@ -178,8 +178,8 @@ namespace EvneDor.Analytics.Manager{
 				}
 				else{
 					// If we are offline or waiting for session start (ie, we have a NULL session)
-					// This means that we are going to want to cache this shit until we do get a sessionId
-					if(m_CachingAllowed)
+					// While offline we cache this shit to file, otherwise we keep it pending until we do get a sessionId
+					if(m_CachingAllowed && lCurrentConnectionState == false)
 					{
 						using( StreamWriter sw = File.AppendText(m_OfflineCacheFile) )
 						{
