@@ -77,6 +77,11 @@ namespace EvneDor{
                             newIdentifierProcessComplete();
                         }
                     });
+                } else {
+                    if(newIdentifierProcessComplete != null)
+                    {
+                        newIdentifierProcessComplete();
+                    }
                 }
             } else {
                 Debug.Log("[AnonymousIdentifier] Incoming Identifier (from Social Login) is already in place, no session refresh required!");
