@@ -290,6 +290,8 @@ namespace EvneDor
                 if (fuzzNetResponse == null)
                 {
                     UnityEngine.Debug.LogError("[FuzzNet] Server Error: " + (string)serialisedResponse["$classname"] + " is not a valid return type.");
+                    i++;
+                    continue;
                 }
                 fuzzNetResponse.Deserialise(serialisedResponse);
                 if (fuzzNetResponse is FuzzNetError)
