@@ -79,6 +79,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 		}
 		
 		public string[] ListAllCloudKeys() {
+			if(m_LocalDocument == null) return new string[0];
 			string[] results = new string[m_LocalDocument.content.Keys.Count];
 			m_LocalDocument.content.Keys.CopyTo(results, 0);
 			return results;
@@ -280,7 +281,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 					// Merge in anything from PreSyncPool
 					if(CDM.m_PreSyncPool != null) {
 						foreach(string key in CDM.m_PreSyncPool.Keys) {
-							CDM.m_LocalDocument.content[key] = CDM.m_PreSyncPool[key];
+							CDM.Set(key, CDM.m_PreSyncPool[key]);
 						}
 						CDM.m_PreSyncPool = null;
 					}
@@ -296,12 +297,14 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 								hasRan = true;
 								
 								CDM.m_LocalDocument.content = newContent;
+								CDM.m_LocalDocument.dataStructureVersion = CDM.m_DataStructureVersion;
 								CDM.m_LocalDocument.lastSaveTime = FuzzNetTime.DateTimeToEpoch(EvneDor.FuzzNetTime.UtcNow, false);
 								
 								Synchronise_Step2();
 							});
 						} else {
 							Debug.LogError("[CloudDocumentManager] Unacceptable: No listener for OnDataRequiresUpgrade event.");
+							m_OperationCompleteCallback(false);
 						}
 						return;
 					}
@@ -379,7 +382,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				
 				if(SessionHasChanged()) {
 					CDM.ClearCurrentSyncOperation();
-					CDM.Synchronise(shouldPauseAfterDownload, null);
+					CDM.Synchronise(shouldPauseAfterDownload, m_OperationCompleteCallback - CDM._CurrentSyncOperationComplete);
 					return;
 				}
 				
@@ -405,7 +408,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 						
 						m_WillResultInChanges = true;
 						
-						if(shouldPauseAfterDownload) {
+						if(shouldPauseAfterDownload && CDM.OnSynchronisationPaused != null) {
 							bool alreadyCalled = false;
 							CurrentDebugStatus = DebugStatus.Step3_WaitingForUnPause;
 							CDM.OnSynchronisationPaused(() => {
@@ -440,7 +443,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				
 				if(SessionHasChanged()) {
 					CDM.ClearCurrentSyncOperation();
-					CDM.Synchronise(shouldPauseAfterDownload, null);
+					CDM.Synchronise(shouldPauseAfterDownload, m_OperationCompleteCallback - CDM._CurrentSyncOperationComplete);
 					return;
 				}
 				
@@ -455,6 +458,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				
 				CurrentDebugStatus = DebugStatus.WaitingForConflictResolution;
 				
+				bool hasListener = CDM.OnConflictOccurred != null;
 				CDM.FireConflictEvent(incomingDocument, (EvneDor.CloudDocument.Core.CloudDocument chosenDocument) => {
 					if(chosenDocument == incomingDocument) {
 						// Use submitted doc
@@ -466,6 +470,9 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 						Synchronise_Step6(incomingDocument.Timestamp);
 					}
 				});
+				if(!hasListener) {
+					m_OperationCompleteCallback(false);
+				}
 				
 			}
 			
@@ -474,7 +481,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				
 				if(SessionHasChanged()) {
 					CDM.ClearCurrentSyncOperation();
-					CDM.Synchronise(shouldPauseAfterDownload, null);
+					CDM.Synchronise(shouldPauseAfterDownload, m_OperationCompleteCallback - CDM._CurrentSyncOperationComplete);
 					return;
 				}
 				
