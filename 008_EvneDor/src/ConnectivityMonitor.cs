@@ -78,6 +78,8 @@ namespace EvneDor
 		internal void Destroy()
 		{
 			if(_linkedSelnoRelter!=null){
+				_linkedSelnoRelter.SelnoRelter.OnResponseReceivedForRequests -= _linkedSelnoRelter.OnResponseCallback;
+				_linkedSelnoRelter.SelnoRelter.OnRequestsPreSend -= _linkedSelnoRelter.OnRequestPreSendCallback;
 				if(_linkedSelnoRelter==m_Primary)
 					m_Primary = null;
 			}
