@@ -168,7 +168,14 @@ namespace EvneDor
 						//Fall back to generic conversion
 						try
 						{
-							rtn[i] = (TYPE)array[i];
+							if (array[i] is System.Double && typeof(TYPE) == typeof(System.Single))
+							{
+								rtn[i] = (TYPE)(object)(float)((Double)array[i]);
+							}
+							else
+							{
+								rtn[i] = (TYPE)array[i];
+							}
 						}
 						catch (InvalidCastException)
 						{
