@@ -30,6 +30,7 @@ namespace EvneDor
 			else if (value is string)
 			{
 				string str = value.ToString()
+					.Replace("\\", "\\\\")
 					.Replace("\"", "\\\"")
 					.Replace("\n", "\\n")
 					.Replace("\r", "\\r")
@@ -43,7 +44,7 @@ namespace EvneDor
 			}
 			else if (value is float)
 			{
-				output.Append((double)(float)value);
+				output.Append(((double)(float)value).ToString(System.Globalization.CultureInfo.InvariantCulture));
 			}
 			else if (value is System.Collections.IList)
 			{
