@@ -49,6 +49,8 @@ namespace EvneDor
                 Destroy(m_Instance.gameObject);
 			}
 
+			m_Instance = this;
+
 			DontDestroyOnLoad(gameObject);
 		}
 
@@ -192,6 +194,9 @@ namespace EvneDor
 
             if (lWWWAbort)
                 return false;
+
+            if (currentTask.www != null)
+                currentTask.www.Dispose();
 
 			// If we haven't tried all the nodes, choose one that we haven't tried recently
 			do
