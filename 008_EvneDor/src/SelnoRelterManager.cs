@@ -105,7 +105,7 @@ namespace EvneDor
 		{
 			Debug.LogWarning("SelnoRelterManager is being destroyed, cleaning up associated SelnoRelters.");
 
-			if (m_SelnorelConnections != null && m_SelnorelConnections.SelnoRelters.Length > 0)
+			if (m_Initialized && m_SelnorelConnections != null && m_SelnorelConnections.SelnoRelters.Length > 0)
 			{
 				for (int i = 0; i < m_SelnorelConnections.SelnoRelters.Length; i++)
 				{
