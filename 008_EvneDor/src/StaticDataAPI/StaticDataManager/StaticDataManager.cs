@@ -36,7 +36,7 @@ namespace EvneDor.StaticDataAPI.StaticDataManager
             /// <param name="lManager">The manager to store.</param>
             public void Add(string lName, StaticDataManager lManager)
             {
-                if (!m_ActiveManagers.ContainsValue(lManager))
+                if (!m_ActiveManagers.ContainsKey(lName) && !m_ActiveManagers.ContainsValue(lManager))
                     m_ActiveManagers[lName] = lManager;
             }
 
