@@ -94,7 +94,7 @@ public class DailyRewardPopup : UIScreen, MessageScreens.IMessage
             int lQuantity;
             ParseReward(lRewards[i], out lType, out lQuantity);
 
-            DailyChallengeTile lTile = (DailyChallengeTile)Instantiate(m_TileTemplate);
+            DailyChallengeTile lTile = Instantiate(m_TileTemplate);
             lTile.name = string.Format("Day_{0}", i + 1);
             Generic.ObjectAttach(lTile.transform, m_TileGrid.transform);
             lTile.gameObject.SetActive(true);

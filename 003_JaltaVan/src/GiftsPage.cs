@@ -23,7 +23,7 @@ public class GiftsPage : SocialPageBase
 
         for (int i = 0; i < lGifts.Count; i++)
         {
-            GameObject lRow = (GameObject)Instantiate(m_ListTemplate);
+            GameObject lRow = Instantiate(m_ListTemplate);
             lRow.name = string.Format("GiftEntry_{0}", i);
             Generic.ObjectAttach(lRow.transform, m_FFGrid.transform);
             // The tile loads the sender's picture on itself, so it is active first.

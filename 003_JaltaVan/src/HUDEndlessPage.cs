@@ -250,7 +250,7 @@ public class HUDEndlessPage : UISingletonScreen<HUDEndlessPage>
             }
         }
 
-        GameObject lBarObject = (GameObject)Instantiate(m_PickupBarTemplate.gameObject);
+        GameObject lBarObject = Instantiate(m_PickupBarTemplate.gameObject);
         lBarObject.name = lPickup.ToString();
         Generic.ObjectAttach(lBarObject.transform, m_PickupBarGrid.transform);
         lBarObject.SetActive(true);

@@ -16,7 +16,7 @@ public class ProxyPrefab : MonoBehaviour
 			return;
 		}
 
-		Transform instance = ((GameObject)Instantiate(prefab)).transform;
+		Transform instance = Instantiate(prefab).transform;
 		instance.name = prefab.name;
 		instance.parent = transform;
 		instance.localPosition = Vector3.zero;

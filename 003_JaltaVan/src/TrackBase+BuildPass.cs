@@ -10,7 +10,7 @@ public partial class TrackBase
 {
 	protected virtual TrackRefBase BuildPassInstance()
 	{
-		TrackRefBase instancedReference = (TrackRefBase)Instantiate(reference);
+		TrackRefBase instancedReference = Instantiate(reference);
 		instancedReference.transform.parent = transform;
 		instancedReference.transform.localPosition = Vector3.zero;
 		instancedReference.transform.localRotation = Quaternion.identity;

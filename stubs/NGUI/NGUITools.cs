@@ -12,7 +12,7 @@ public static class NGUITools
     /// <summary>A copy of the prefab as the parent's last child, reset to its parent's origin, on the parent's layer.</summary>
     public static GameObject AddChild(GameObject parent, GameObject prefab)
     {
-        GameObject lObject = Object.Instantiate(prefab) as GameObject;
+        GameObject lObject = Object.Instantiate(prefab);
         if (lObject != null && parent != null)
         {
             Transform lTransform = lObject.transform;

@@ -66,7 +66,7 @@ namespace UnityEngine.Host
             lLink.m_IsAsset = true;
             Engine.RemoveRoot(lLink);
             s_Links[lLink] = lPath;
-            return lType == typeof(GameObject) ? lLink : (Object)(lLink.GetComponent(lType) ?? lLink.AddComponent(lType));
+            return lType == typeof(GameObject) ? lLink : lLink.GetComponent(lType) ?? lLink.AddComponent(lType);
         }
 
         static Object FindInScene(string lPath, Type lType)
@@ -209,7 +209,7 @@ namespace UnityEngine.Host
                 Component lInstance = SceneInstances.Find(c => lType.IsInstanceOfType(c) && !Object.IsNull(c));
                 if (lInstance != null)
                 {
-                    return lType == typeof(GameObject) ? (Object)lInstance.gameObject : lInstance;
+                    return lType == typeof(GameObject) ? lInstance.gameObject : lInstance;
                 }
             }
             if (lDepth >= kMaxDepth || lType.IsAbstract || lType == typeof(Component) || lType == typeof(Behaviour) || lType == typeof(MonoBehaviour))
@@ -230,7 +230,7 @@ namespace UnityEngine.Host
             Component lComponent = lType == typeof(GameObject) ? null : lObject.GetComponent(lType) ?? lObject.AddComponent(lType);
             Engine.EndBuild(lObject);
             Fill(lObject, lDepth + 1);
-            return lType == typeof(GameObject) ? (Object)lObject : lComponent;
+            return lType == typeof(GameObject) ? lObject : lComponent;
         }
     }
 }
