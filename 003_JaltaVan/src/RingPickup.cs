@@ -84,8 +84,8 @@ public class RingPickup : PickupBase
 			componentsInChildren[i].localRotOffset = (float)i * 180f / (float)componentsInChildren.Length;
 			// The angle in radians is negated so the coins run clockwise from the top; with four
 			// coins, coin 1 sits at (1.5, 0).
-			float num2 = (0f - Mathf.PI / 180f) * (360f * (float)i / (float)componentsInChildren.Length);
-			componentsInChildren[i].transform.localPosition = new Vector3(0f - Mathf.Sin(num2) * 1.5f, Mathf.Cos(num2) * 1.5f, 0f);
+			float angle = (0f - Mathf.PI / 180f) * (360f * (float)i / (float)componentsInChildren.Length);
+			componentsInChildren[i].transform.localPosition = new Vector3(0f - Mathf.Sin(angle) * 1.5f, Mathf.Cos(angle) * 1.5f, 0f);
 		}
 	}
 
@@ -102,19 +102,19 @@ public class RingPickup : PickupBase
 
 	private void Update()
 	{
-		float num = rotateSpeed;
+		float speed = rotateSpeed;
 		if (isPickedUp)
 		{
-			num *= pickedUpRotateFactor;
+			speed *= pickedUpRotateFactor;
 		}
-		coinRoot.Rotate(0f, 0f, (0f - num) * HugoController.Instance.CurrentVelocityDelta / HugoController.Instance.MaxVelocity);
-		float num2 = (HugoController.Instance.m_HugoTransform.position - m_Transform.position).magnitude;
+		coinRoot.Rotate(0f, 0f, (0f - speed) * HugoController.Instance.CurrentVelocityDelta / HugoController.Instance.MaxVelocity);
+		float distance = (HugoController.Instance.m_HugoTransform.position - m_Transform.position).magnitude;
 		// This is 0 within maxScaleDistance + scaleTransitionDistance and rises to 1 over the next
 		// scaleTransitionDistance; with 10 and 5, a distance of 17.5 gives 0.5, so the curve is
 		// read at 0.5.
-		float num3 = Mathf.Clamp01((num2 - (maxScaleDistance + scaleTransitionDistance)) / scaleTransitionDistance);
-		float num4 = scaleCurve.Evaluate(1f - num3);
-		Vector3 localScale = new Vector3(num4, num4, num4);
+		float transition = Mathf.Clamp01((distance - (maxScaleDistance + scaleTransitionDistance)) / scaleTransitionDistance);
+		float scale = scaleCurve.Evaluate(1f - transition);
+		Vector3 localScale = new Vector3(scale, scale, scale);
 		for (int i = 0; i < coins.Length; i++)
 		{
 			coins[i].m_Transform.localScale = localScale;
