@@ -63,10 +63,10 @@ public class MissionGroupDisplay : MonoBehaviour
 		{
 			// Assumes at least one mission, and returns null if no child has the top mission's
 			// name.
-			Transform val = transform.FindChild("Mission_" + m_Missions[0].m_Name);
-			if (val != null)
+			Transform lCardTransform = transform.FindChild("Mission_" + m_Missions[0].m_Name);
+			if (lCardTransform != null)
 			{
-				return val.GetComponent<MissionCard>();
+				return lCardTransform.GetComponent<MissionCard>();
 			}
 			return null;
 		}
@@ -95,16 +95,16 @@ public class MissionGroupDisplay : MonoBehaviour
 
 	private MissionCard CreateTile(Mission lMission, int lIndex)
 	{
-		GameObject val = Instantiate<GameObject>(m_MissionCardTemplate);
-		val.name = "Mission_" + lMission.m_Name;
-		Generic.ObjectAttach(val.transform, transform);
-		MissionCard component = val.GetComponent<MissionCard>();
+		GameObject lCardObject = Instantiate<GameObject>(m_MissionCardTemplate);
+		lCardObject.name = "Mission_" + lMission.m_Name;
+		Generic.ObjectAttach(lCardObject.transform, transform);
+		MissionCard component = lCardObject.GetComponent<MissionCard>();
 		component.SetDepth(3);
 		// Binds SkipMission by name with this mission as its argument; the card gets it only when
 		// skipping is allowed.
-		EventDelegate val2 = new EventDelegate(this, "SkipMission");
-		val2.parameters[0].value = lMission;
-		component.Init(lMission, m_AllowSkip ? val2 : null, m_ForceComplete);
+		EventDelegate lSkipDelegate = new EventDelegate(this, "SkipMission");
+		lSkipDelegate.parameters[0].value = lMission;
+		component.Init(lMission, m_AllowSkip ? lSkipDelegate : null, m_ForceComplete);
 		// Cards beyond the visible limit start hidden; UpdateCardPosition may show them later but
 		// never hides one.
 		component.gameObject.SetActive(lIndex < m_VisibleLimit);
@@ -129,12 +129,12 @@ public class MissionGroupDisplay : MonoBehaviour
 		{
 			// Passes itself as the callback; only a non-null replacement mission changes the
 			// stack.
-			Mission val = SingletonMonoBehaviour<MissionManager>.Instance.SkipMission(m_SkippingMission, _ConfirmSkip);
-			if (val != null)
+			Mission lNewMission = SingletonMonoBehaviour<MissionManager>.Instance.SkipMission(m_SkippingMission, _ConfirmSkip);
+			if (lNewMission != null)
 			{
 				PopTop();
 				m_SkippingMission = null;
-				PushNew(val);
+				PushNew(lNewMission);
 			}
 		}
 	}
@@ -143,9 +143,9 @@ public class MissionGroupDisplay : MonoBehaviour
 	{
 		// With spacing 40 and index 2, the card starts at y -120 and rests at y -80, moving up one
 		// slot.
-		Vector3 val = Vector3.up * lCardIndex * (float)(-m_Spacing);
-		Vector3 val2 = Vector3.up * (lCardIndex + 1) * (float)(-m_Spacing);
-		lCard.SetPosition(val2);
+		Vector3 lRestPosition = Vector3.up * lCardIndex * (float)(-m_Spacing);
+		Vector3 lStartPosition = Vector3.up * (lCardIndex + 1) * (float)(-m_Spacing);
+		lCard.SetPosition(lStartPosition);
 		if (lCardIndex < m_VisibleLimit && !lCard.gameObject.activeInHierarchy)
 		{
 			lCard.gameObject.SetActive(true);
@@ -155,10 +155,10 @@ public class MissionGroupDisplay : MonoBehaviour
 		float lDelay = (float)lCardIndex * m_AnimDelayOffset;
 		if (lAnimated)
 		{
-			lCard.TweenPosition(val2, val, lDelay, m_SlideCallback);
+			lCard.TweenPosition(lStartPosition, lRestPosition, lDelay, m_SlideCallback);
 			return;
 		}
-		lCard.SetPosition(val);
+		lCard.SetPosition(lRestPosition);
 		// Without animation, the slide callback fires at once for every card placed.
 		if (m_SlideCallback != null)
 		{
@@ -174,8 +174,8 @@ public class MissionGroupDisplay : MonoBehaviour
 		for (int i = 0; i < m_Missions.Count; i++)
 		{
 			Mission lMission = m_Missions[i];
-			Transform val = transform.FindChild("Mission_" + lMission.m_Name);
-			MissionCard component = val.GetComponent<MissionCard>();
+			Transform lCardTransform = transform.FindChild("Mission_" + lMission.m_Name);
+			MissionCard component = lCardTransform.GetComponent<MissionCard>();
 			UpdateCardPosition(component, i, lCreation: false);
 			if (i == 0)
 			{
@@ -186,10 +186,10 @@ public class MissionGroupDisplay : MonoBehaviour
 
 	public void TransitionCardOut(Mission lMission)
 	{
-		Transform val = transform.FindChild("Mission_" + m_Missions[0].m_Name);
-		if (val != null)
+		Transform lCardTransform = transform.FindChild("Mission_" + m_Missions[0].m_Name);
+		if (lCardTransform != null)
 		{
-			val.GetComponent<MissionCard>().TransitionOut(m_TOAlphaDuration, m_TOPositionDuration, m_TOPosition);
+			lCardTransform.GetComponent<MissionCard>().TransitionOut(m_TOAlphaDuration, m_TOPositionDuration, m_TOPosition);
 		}
 	}
 
