@@ -56,9 +56,9 @@ public class BossUnlockEndScreen : EndFlowPage<BossUnlockEndScreen>
 
 	public override bool NeedToShow()
 	{
-		bool flag = false;
-		SingletonMonoBehaviour<User>.Instance.GetSetting("BossUnlocked", out flag);
-		if (SingletonMonoBehaviour<LetterPickupManager>.Instance.TodayComplete && !flag)
+		bool lBossUnlocked = false;
+		SingletonMonoBehaviour<User>.Instance.GetSetting("BossUnlocked", out lBossUnlocked);
+		if (SingletonMonoBehaviour<LetterPickupManager>.Instance.TodayComplete && !lBossUnlocked)
 		{
 			SingletonMonoBehaviour<User>.Instance.SetSettingCloud("BossUnlocked", true);
 			return true;
