@@ -12,8 +12,8 @@ public class GemTutorial : UISingletonScreen<GemTutorial>
 
 	public override void ShowMenu()
 	{
-		int num = 0;
-		if (!SingletonMonoBehaviour<User>.Instance.GetSetting("Currency_Gems", out num))
+		int lGems = 0;
+		if (!SingletonMonoBehaviour<User>.Instance.GetSetting("Currency_Gems", out lGems))
 		{
 			Time.timeScale = 0f;
 			base.ShowMenu();
