@@ -63,10 +63,10 @@ namespace WeeklyHunt
 				}
 				// For example, Progress 7 of 10 target tokens gives "7/10" and a bar value of 0.7;
 				// Progress 12 gives "12/10", but the bar is clamped to 1.
-				string text = $"{lTargetWeek.Progress}/{lTargetWeek.Reward.TargetTokens}";
+				string lProgressText = $"{lTargetWeek.Progress}/{lTargetWeek.Reward.TargetTokens}";
 				for (int i = 0; i < m_ActiveTile.m_ProgressLabels.Length; i++)
 				{
-					m_ActiveTile.m_ProgressLabels[i].text = text;
+					m_ActiveTile.m_ProgressLabels[i].text = lProgressText;
 				}
 				m_ActiveTile.m_ProgressBar.SetValue(Mathf.Clamp01((float)lTargetWeek.Progress / (float)lTargetWeek.Reward.TargetTokens), 0f);
 				if (lTargetWeek.Activity == HuntWeek.eActivity.Current)
@@ -98,9 +98,9 @@ namespace WeeklyHunt
 		{
 			// The button appears only for a complete, uncollected week and replaces the progress
 			// bar; once collected, the complete sprite shows instead.
-			bool flag = m_TargetWeek.IsComplete && !m_TargetWeek.RewardCollected;
-			m_ActiveTile.m_ProgressBar.gameObject.SetActive(!flag);
-			m_ActiveTile.m_CollectButton.gameObject.SetActive(flag);
+			bool lCanCollect = m_TargetWeek.IsComplete && !m_TargetWeek.RewardCollected;
+			m_ActiveTile.m_ProgressBar.gameObject.SetActive(!lCanCollect);
+			m_ActiveTile.m_CollectButton.gameObject.SetActive(lCanCollect);
 			m_ActiveTile.m_CompleteSprite.gameObject.SetActive(m_TargetWeek.IsComplete && m_TargetWeek.RewardCollected);
 		}
 
