@@ -29,12 +29,12 @@ public class TimeLeftFixedWidthUI : MonoBehaviour
 	public void UpdateTimeLeft(TimeSpan lSpan)
 	{
 		// Exactly one day still counts, so 24:00:00 uses the split layout.
-		bool flag = lSpan.TotalDays <= 1.0;
-		m_FullLabel.gameObject.SetActive(!flag);
-		m_splitCounter.gameObject.SetActive(flag);
-		m_SplitText.gameObject.SetActive(flag);
+		bool lSplit = lSpan.TotalDays <= 1.0;
+		m_FullLabel.gameObject.SetActive(!lSplit);
+		m_splitCounter.gameObject.SetActive(lSplit);
+		m_SplitText.gameObject.SetActive(lSplit);
 		string readableStringWithDays = lSpan.ToReadableStringWithDays();
-		if (!flag)
+		if (!lSplit)
 		{
 			m_FullLabel.text = string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.Time_X_Left), readableStringWithDays);
 			return;
