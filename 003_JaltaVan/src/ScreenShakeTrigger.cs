@@ -10,10 +10,10 @@ public class ScreenShakeTrigger : MonoBehaviour
 	{
 		if (base.transform.position.z > SingletonMonoBehaviour<HugoController>.Instance.m_FloorTransform.position.z)
 		{
-			float num = base.transform.position.z - SingletonMonoBehaviour<HugoController>.Instance.m_FloorTransform.position.z;
-			if (num < this.m_Distance)
+			float lDistance = base.transform.position.z - SingletonMonoBehaviour<HugoController>.Instance.m_FloorTransform.position.z;
+			if (lDistance < this.m_Distance)
 			{
-				SingletonMonoBehaviour<CameraController>.Instance.DoCamersShake(this.m_Time, this.m_Intensity * (1f - 1f / this.m_Distance * num));
+				SingletonMonoBehaviour<CameraController>.Instance.DoCamersShake(this.m_Time, this.m_Intensity * (1f - 1f / this.m_Distance * lDistance));
 			}
 		}
 	}
