@@ -80,7 +80,7 @@ public class WindController : MonoBehaviour
 		// windTime grows without limit, and the curve's wrap modes decide what Evaluate returns
 		// past its last key; with a scale of 0.4, ten seconds of play samples the curve at time 4.
 		this.windTime += Time.deltaTime * this.windTimeScale;
-		float num = this.windStrength.Evaluate(this.windTime);
-		HugoCurvedWorldController.get.WindDisplacement = num * this.activeWindDirection;
+		float lStrength = this.windStrength.Evaluate(this.windTime);
+		HugoCurvedWorldController.get.WindDisplacement = lStrength * this.activeWindDirection;
 	}
 }
