@@ -84,7 +84,7 @@ public class RingPickup : PickupBase
 			componentsInChildren[i].localRotOffset = (float)i * 180f / (float)componentsInChildren.Length;
 			// The angle in radians is negated so the coins run clockwise from the top; with four
 			// coins, coin 1 sits at (1.5, 0).
-			float angle = (0f - Mathf.PI / 180f) * (360f * (float)i / (float)componentsInChildren.Length);
+			float angle = (0f - Mathf.Deg2Rad) * (360f * (float)i / (float)componentsInChildren.Length);
 			componentsInChildren[i].transform.localPosition = new Vector3(0f - Mathf.Sin(angle) * 1.5f, Mathf.Cos(angle) * 1.5f, 0f);
 		}
 	}
