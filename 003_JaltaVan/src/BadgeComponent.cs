@@ -174,7 +174,7 @@ public class BadgeComponent : MonoBehaviour
 			return;
 		}
 		UIWidget component = this.m_badgeInstance.GetComponent<UIWidget>();
-		int num = component.width;
+		int width = component.width;
 		UIUtil.SetDepthFromParent(component, 20);
 		Transform parent = component.transform.parent;
 		component.leftAnchor.target = parent;
@@ -184,10 +184,10 @@ public class BadgeComponent : MonoBehaviour
 		// Example: a width of 40 with zero offsets gives left -20, right 20, top 20 and bottom
 		// -20, a 40x40 box centred on the anchor point; xOffset moves it right and yOffset moves
 		// it down.
-		component.leftAnchor.absolute = -(num >> 1) + this.xOffset;
-		component.rightAnchor.absolute = (num >> 1) + this.xOffset;
-		component.topAnchor.absolute = (num >> 1) - this.yOffset;
-		component.bottomAnchor.absolute = -(num >> 1) - this.yOffset;
+		component.leftAnchor.absolute = -(width >> 1) + this.xOffset;
+		component.rightAnchor.absolute = (width >> 1) + this.xOffset;
+		component.topAnchor.absolute = (width >> 1) - this.yOffset;
+		component.bottomAnchor.absolute = -(width >> 1) - this.yOffset;
 		// A relative value of 1 ties the horizontal anchors to the parent's right edge for the
 		// right-hand corners and 0 ties them to its left edge otherwise; the vertical pair below
 		// does the same with the top and bottom edges.
