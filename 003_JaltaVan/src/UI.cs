@@ -510,16 +510,16 @@ public class UI : UIBase<UI>
         Transform transform = lTransformPanel.FindChild(lPath);
         if (!((UnityEngine.Object)transform != (UnityEngine.Object)null))
             return;
-        int num = 0;
-        SingletonMonoBehaviour<User>.Instance.GetSetting(lValueName, out num);
-        ((Component)transform).GetComponent<UILabel>().text = num.ToString();
+        int lValue = 0;
+        SingletonMonoBehaviour<User>.Instance.GetSetting(lValueName, out lValue);
+        ((Component)transform).GetComponent<UILabel>().text = lValue.ToString();
     }
 
     public string CurrencyValue(string lValueName)
     {
-        int num = 0;
-        SingletonMonoBehaviour<User>.Instance.GetSetting(lValueName, out num);
-        return num.ToString();
+        int lValue = 0;
+        SingletonMonoBehaviour<User>.Instance.GetSetting(lValueName, out lValue);
+        return lValue.ToString();
     }
 
     public override UIPanel GetPanel(string lName)
