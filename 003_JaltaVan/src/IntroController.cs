@@ -71,8 +71,8 @@ public class IntroController : MonoBehaviour
 		for (int i = 0; i < m_DoorMaterials.Length; ++i)
 		{
 			float sectionSize = 1.0f / m_DoorMaterials.Length;
-			float val = (x - (i * sectionSize)) / sectionSize;
-			m_DoorMaterials [i].mainTextureOffset = new Vector2 ( 1.0f - Mathf.Clamp01( val ), 0.0f);
+			float doorProgress = (x - (i * sectionSize)) / sectionSize;
+			m_DoorMaterials [i].mainTextureOffset = new Vector2 ( 1.0f - Mathf.Clamp01( doorProgress ), 0.0f);
 		}
 	}
 	
