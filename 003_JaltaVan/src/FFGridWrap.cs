@@ -179,8 +179,8 @@ public class FFGridWrap : UIWrapContent
 	{
 		Transform transform = null;
 		Vector3 one = Vector3.one;
-		Vector3 zero = Vector3.zero;
-		float num = 0f;
+		Vector3 localPosition = Vector3.zero;
+		float fraction = 0f;
 		if (ScrollView.panel == null)
 		{
 			m_Corners = ScrollView.GetComponent<UIPanel>().worldCorners;
@@ -202,24 +202,24 @@ public class FFGridWrap : UIWrapContent
 		for (int i = 0; i < m_WidgetList.Length; i++)
 		{
 			transform = m_Transform.GetChild(i);
-			zero = transform.localPosition;
+			localPosition = transform.localPosition;
 			if (ScrollView.movement == UIScrollView.Movement.Horizontal)
 			{
 				// Example: for a panel 2 units wide, an item 0.5 units right of the left edge
 				// gives 0.25, and all three curves are sampled at that value.
-				num = m_PositionNormalized * (transform.position.x - m_Corners[0].x);
-				zero.y = m_PositionScale * m_PositionCurve.Evaluate(num);
+				fraction = m_PositionNormalized * (transform.position.x - m_Corners[0].x);
+				localPosition.y = m_PositionScale * m_PositionCurve.Evaluate(fraction);
 			}
 			else
 			{
-				num = m_PositionNormalized * (transform.position.y - m_Corners[0].y);
-				zero.x = m_PositionScale * m_PositionCurve.Evaluate(num);
+				fraction = m_PositionNormalized * (transform.position.y - m_Corners[0].y);
+				localPosition.x = m_PositionScale * m_PositionCurve.Evaluate(fraction);
 			}
-			transform.localPosition = zero;
-			transform.localScale = one * m_ScaleCurve.Evaluate(num);
+			transform.localPosition = localPosition;
+			transform.localScale = one * m_ScaleCurve.Evaluate(fraction);
 			if (m_WidgetList[i] != null)
 			{
-				m_WidgetList[i].alpha = m_AlphaCurve.Evaluate(num);
+				m_WidgetList[i].alpha = m_AlphaCurve.Evaluate(fraction);
 			}
 		}
 	}
@@ -305,21 +305,21 @@ public class FFGridWrap : UIWrapContent
 
 	private void MovmentAudioCallback()
 	{
-		float num = 0f;
+		float moved = 0f;
 		if (m_ScrollView.movement == UIScrollView.Movement.Horizontal)
 		{
 			// The distance moved since the last call is scaled by 10, so 0.1 world units adds one
 			// unit to m_Clicker.
-			num = Mathf.Abs(m_LastPosition.x - m_ScrollView.transform.position.x) * 10f;
+			moved = Mathf.Abs(m_LastPosition.x - m_ScrollView.transform.position.x) * 10f;
 		}
 		else
 		{
-			num = Mathf.Abs(m_LastPosition.y - m_ScrollView.transform.position.y) * 10f;
+			moved = Mathf.Abs(m_LastPosition.y - m_ScrollView.transform.position.y) * 10f;
 		}
-		m_Clicker += num;
+		m_Clicker += moved;
 		// Snapping is turned off while dragging or moving faster than 0.02 world units per call,
 		// so it does not fight the motion.
-		if (num > 0.2f || ScrollView.isDragging)
+		if (moved > 0.2f || ScrollView.isDragging)
 		{
 			UICenterOnChild.enabled = false;
 			m_HasDragged = true;
