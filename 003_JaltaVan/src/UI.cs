@@ -45,12 +45,12 @@ public class UI : UIBase<UI>
     {
         add
         {
-            this.m_OnWaitBackButtonPressed = (UI.WaitBackButtonPressedDelegate)Delegate.Combine((Delegate)this.m_OnWaitBackButtonPressed, (Delegate)value);
+            this.m_OnWaitBackButtonPressed = (UI.WaitBackButtonPressedDelegate)Delegate.Combine(this.m_OnWaitBackButtonPressed, value);
             MoonBug.Log("Adding callback to OnWaitBackButtonPressed", false);
         }
         remove
         {
-            this.m_OnWaitBackButtonPressed = (UI.WaitBackButtonPressedDelegate)Delegate.Remove((Delegate)this.m_OnWaitBackButtonPressed, (Delegate)value);
+            this.m_OnWaitBackButtonPressed = (UI.WaitBackButtonPressedDelegate)Delegate.Remove(this.m_OnWaitBackButtonPressed, value);
             MoonBug.Log("Removing callback from OnWaitBackButtonPressed", false);
         }
     }
@@ -187,7 +187,7 @@ public class UI : UIBase<UI>
             {
                 KeyValuePair<string, UIPanel> current = enumerator.Current;
                 ResetAnimations componentInChildren = current.Value.GetComponentInChildren<ResetAnimations>();
-                if ((bool)((Component)componentInChildren))
+                if ((bool)componentInChildren)
                     componentInChildren.DoReset();
             }
         }
@@ -199,7 +199,7 @@ public class UI : UIBase<UI>
         {
             VersionNumber versionNumber1 = new VersionNumber(SingletonMonoBehaviour<GameController>.Instance.fuzzNetter.RequiredClientVersion);
             VersionNumber versionNumber2 = new VersionNumber(BuildConfig.GetData("AppVersion"));
-            Debug.Log((object)string.Format("Check Minimum Version: Comparing version numbers (cached = {0}) (current = {1})", (object)versionNumber1, (object)versionNumber2));
+            Debug.Log(string.Format("Check Minimum Version: Comparing version numbers (cached = {0}) (current = {1})", versionNumber1, versionNumber2));
             if (versionNumber2 > versionNumber1)
                 return true;
             if (versionNumber2 < versionNumber1)
@@ -210,17 +210,17 @@ public class UI : UIBase<UI>
 
     public void ExitApplicationCallback()
     {
-        UISingletonScreen<Message>.Instance.DisplayYesNoMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("Quit"), SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("ExitMessage"), new System.Action(this.ExitApplicationYesCallback), (System.Action)(() =>
+        UISingletonScreen<Message>.Instance.DisplayYesNoMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("Quit"), SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("ExitMessage"), new System.Action(this.ExitApplicationYesCallback), () =>
        {
            SingletonMonoBehaviour<GameController>.Instance.BackButtonFN = new GameController.backButtonDelegate(this.ExitApplicationCallback);
-       }), (System.Action<bool>)null);
+       }, null);
     }
 
     private void ExitApplicationYesCallback()
     {
         AndroidUtil.Activity.Call<bool>("moveTaskToBack", new object[1]
     {
-      (object) true
+      true
     });
     }
 
@@ -228,10 +228,10 @@ public class UI : UIBase<UI>
     {
         SingletonMonoBehaviour<MusicBehaviour>.Instance.playing = MusicBehaviour.Music.Menu;
         SingletonMonoBehaviour<MusicBehaviour>.Instance.PlayingAmbient = MusicBehaviour.eAmbient.Menu;
-        RateThisApp.OpenOrResume((System.Action)(() =>
+        RateThisApp.OpenOrResume(() =>
        {
            SingletonMonoBehaviour<MessageScreens.MessageManager>.Instance.CreateMessage("RateMe");
-       }));
+       });
         UISingletonScreen<MainMenuScreen>.Instance.ShowMenu();
         SingletonMonoBehaviour<ChallengeManager>.Instance.UpdateAlertValue(0);
     }
@@ -413,12 +413,12 @@ public class UI : UIBase<UI>
         SingletonMonoBehaviour<ToastManager>.Instance.ClearAllToasts();
         SingletonMonoBehaviour<MusicBehaviour>.Instance.playing = MusicBehaviour.Music.None;
         SingletonMonoBehaviour<MusicBehaviour>.Instance.PlayingAmbient = MusicBehaviour.eAmbient.None;
-        SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(true, Color.black, (ScreenFade.UICallback)(() =>
+        SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(true, Color.black, () =>
        {
            if (lFadeOutComplete != null)
                lFadeOutComplete();
            this.EndflowRestartFadedOutCallback();
-       }), 0.0f, 0.5f);
+       }, 0.0f, 0.5f);
     }
 
     private void EndflowRestartFadedOutCallback()
@@ -432,7 +432,7 @@ public class UI : UIBase<UI>
     {
         this.StartFrontend();
         this.MainMenuDisplay();
-        SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(false, Color.black, (ScreenFade.UICallback)null, 0.25f, 0.5f);
+        SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(false, Color.black, null, 0.25f, 0.5f);
     }
 
     public void EndGameCompleteRestartMainMenu()
@@ -444,7 +444,7 @@ public class UI : UIBase<UI>
     {
         this.StartFrontend();
         SingletonMonoBehaviour<CameraController>.Instance.StopShake();
-        SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(false, Color.black, (ScreenFade.UICallback)null, 0.25f, 0.5f);
+        SingletonMonoBehaviour<ScreenFade>.Instance.FadeScreen(false, Color.black, null, 0.25f, 0.5f);
         UISingletonScreen<MainMenuScreen>.Instance.RestartEndlessStartCallback();
         SingletonMonoBehaviour<GameController>.Instance.OfflineIndicatorController.IsInsideDisplayableZone = false;
     }
@@ -458,30 +458,30 @@ public class UI : UIBase<UI>
     {
         SingletonMonoBehaviour<GameController>.Instance.Result();
         List<UIScreen> uiScreenList = new List<UIScreen>();
-        if ((bool)((UnityEngine.Object)SingletonMonoBehaviour<ToastManager>.Instance))
+        if ((bool)SingletonMonoBehaviour<ToastManager>.Instance)
             SingletonMonoBehaviour<ToastManager>.Instance.ClearAllToasts();
         UIScreen.ClearStack(true);
-        uiScreenList.Add((UIScreen)UISingletonScreen<ScoreEndFlow>.Instance);
+        uiScreenList.Add(UISingletonScreen<ScoreEndFlow>.Instance);
         SingletonMonoBehaviour<MessageScreens.MessageManager>.Instance.MarkSpaceAsVisited("GameEndMessages");
         UIScreen lScreen;
         while (SingletonMonoBehaviour<MessageScreens.MessageManager>.Instance.TryPrepareNextMessageScreen("GameEndMessages", out lScreen))
             uiScreenList.Add(lScreen);
         if (UISingletonScreen<GoalsEndScreen>.Instance.NeedToShow())
-            uiScreenList.Add((UIScreen)UISingletonScreen<GoalsEndScreen>.Instance);
+            uiScreenList.Add(UISingletonScreen<GoalsEndScreen>.Instance);
         if (UISingletonScreen<HuntEndFlowPage>.Instance.NeedToShow())
-            uiScreenList.Add((UIScreen)UISingletonScreen<HuntEndFlowPage>.Instance);
+            uiScreenList.Add(UISingletonScreen<HuntEndFlowPage>.Instance);
         if (SingletonMonoBehaviour<HugoController>.Instance.MysteryBoxesCollectedCount > 0)
         {
             do
             {
-                UISingletonScreen<MysteryBoxRewardsPage>.Instance.AddPendingMysteryBoxPrize(SingletonMonoBehaviour<HugoController>.Instance.PopFrontMysteryBoxPrize(), (System.Action)null, false, (AudioPoolClip)null);
+                UISingletonScreen<MysteryBoxRewardsPage>.Instance.AddPendingMysteryBoxPrize(SingletonMonoBehaviour<HugoController>.Instance.PopFrontMysteryBoxPrize(), null, false, null);
             }
             while (SingletonMonoBehaviour<HugoController>.Instance.MysteryBoxesCollectedCount > 0);
-            uiScreenList.Add((UIScreen)UISingletonScreen<MysteryBoxRewardsPage>.Instance);
+            uiScreenList.Add(UISingletonScreen<MysteryBoxRewardsPage>.Instance);
         }
         if (UISingletonScreen<BossUnlockEndScreen>.Instance.NeedToShow())
-            uiScreenList.Add((UIScreen)UISingletonScreen<BossUnlockEndScreen>.Instance);
-        uiScreenList.Add((UIScreen)UISingletonScreen<DeathCutsceneScreen>.Instance);
+            uiScreenList.Add(UISingletonScreen<BossUnlockEndScreen>.Instance);
+        uiScreenList.Add(UISingletonScreen<DeathCutsceneScreen>.Instance);
         for (int index = 0; index < uiScreenList.Count; ++index)
         {
             if (index == uiScreenList.Count - 1)
@@ -496,23 +496,23 @@ public class UI : UIBase<UI>
     public void RefreshCurrency(string lPanelName, string lPath)
     {
         UIPanel panel = this.GetPanel(lPanelName);
-        if (!((UnityEngine.Object)panel != (UnityEngine.Object)null))
+        if (!(panel != null))
             return;
         Transform transformPanel = panel.transform;
-        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Coins/Label Coins", (object)lPath), "Currency_Coins");
-        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Gems/Label Gems", (object)lPath), "Currency_Gems");
-        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Boosts/Label Boosts", (object)lPath), "Boost_BoostStart");
-        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Boards/Label Boards", (object)lPath), "Boost_Skateboard");
+        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Coins/Label Coins", lPath), "Currency_Coins");
+        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Gems/Label Gems", lPath), "Currency_Gems");
+        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Boosts/Label Boosts", lPath), "Boost_BoostStart");
+        this.RefreshCurrencyValue(transformPanel, string.Format("{0}/Boards/Label Boards", lPath), "Boost_Skateboard");
     }
 
     private void RefreshCurrencyValue(Transform lTransformPanel, string lPath, string lValueName)
     {
         Transform transform = lTransformPanel.FindChild(lPath);
-        if (!((UnityEngine.Object)transform != (UnityEngine.Object)null))
+        if (!(transform != null))
             return;
         int lValue = 0;
         SingletonMonoBehaviour<User>.Instance.GetSetting(lValueName, out lValue);
-        ((Component)transform).GetComponent<UILabel>().text = lValue.ToString();
+        transform.GetComponent<UILabel>().text = lValue.ToString();
     }
 
     public string CurrencyValue(string lValueName)
@@ -529,7 +529,7 @@ public class UI : UIBase<UI>
 
     internal void BossHitCallback()
     {
-        UnityEngine.Debug.LogError((object)"TODO BossHitCallback");
+        UnityEngine.Debug.LogError("TODO BossHitCallback");
     }
 
     public UIAtlas FindSpriteAtlas(string lName)
@@ -541,13 +541,13 @@ public class UI : UIBase<UI>
                 return this.m_AtlasList[index];
             ++index;
         }
-        return (UIAtlas)null;
+        return null;
     }
 
     public bool SetSprite(UISprite lSprite, string lName)
     {
-        UISpriteData sprite = (UISpriteData)null;
-        if ((UnityEngine.Object)lSprite.atlas != (UnityEngine.Object)null)
+        UISpriteData sprite = null;
+        if (lSprite.atlas != null)
             sprite = lSprite.atlas.GetSprite(lName);
         if (sprite == null)
         {
@@ -556,7 +556,7 @@ public class UI : UIBase<UI>
                 sprite = this.m_AtlasList[index].GetSprite(lName);
                 if (sprite != null)
                 {
-                    if (!(lSprite.spriteName != lName) && !((UnityEngine.Object)lSprite.atlas != (UnityEngine.Object)this.m_AtlasList[index]))
+                    if (!(lSprite.spriteName != lName) && !(lSprite.atlas != this.m_AtlasList[index]))
                         return false;
                     lSprite.atlas = this.m_AtlasList[index];
                     lSprite.spriteName = lName;
@@ -572,8 +572,8 @@ public class UI : UIBase<UI>
     public void NewCameraPosition(Transform lPos, float lTime)
     {
         Vector3 lCharacterOffset = Vector3.zero;
-        CameraCharacterOffset component = ((Component)lPos).GetComponent<CameraCharacterOffset>();
-        if ((UnityEngine.Object)component != (UnityEngine.Object)null && component.m_CharacterOffset.Length > SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex)
+        CameraCharacterOffset component = lPos.GetComponent<CameraCharacterOffset>();
+        if (component != null && component.m_CharacterOffset.Length > SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex)
             lCharacterOffset = component.m_CharacterOffset[SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex];
         this.m_CutsceneCameraBehaviour.NewCameraPositon(lPos, lCharacterOffset, lTime);
     }
@@ -596,12 +596,12 @@ public class UI : UIBase<UI>
     public void UpdateCurrencyUI(UILabel lGemLabel, UILabel lCoinLabel)
     {
         int lResult = 0;
-        if ((UnityEngine.Object)lGemLabel != (UnityEngine.Object)null)
+        if (lGemLabel != null)
         {
             SingletonMonoBehaviour<User>.Instance.GetSetting("Currency_Gems", out lResult);
             lGemLabel.text = lResult.ToString();
         }
-        if (!((UnityEngine.Object)lCoinLabel != (UnityEngine.Object)null))
+        if (!(lCoinLabel != null))
             return;
         SingletonMonoBehaviour<User>.Instance.GetSetting("Currency_Coins", out lResult);
         lCoinLabel.text = lResult.ToString();
