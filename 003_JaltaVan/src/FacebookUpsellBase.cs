@@ -30,7 +30,7 @@ public abstract class FacebookUpsellBase<T> : UISingletonScreen<T>, MessageScree
 	public override void ShowMenu()
     {
 		this.m_PendingClose = false;
-		UISingletonScreen<FacebookReward>.Instance.PopulateGrid(this.m_Grid, SingletonMonoBehaviour<HTR2GlobalConfig>.Instance.FacebookRewards(), (GameObject)null, String.Empty);
+		UISingletonScreen<FacebookReward>.Instance.PopulateGrid(this.m_Grid, SingletonMonoBehaviour<HTR2GlobalConfig>.Instance.FacebookRewards(), null, String.Empty);
 		base.ShowMenu();
 		if (HugoFacebookMgr.Instance.HasFBLoggedInEver)
         {
@@ -49,7 +49,7 @@ public abstract class FacebookUpsellBase<T> : UISingletonScreen<T>, MessageScree
 	public override void HideMenu()
     {
 		base.HideMenu();
-		if ((UnityEngine.Object)this.m_Grid != (UnityEngine.Object)null)
+		if (this.m_Grid != null)
         {
 			Generic.DestroyChildren(this.m_Grid);
 		}
