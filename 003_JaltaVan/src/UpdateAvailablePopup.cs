@@ -23,11 +23,11 @@ public class UpdateAvailablePopup : UIScreen, MessageScreens.IMessage
 
 	public bool ReadyToDisplayMessage()
 	{
-		VersionNumber val = new VersionNumber(HTR2StaticConfig.Instance.requiredServerVersion);
-		VersionNumber val2 = new VersionNumber(BuildConfig.GetData("AppVersion"));
+		VersionNumber lRequiredVersion = new VersionNumber(HTR2StaticConfig.Instance.requiredServerVersion);
+		VersionNumber lAppVersion = new VersionNumber(BuildConfig.GetData("AppVersion"));
 		// Shows only when the server's required version is strictly greater than this build's
 		// AppVersion, so equal versions do not prompt.
-		if (val > val2)
+		if (lRequiredVersion > lAppVersion)
 		{
 			return true;
 		}
