@@ -144,15 +144,7 @@ public class TrackNodeLayerMgr : MonoBehaviour
 		pAssetRangeAhead = Mathf.Min(pObjectRangeAhead, pAssetRangeAhead);
 		pAssetRangeBehind = Mathf.Min(pObjectRangeBehind, pAssetRangeBehind);
 
-		float dynamicLength;
-		if(layerMeta.layerPrefab.isRefTrackDynamic)
-		{
-			dynamicLength = layerMeta.layerPrefab.dynamicLength;
-		}
-		else
-		{
-			dynamicLength = 1.0f;
-		}
+		float dynamicLength = GetDynamicLength();
 
 		TrackLayerMeta.ConfigCache cache = layerMeta.GetConfigCache(layerConfigIdx);
 		ITrackObjectData[] orderedData = cache.orderedTrackObjectData;
@@ -320,9 +312,19 @@ public class TrackNodeLayerMgr : MonoBehaviour
 		}
 	}
 
+	private float GetDynamicLength()
+	{
+		if(layerMeta.layerPrefab.isRefTrackDynamic)
+		{
+			return layerMeta.layerPrefab.dynamicLength;
+		}
+		return 1.0f;
+	}
+
 	public void DestroyViewsInRange(float pHugoDistAlongTrack, float pDestroyRangeAhead, float pDestroyRangeBehind,
 		TrackLayer.RangeType pRangeType, DestroyType pDestroyType)
 	{
+		float dynamicLength = GetDynamicLength();
 		ITrackObjectData[] orderedData = layerMeta.GetConfigCache(layerConfigIdx).orderedTrackObjectData;
 		int dataLength = orderedData.Length;
 		for(int i = 0; i < layerTrackCache.iterations; ++i)
@@ -374,7 +376,7 @@ public class TrackNodeLayerMgr : MonoBehaviour
 				float distFromHugo;
 				if(parentNode.isDynamicTrack)
 				{
-					distFromHugo = pHugoDistAlongTrack - layerTrackCache.scale * (data.layerSplineDist + (layerMeta.layerPrefab.isRefTrackDynamic ? layerMeta.layerPrefab.dynamicLength : 1.0f) * i);
+					distFromHugo = pHugoDistAlongTrack - layerTrackCache.scale * (data.layerSplineDist + dynamicLength * i);
 				}
 				else
 				{
