@@ -87,7 +87,7 @@ namespace EvneDor
 			}
 			else
 			{
-				output.Append(value.ToString());
+				output.Append(System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
 			}
 		}
 
