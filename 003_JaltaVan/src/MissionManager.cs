@@ -174,16 +174,18 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
         Mission poolMission = null;
 
         int randomIndex = 0;
+        // With no mission of a new objective in the pool, any mission will do
+        bool anyNew = m_MissionPool.Exists(m => CheckForDuplicate(m) != null);
 
         while (poolMission == null)
         {
             randomIndex = Random.Range(0, m_MissionPool.Count);
-            poolMission = CheckForDuplicate(m_MissionPool[randomIndex]);
+            poolMission = anyNew ? CheckForDuplicate(m_MissionPool[randomIndex]) : m_MissionPool[randomIndex];
         }
 
-        if (lGroupIndex == 0)
+        if (lGroupIndex == 0 && m_MissionPool.Exists(m => CheckForDuplicate(m) != null && (m.m_MissionType == Mission.EMissionType.Short || m.m_MissionType == Mission.EMissionType.Medium)))
         {
-            while (poolMission == null && (poolMission.m_MissionType != Mission.EMissionType.Short && poolMission.m_MissionType != Mission.EMissionType.Medium))
+            while (poolMission == null || (poolMission.m_MissionType != Mission.EMissionType.Short && poolMission.m_MissionType != Mission.EMissionType.Medium))
             {
                 randomIndex = Random.Range(0, m_MissionPool.Count);
                 poolMission = CheckForDuplicate(m_MissionPool[randomIndex]);
@@ -322,7 +324,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
         }
 
         // Now load any completed, but not processed missions
-        LoadOutstandingCompletedMissions();
+        m_CompletedThisRun = LoadOutstandingCompletedMissions();
         if( m_CompletedThisRun != null && m_CompletedThisRun.Count > 0 )
         {
             QuietlyProcessCompletedMissions();
@@ -599,7 +601,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
 
     public void IncreaseMissionScore(int lValue)
     {
-        m_CurrentScore += lValue;
+        m_CurrentScore = CurrentScore + lValue;
 
         int pointsForLevel = PointsForCurrentLevel;
         if (m_CurrentScore >= pointsForLevel)
@@ -644,7 +646,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
             {
                 PostGameComplete( m_CompletedThisRun[i] );
             }
-            m_CompletedThisRun.Clear();
+            ClearSessionList();
         }
     }
 

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Host;
 using Xunit;
@@ -146,6 +148,47 @@ public class RunEndTests : SceneTest
         Click("GoalsEndScreen/GoalsEndFlowInner/Tap");
         Assert.True(Engine.RunUntil(() => UIScreen.TopScreen == ScoreEndFlow.Instance, 10));
         NoException();
+    }
+
+    [Fact]
+    public void AGoalLeftToCreditIsCreditedOnceAtTheNextLoadAndGoalPointsAddToTheSavedScore()
+    {
+        Boot();
+        User.Instance.SetSettingCloud("MissionManager_Outstanding", "[\"{\\\"m_Name\\\":\\\"Mission_Jump\\\",\\\"m_Counter\\\":10.0,\\\"m_Complete\\\":true,\\\"m_MissionType\\\":\\\"Medium\\\"}\"]");
+        MissionManager.Instance.LoadActiveMissionGroups();
+        MissionManager.Instance.LoadActiveMissionGroups();
+        Assert.Equal(2, MissionManager.Instance.CurrentScore);
+
+        User.Instance.SetSettingCloud("MissionManager_CurrentScore", 0);
+        MissionManager.Instance.OnCloudDataDownloaded();
+        MissionManager.Instance.IncreaseMissionScore(1);
+        Assert.Equal(1, MissionManager.Instance.CurrentScore);
+    }
+
+    [Fact]
+    public void TheFirstGroupDrawsAShortOrMediumGoalAndADrawEndsWhenNoGoalIsNew()
+    {
+        Boot();
+        MissionManager lManager = MissionManager.Instance;
+        MissionGroup[] lGroups = lManager.GetActiveMissions();
+        string lLeftName = new[] { "Mission_CollectCoins", "Mission_Jump", "Mission_Roll", "Mission_LaneChange" }.Except(lGroups.Select(g => g.TopMission.m_Name)).Single();
+        Mission lLeft = lManager.GetMissionFromPool(lLeftName);
+        lLeft.m_MissionType = Mission.EMissionType.Long;
+        lManager.RepoolMission(lLeft);
+        lManager.RepoolMission(new Mission { m_Name = "Short", m_ObjectiveType = Mission.EObjectiveType.k_slam });
+        for (int i = 0; i < 20; i++)
+        {
+            Mission lDrawn = lManager.PopRandomPooledMission(0);
+            Assert.Equal("Short", lDrawn.m_Name);
+            lDrawn.m_MissionType = Mission.EMissionType.Short;
+            lManager.RepoolMission(lDrawn);
+        }
+
+        lManager.GetMissionFromPool("Short");
+        lLeft.m_ObjectiveType = lGroups[1].TopMission.m_ObjectiveType;
+        Mission lSame = null;
+        Assert.True(Task.Run(() => lSame = lManager.PopRandomPooledMission(1)).Wait(5000));
+        Assert.Same(lLeft, lSame);
     }
 
     [Fact]
