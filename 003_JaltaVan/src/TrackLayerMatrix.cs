@@ -74,6 +74,7 @@ public class TrackLayerMatrix : MonoBehaviour
 			if (!ResMan.Instance.TryLoadObjectWithContextAsync(pMatrixThemeContext, layerEntry.trackLayerPath, typeof(TrackLayer), out request))
 			{
 				Debug.LogError(string.Concat(new object[] { "ResMan Unable to load TrackLayer: ", layerEntry.trackLayerPath, " from any of these themes: ", pMatrixThemeContext, " in TrackLayerMatrixData:", pData.name }), pData.gameObject);
+				continue;
 			}
 			while (!request.IsDone())
 			{
@@ -85,6 +86,7 @@ public class TrackLayerMatrix : MonoBehaviour
 			if (layerPrefab == null)
 			{
 				Debug.LogError(string.Concat(new object[] { "ResMan Unable to load TrackLayer: ", layerEntry.trackLayerPath, " from any of these themes: ", pMatrixThemeContext, " in TrackLayerMatrixData:", pData.name }), pData.gameObject);
+				continue;
 			}
 			if (layerEntry.ignoreLayer)
 			{
