@@ -46,7 +46,7 @@ public class TexturePresenter : MonoBehaviour
 			if(pPersistentTextures)
 				AddPersistentTexture(pTextEnumerator.Current);
 			
-			PresentTextures(pTextureArray, textureQuad, textureMaterial, textureCamera, (int)cameraLayer);
+			PresentTextures(pTextureArray, textureQuad, textureMaterial, textureCamera, (int)Mathf.Log(Mathf.Max(1, cameraLayer), 2));
 			textureCamera.enabled = false;
 			if(pOnProgress != null) pOnProgress( (float)pos/(float)total );
 			pos++;
@@ -66,7 +66,7 @@ public class TexturePresenter : MonoBehaviour
 		}
 		
 		
-		PresentTextures(pTextures, textureQuad, textureMaterial, textureCamera, (int)cameraLayer);
+		PresentTextures(pTextures, textureQuad, textureMaterial, textureCamera, (int)Mathf.Log(Mathf.Max(1, cameraLayer), 2));
 	}
 	
 	public void UnloadTextures(IEnumerable<Texture> pTextures)

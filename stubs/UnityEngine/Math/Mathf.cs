@@ -49,6 +49,11 @@ namespace UnityEngine
             return (float)System.Math.Pow(f, p);
         }
 
+        public static float Log(float f, float p)
+        {
+            return (float)System.Math.Log(f, p);
+        }
+
         public static float Abs(float f)
         {
             return System.Math.Abs(f);
