@@ -375,6 +375,7 @@ public class LayerDevelopmentHelper : MonoBehaviour
                         else
                         {
                             Debug.Log("FOUND INCORRECT KEY VAlUE!!!!!!..." + path.splineOffsetCurveX.keys[o].time + "..." + path.splineOffsetCurveX.keys[o].value);
+                            keys[o].value = path.splineOffsetCurveX.keys[o].value;
                         }
     
                         keys[o].time = path.splineOffsetCurveX.keys[o].time;
