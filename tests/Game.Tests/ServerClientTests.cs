@@ -159,6 +159,7 @@ public class ServerClientTests : EngineTest, IClassFixture<ServerProcess>
         SelnoRelterManager.Instance.GetSelnoRelter();
         AnalyticsManager.AllowFileCache = false;
         AnalyticsManager.Initialise("1.0.0", "player", new[] { "127.0.0.1:" + m_Server.Port }, 5, true);
+        AnalyticsManager.LogEvent("Started");
         DateTime lUntil = DateTime.Now.AddSeconds(1);
         Wait(() => DateTime.Now > lUntil);
         AnalyticsManager.LogEvent("RunEnded", new Dictionary<string, object> { { "Score", 10L } });

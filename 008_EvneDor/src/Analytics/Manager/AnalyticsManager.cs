@@ -173,6 +173,10 @@ namespace EvneDor.Analytics.Manager{
 			if(m_Pending != null && m_Pending.Count > 0){
 				// Before dispatching events, ensure that we are connected and have a valid sessionId. 
 				if(lCurrentConnectionState == true && m_SessionId.Equals(NULL_SESSION_ID) == false){ 
+					// Events logged while waiting for the session belong to it
+					for(int i = 0 ; i < m_Pending.Count ; ++i){
+						if(m_Pending[i].SessionId == NULL_SESSION_ID) m_Pending[i].SessionId = m_SessionId;
+					}
 					m_SelnoRel.Send(m_Pending.ToArray(), m_SelnoRelOptions);
 					m_Pending.Clear();
 				}
