@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using BrivaRo.Adverts;
 using EvneDor;
@@ -326,6 +327,26 @@ public partial class OnlineFeatureTests : SceneTest, IClassFixture<ServerProcess
         CloudDocument lCopy = ServerCopy();
         Assert.Equal((long)MissionManager.Instance.CurrentScore, lCopy.Content["MissionManager_CurrentScore"]);
         Assert.True(lCopy.Content.ContainsKey("MissionGroup_0"));
+    }
+
+    [Fact]
+    public void ProgressSavedWhileTheUploadIsInFlightIsUploadedByTheNextSync()
+    {
+        Boot();
+        Sync();
+        const BindingFlags kField = BindingFlags.NonPublic | BindingFlags.Instance;
+        object lManager = typeof(UserBase<User>).GetField("m_CloudDocumentManager", kField).GetValue(User.Instance);
+        FieldInfo lOperation = lManager.GetType().GetField("m_CurrentOperation", kField);
+
+        User.Instance.SetSettingCloud("Currency_Coins", 10);
+        bool? lSynced = null;
+        User.Instance.CloudSyncForce(l => lSynced = l);
+        Assert.True(Wait(() => lOperation.GetValue(lManager) is object o && o.GetType().GetField("s_DebugStatus", kField).GetValue(o).ToString() == "Step6_WaitingForSet"));
+        User.Instance.SetSettingCloud("Currency_Coins", 20);
+        Assert.True(Wait(() => lSynced == true));
+        Sync();
+
+        Assert.Equal(20L, ServerCopy().Content["Currency_Coins"]);
     }
 
     [Fact]

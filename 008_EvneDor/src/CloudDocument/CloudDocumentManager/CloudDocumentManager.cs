@@ -241,6 +241,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 			
 			private bool shouldPauseAfterDownload = false;
 			private string associatedSessionId = null;
+			private long uploadedSaveTime = 0;
 			
 			public SynchroniseOperation(CloudDocumentManager parent, bool shouldPauseAfterDownload, System.Action<bool> operationCompleteCallback) {
 				CDM = parent;
@@ -493,6 +494,7 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 				Debug.Log("[CloudDocumentManager] SetDocument has changes to the following keys: "+string.Join(", ", CDM.m_LocalDocument.changedKeys.ToArray()));
 				
 				
+				uploadedSaveTime = CDM.m_LocalDocument.lastSaveTime;
 				FuzzNetRequest setRequest = new SetDocument() {
 					Name = CDM.m_Name,
 					Timestamp = safetyTimestamp,
@@ -539,7 +541,10 @@ namespace EvneDor.CloudDocument.CloudDocumentManager {
 					CDM.m_LocalDocument.content = incomingDocument.Content;
 				}
 				
-				if(CDM.m_LocalDocument.lastSaveTime > CDM.m_LocalDocument.lastSyncTime) {
+				if(incomingDocument == null && CDM.m_LocalDocument.lastSaveTime != uploadedSaveTime) {
+					// Set while the upload was in flight: still to be synced
+					CDM.m_LocalDocument.lastSaveTime = CDM.m_LocalDocument.lastSyncTime + 1;
+				} else if(CDM.m_LocalDocument.lastSaveTime > CDM.m_LocalDocument.lastSyncTime) {
 					CDM.m_LocalDocument.lastSaveTime = CDM.m_LocalDocument.lastSyncTime;
 				}
 				
