@@ -13,6 +13,8 @@ public class TexturePresenter : MonoBehaviour
 	private LayerMask cameraLayer;
 	private Dictionary<Texture, SpriteRenderer> persistentTextures = new Dictionary<Texture, SpriteRenderer>();
 	private Transform persistantTextureRoot;
+	// The layer that the one-layer mask names (layer 0 for none)
+	private int cameraLayerIndex { get { return (int)Mathf.Log(Mathf.Max(1, cameraLayer), 2); } }
 
 	// Use this for initialization
 	void Awake ()
@@ -46,7 +48,7 @@ public class TexturePresenter : MonoBehaviour
 			if(pPersistentTextures)
 				AddPersistentTexture(pTextEnumerator.Current);
 			
-			PresentTextures(pTextureArray, textureQuad, textureMaterial, textureCamera, (int)Mathf.Log(Mathf.Max(1, cameraLayer), 2));
+			PresentTextures(pTextureArray, textureQuad, textureMaterial, textureCamera, cameraLayerIndex);
 			textureCamera.enabled = false;
 			if(pOnProgress != null) pOnProgress( (float)pos/(float)total );
 			pos++;
@@ -66,7 +68,7 @@ public class TexturePresenter : MonoBehaviour
 		}
 		
 		
-		PresentTextures(pTextures, textureQuad, textureMaterial, textureCamera, (int)Mathf.Log(Mathf.Max(1, cameraLayer), 2));
+		PresentTextures(pTextures, textureQuad, textureMaterial, textureCamera, cameraLayerIndex);
 	}
 	
 	public void UnloadTextures(IEnumerable<Texture> pTextures)
